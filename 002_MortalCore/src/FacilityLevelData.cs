@@ -1,0 +1,17 @@
+using NaughtyAttributes;
+using UnityEngine;
+
+namespace Mortal.Core
+{
+    /// <summary>
+    /// Data for one facility level, stored at index level minus one in _levelData.
+    /// </summary>
+    [CreateAssetMenu(menuName = "Mortal/設施/設施等級", fileName = "FacilityLevelData")]
+    public class FacilityLevelData : ScriptableObject
+    {
+        [SerializeField, Label("基礎收益")] private int _baseValue;
+        [SerializeField, Label("數值調整")] private FacilityModifyItem[] _modifyData;
+        public int BaseIncome => _baseValue;
+        public FacilityModifyItem[] ModifyData => _modifyData;        
+    }
+}

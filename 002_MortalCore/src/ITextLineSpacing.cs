@@ -1,0 +1,10 @@
+namespace Mortal.Core
+{
+    public interface ITextLineSpacing
+    {
+        /// <summary>
+        /// Adjusts line spacing to fit the given text.
+        /// </summary>
+        void UpdateTextLineSpacing(string text);
+    }
+}

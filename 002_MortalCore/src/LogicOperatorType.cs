@@ -1,0 +1,11 @@
+namespace Mortal.Core
+{
+    public enum LogicOperatorType
+    {
+        /// <summary>
+        /// How multiple conditions are combined.
+        /// </summary>
+        AND = 0,        
+        OR = 1,
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Mortal.Core
+{
+    public class UniverseDataSaveController : MonoBehaviour
+    {
+        private void OnDisable()
+        {
+            
+        }
+    }
+}

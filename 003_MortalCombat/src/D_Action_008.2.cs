@@ -1,0 +1,29 @@
+using System.Collections;
+using NaughtyAttributes;
+using UnityEngine;
+
+namespace Mortal.Combat
+{
+    /// <summary>
+    /// Adds one block-talk count under the effect key. Remove drops exactly that entry.
+    /// </summary>
+    [CreateAssetMenu(menuName = "Mortal/Combat/Effect Unit/D_BlockTalk", fileName = "D_BlockTalk")]
+    public class D_Action_008 : CombatStateEffectUnitScriptable
+    {
+        [SerializeField,Label("對象")]
+        private CombatCharacterType _type = CombatCharacterType.我方;
+        public override IEnumerator Init(CombatStateEffectParameter param)
+        {
+            var key = param.Effect.Key;
+            GetController(_type, param).Stat.BlockTalkCount.AddModify(key, 1);
+            yield return null;
+        }
+        
+        public override IEnumerator Remove(CombatStateEffectParameter param)
+        {
+            var key = param.Effect.Key;
+            GetController(_type, param).Stat.BlockTalkCount.RemoveModify(key);
+            yield return null;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using Mortal.Core;
+using UnityEngine;
+
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// 戰鬥技能配置項目
+    /// </summary>
+    [Serializable]
+    public class BattleSkillItem
+    {
+        /// <summary>
+        /// Pairs a skill slot type with its controller prefab. The slot type defaults to Skill_1.
+        /// </summary>
+        [SerializeField]
+        private BattleSkillType _skillType = BattleSkillType.Skill_1;
+        public BattleSkillType SkillType => _skillType;
+
+        [SerializeField]
+        private BattleSkillController _prefab;
+        public BattleSkillController Prefab => _prefab;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Mortal.Battle {
+      public class BattleWeaponPool : Core.GenericObjectPool<Weapon> {
+      }
+}

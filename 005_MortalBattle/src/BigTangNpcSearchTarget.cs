@@ -1,0 +1,41 @@
+using UnityEngine;
+
+namespace Mortal.Battle
+{
+    public class BigTangNpcSearchTarget : MonoBehaviour, ISearchTarget
+    {
+        private Entity _entity;
+
+        private void Awake()
+        {
+            _entity = GetComponent<Entity>();
+        }
+
+        /// <summary>
+        /// Returns the nearest attack target strictly closer than checkDistance, or null if none
+        /// qualifies. On equal distances the first one found is kept; the default of infinity
+        /// accepts any distance.
+        /// </summary>
+        public Entity Search(float checkDistance = Mathf.Infinity)
+        {
+            if (!_entity.TryFindAttackTargets(out var targets))
+                return null;
+
+            var closestDistance = checkDistance;
+            var closestPosition = transform.position;
+            Entity closestTarget = null;
+            foreach (var target in targets)
+            {
+                var distance = Vector3.Distance(target.transform.position, closestPosition);
+                if (distance < closestDistance)
+                {
+                    target.TargetedEntity = _entity;
+                    closestDistance = distance;
+                    closestTarget = target;
+                }
+            }
+
+            return closestTarget;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using UnityEngine;
+
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// Boss NPC_03 動畫事件
+    /// </summary>
+    public class BossNpc_03_AnimationEvent : CharacterAnimationEvent
+    {
+        /// <summary>
+        /// Empty default handlers let Invoke run even when nothing has subscribed.
+        /// </summary>
+        public event Action OnAttack1 = () => { };
+        public event Action OnAttack2 = () => { };
+
+        public void CharacterAttack1()
+        {
+            OnAttack1.Invoke();
+        }
+
+        public void CharacterAttack2()
+        {
+            OnAttack2.Invoke();
+        }
+
+    }
+}

@@ -1,0 +1,48 @@
+using JetBrains.Annotations;
+using UnityEngine;
+
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// 搜尋目標 - BossNpc_3
+    /// </summary>
+    public class BossNpc_03_SearchTarget : MonoBehaviour, ISearchTarget
+    {
+        private Entity _entity;
+        
+        private void Awake()
+        {
+            _entity = GetComponent<Entity>();
+        }
+
+        /// <summary>
+        /// 搜尋範圍內的角色
+        /// </summary>
+        [CanBeNull]
+        public Entity Search()
+        {
+            // Returns null when no attackable entity is found; SearchTargetState then stays
+            // searching.
+            if (!_entity.TryFindAttackTargets(out var targets)) return null;
+            
+            var minDistance = float.PositiveInfinity;
+            var point = transform.position;
+            Entity target = null;
+            foreach (var player in targets)
+            {
+                // Full 3D distance, unlike ReachTarget, which ignores height.
+                var distance = Vector3.Distance(player.transform.position, point);
+                if (distance < minDistance)
+                {
+                    // Every candidate that is closer than the ones before it gets TargetedEntity
+                    // set, not only the final nearest one.
+                    player.TargetedEntity = _entity;
+                    minDistance = distance;
+                    target = player;
+                }
+            }
+
+            return target;
+        }
+    }
+}

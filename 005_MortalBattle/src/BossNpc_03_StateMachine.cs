@@ -1,0 +1,84 @@
+using DG.Tweening;
+using System.Collections;
+using UnityEngine;
+
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// 巴薩摩/火焰之靈 - 狀態機
+    /// </summary>
+    public class BossNpc_03_StateMachine : CharacterStateMachine
+    {
+        private CharacterStateTransition _characterStateTransition;
+
+        private NpcStateTransition _npcStateTransition;
+
+        private BossNpc_03_StateTransition _stateTransition;
+
+        private NpcCharacter _npcCharacter;
+
+        private BossNpc_03 _bossNpc;
+
+        /// <summary>
+        /// The transition helpers are built here so they exist before Start wires the graph. The
+        /// move-to-attack step below uses NpcStateTransition.ReachTarget, not
+        /// BossNpc_03_StateTransition.ReachTarget.
+        /// </summary>
+        internal override void OnAwake()
+        {
+            base.OnAwake();
+
+            _bossNpc = GetComponent<BossNpc_03>();
+            _npcCharacter = GetComponent<NpcCharacter>();
+            _characterStateTransition = new CharacterStateTransition(_character, _stateMachine);
+            _npcStateTransition = new NpcStateTransition(_npcCharacter);
+            _stateTransition = new BossNpc_03_StateTransition(_npcCharacter, _bossNpc);
+
+            _npcStateTransition.SetMeleeCharacter(_bossNpc);
+        }
+
+        private IEnumerator Start()
+        {
+            // No state is created or entered until LoadAnimator has finished.
+            yield return LoadAnimator();
+
+            //狀態區
+            NpcDeathState deathState = new NpcDeathState(_npcCharacter);
+            ReadyState readyState = new ReadyState(_character);
+            SearchTargetState searchTargetState = new SearchTargetState(_npcCharacter);
+            MoveToTargetState moveState = new MoveToTargetState(_npcCharacter);
+            BossNpc_03_AttackState attackState = new BossNpc_03_AttackState(_npcCharacter, _bossNpc);
+            BossNpc_03_UltimateState ultimateState = new BossNpc_03_UltimateState(_npcCharacter, _bossNpc);
+            BossNpc_03_ActionState actionState = new BossNpc_03_ActionState(_npcCharacter, _bossNpc);
+            DodgeState dodgeState = new DodgeState(_npcCharacter);
+
+            //狀態轉移區
+            _stateMachine.AddAnyTransition(deathState, _characterStateTransition.NoHealth);
+
+            _stateMachine.AddTransition(readyState, searchTargetState, _characterStateTransition.ReachReadyPoint);
+
+            // Loop: search leads to action, which rolls. A low roll moves to the target and
+            // strikes; a high roll uses the ultimate. Both return to action once ActionProcessing
+            // is cleared, and action rolls again.
+            _stateMachine.AddTransition(searchTargetState, actionState, _npcStateTransition.HasTarget);
+
+            _stateMachine.AddTransition(actionState, searchTargetState, _npcStateTransition.HasNoTarget);
+
+            _stateMachine.AddTransition(actionState, moveState, _stateTransition.CheckAction1, true);
+            _stateMachine.AddTransition(actionState, ultimateState, _stateTransition.CheckAction2, true);
+
+            _stateMachine.AddTransition(moveState, searchTargetState, _npcStateTransition.HasNoTarget, true);
+            _stateMachine.AddTransition(moveState, attackState, _npcStateTransition.ReachTarget);
+            // A blocked path diverts to dodge, which goes back to moving when the dodge finishes.
+            _stateMachine.AddTransition(moveState, dodgeState, _stateTransition.IsForwardBlock, true);
+
+            _stateMachine.AddTransition(attackState, actionState, _stateTransition.FinishAction, true);
+            _stateMachine.AddTransition(ultimateState, actionState, _stateTransition.FinishAction, true);
+
+            _stateMachine.AddTransition(dodgeState, moveState, _npcStateTransition.FinishDodge);
+
+            _stateMachine.SetState(readyState);
+        }
+
+    }
+}

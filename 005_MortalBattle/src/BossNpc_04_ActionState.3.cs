@@ -1,0 +1,27 @@
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// Boss-4-行動狀態
+    /// </summary>
+    public class BossNpc_04_ActionState : State
+    {
+        private readonly NpcCharacter _character;
+        private BossNpc_04 _npc;
+    
+        public BossNpc_04_ActionState(NpcCharacter character, BossNpc_04 npc)
+        {
+            _character = character;
+            _npc = npc;
+        }
+    
+        public override void OnEnter()
+        {
+            // Allows the roll-based transitions to leave this state right away.
+            CanTransition = true;
+            _character.Character.Animation.TriggerIdle();
+            _npc.StopVFX();
+            // A new roll on every entry picks the next move.
+            _npc.SetActionRandomValue();
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// 動畫事件 - BossNpc_4
+    /// </summary>
+    public class BossNpc_04_AnimationEvent : CharacterAnimationEvent
+    {
+        /// <summary>
+        /// The empty default delegate lets Invoke run with no subscribers and never hit a null
+        /// event.
+        /// </summary>
+        public event Action OnAttack1 = () => {};
+
+        public event Action OnAttack2 = () => {};
+
+        /// <summary>
+        /// 一般攻擊1
+        /// </summary>
+        public void CharacterAttack1()
+        {
+            // Called by the animation clip's event at the strike frame.
+            OnAttack1.Invoke();
+        }
+
+        /// <summary>
+        /// 一般攻擊2
+        /// </summary>
+        public void CharacterAttack2()
+        {
+            OnAttack2.Invoke();
+        }
+    }
+}

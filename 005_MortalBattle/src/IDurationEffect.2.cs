@@ -1,0 +1,10 @@
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// Length of the effect in seconds.
+    /// </summary>
+    public interface IDurationEffect
+    {
+        float Duration { get; }
+    }
+}

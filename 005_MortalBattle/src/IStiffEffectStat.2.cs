@@ -1,0 +1,10 @@
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// Rate of causing stiffness.
+    /// </summary>
+    public interface IStiffEffectStat
+    {
+        float StiffRate { get; }
+    }
+}

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Mortal.Battle
+{
+    /// <summary>
+    /// Returns the nearest attack target, or null when the entity finds none.
+    /// </summary>
+    public class WarriorNpcSearchTarget_01 : MonoBehaviour, ISearchTarget
+    {
+        #region property
+        #endregion
+
+        #region field
+        private Entity _entity;
+        #endregion
+
+        #region unity event method
+        private void Awake()
+        {
+            _entity = GetComponent<Entity>();
+        }
+
+        #endregion
+
+        #region public method
+
+        public Entity Search()
+        {   
+            if (!_entity.TryFindAttackTargets(out IEnumerable<Entity> targets))
+            {
+                return null;
+            }
+ 
+            // Starts at infinity so the first candidate always wins the comparison.
+            float maxDistance = float.PositiveInfinity;
+            Vector3 position = transform.position;
+            Entity target = null;
+
+            foreach (Entity item in targets)
+            {
+                float distance = Vector3.Distance(item.transform.position, position);
+                if (distance < maxDistance)
+                {
+                    // Every candidate that was nearest so far gets marked, not only the one
+                    // returned in the end.
+                    item.TargetedEntity = _entity;
+                    maxDistance = distance;
+                    target = item;
+                }
+            }
+            return target;
+        }
+        #endregion
+
+        #region override method
+        #endregion
+
+        #region private method
+        #endregion
+    }
+}
