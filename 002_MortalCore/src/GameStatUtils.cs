@@ -50,7 +50,7 @@ namespace Mortal.Core
             return index;
         }
         
-        public static bool StatCompare(int a, int b, StatCompareType op)
+        public static bool StatCompare(this int a, int b, StatCompareType op)
         {
             switch (op)
             {
@@ -82,7 +82,7 @@ namespace Mortal.Core
         /// Folds from the first entry. An empty array gives false, and any type other than AND or
         /// OR returns the first entry unchanged.
         /// </summary>
-        public static bool LogicOp(bool[] list, LogicOperatorType type)
+        public static bool LogicOp(this bool[] list, LogicOperatorType type)
         {
             if (list.Length == 0)
             {

@@ -72,5 +72,11 @@ namespace Mortal.Core
                 _object.Enqueue(t);
             }
         }
+
+        public void ReturnToPool(T obj)
+        {
+            obj.gameObject.SetActive(false);
+            _object.Enqueue(obj);
+        }
     }
 }

@@ -624,7 +624,7 @@ namespace Mortal.Core
         {
             ClearAllList();
 
-            foreach (var book in ItemDatabase.Instance.Books.List)
+            foreach (Book book in ItemDatabase.Instance.Books.List)
             {
                 if (book.CurrentCount > 0 && book.IsMartial)
                 {

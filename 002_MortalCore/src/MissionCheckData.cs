@@ -4,16 +4,6 @@ using NaughtyAttributes;
 namespace Mortal.Core
 {
     /// <summary>
-    /// 任務檢查時間區間狀態
-    /// </summary>
-    public enum TimeCheckType
-    {
-        特定,
-        區間,
-        週期
-    }
-    
-    /// <summary>
     /// 任務檢查點
     /// </summary>
     [CreateAssetMenu(menuName = "Mortal/任務/任務檢查點")]

@@ -231,7 +231,7 @@ namespace Mortal.Core
                 return true;
 
             // 如果主任務有在地觸發
-            if (MainMissionStart && MainMissionPosition == PositionType.院落 && !string.IsNullOrEmpty(MainCheckData.StartScript))
+            if (MainMissionStart && MainMissionPosition == PositionType.無 && !string.IsNullOrEmpty(MainCheckData.StartScript))
             {
                 // At most one trigger fires per call: before-main sub missions first, then this
                 // main checkpoint, then the other sub missions. The main key moves to NextState,
@@ -267,7 +267,7 @@ namespace Mortal.Core
                 {
                     var checkData = item.Value;
 
-                    if (checkData.BeforeMainMission == beforeMainMission && checkData.Position == PositionType.院落 && !string.IsNullOrEmpty(checkData.StartScript))
+                    if (checkData.BeforeMainMission == beforeMainMission && checkData.Position == PositionType.無 && !string.IsNullOrEmpty(checkData.StartScript))
                     {
                         PlayerStatManagerData.Instance.SetStoryScript(checkData.StartScript);
 

@@ -1051,7 +1051,7 @@ namespace Mortal.Core
             foreach (var item in gameSave.Stats)
             {
                 GameStatType type = default;
-                if (EnumUtils.TryParseByStringValue(item.Key, ref type))
+                if (EnumUtils.TryParseByStringValue(item.Key, out type))
                 {
                     _stats.Set(type, item.Value);
                 }
@@ -1060,7 +1060,7 @@ namespace Mortal.Core
             foreach (var item in gameSave.Relationships)
             {
                 RelationshipStatType type = default;
-                if (EnumUtils.TryParseByStringValue(item.Key, ref type))
+                if (EnumUtils.TryParseByStringValue(item.Key, out type))
                 {
                     var data = _relationships.Get(type);
                     data.SetValue(item.Value);

@@ -42,6 +42,14 @@ namespace Mortal.Core
             data.SetValue(value);
         }
 
+        public void ReleaseAll()
+        {
+            foreach (var item in _list)
+            {
+                item.AvatarReference.Release();
+            }
+        }
+
         public bool HasAnyActive()
         {
             foreach (var item in _list)

@@ -37,12 +37,17 @@ namespace Mortal.Core
         [Label("立繪"), ShowAssetPreview(64, 64)]
         Sprite _avatar;
 
+        [SerializeField]
+        [Label("立繪資源")]
+        AssetReferenceCache<Sprite> _avatarReference = new AssetReferenceCache<Sprite>();
+
         public RelationshipStatType Type => _type;
         public int Value => _value;
         public bool Active => _active;
         public Sprite Icon => _icon;
         public Sprite HeadIcon => _headIcon;
         public Sprite Avatar => _avatar;
+        public AssetReferenceCache<Sprite> AvatarReference => _avatarReference;
         public int Level => Value / 10;
 
         public void Reset()

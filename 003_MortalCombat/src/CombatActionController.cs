@@ -783,7 +783,7 @@ namespace Mortal.Combat
                 _alreadyDead = true;
                 var soundMgr = SoundManager.Instance;
                 soundMgr.PlaySound(Stat.Data.DieSoundData.Key);                
-                yield return _characterController.Die(pose:1);
+                yield return _characterController.Die(1);
             }
             else
             {
@@ -791,11 +791,11 @@ namespace Mortal.Combat
                 // clear it.
                 if (hpPct <= 20)
                 {
-                    _characterController.SetWeak(enable:true);
+                    _characterController.SetWeak(true);
                 }
                 else
                 {
-                    _characterController.SetWeak(enable: false);
+                    _characterController.SetWeak(false);
                 }
             }
         }
@@ -1721,7 +1721,7 @@ namespace Mortal.Combat
         /// Unknown keys log a warning and add nothing. addRounds is added to the prefab's starting
         /// rounds, so 0 keeps the default.
         /// </summary>
-        public IEnumerator AddStateEffect(string key, int addRounds)
+        public IEnumerator AddStateEffect(string key, int addRounds = 0)
         {
             var prefab = CombatManager.Instance.EffectDatabase.GetByKey(key);
             if (prefab == null)

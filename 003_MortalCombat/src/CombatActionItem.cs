@@ -7,6 +7,7 @@ namespace Mortal.Combat
     {
         public int Cost { get; private set; }
         public string Name { get; private set; }
+        public bool ConsumeAllStamina { get; private set; }
 
         /// <summary>
         /// Kept so ResetName can restore the name given at construction after SetName.
@@ -25,6 +26,10 @@ namespace Mortal.Combat
         public void SetCost(int cost)
         {
             Cost = cost;
+        }
+        public void SetConsumeAllStamina(bool value)
+        {
+            ConsumeAllStamina = value;
         }
         public void ResetName()
         {

@@ -406,11 +406,11 @@ namespace Mortal.Combat
             SetBarValue(_talkValue, Stat.Talking, 100);
 
             // 進度條
-            SetSliderValue(_karmaValue, GameStatType.karmaA, Stat.Data.Karma);
-            SetSliderValue(_trainingValue, GameStatType.trainingA, Stat.Data.Training);
-            SetSliderValue(_dispositionValue, GameStatType.dispositionA, Stat.Data.Disposition);
-            SetSliderValue(_behaviorValue, GameStatType.behaviourA, Stat.Data.Behaviour);
-            SetSliderValue(_internalValue, GameStatType.internalNeigong, Stat.Data.Internal);
+            SetSliderValue(_karmaValue, GameStatType.道德, Stat.Data.Karma);
+            SetSliderValue(_trainingValue, GameStatType.修養, Stat.Data.Training);
+            SetSliderValue(_dispositionValue, GameStatType.性情, Stat.Data.Disposition);
+            SetSliderValue(_behaviorValue, GameStatType.處世, Stat.Data.Behaviour);
+            SetSliderValue(_internalValue, GameStatType.陰陽內功, Stat.Data.Internal);
         }
 
         /// <summary>

@@ -13,6 +13,8 @@ namespace Mortal.Combat
         無法動作,
         行動失敗,
         絕對先制攻擊,
+        使用暗器失敗,
+        毒素死亡,
     }
 
     /// <summary>
@@ -209,6 +211,7 @@ namespace Mortal.Combat
         /// None is 0, the default value.
         /// </summary>
         None,
+        No = None,
         Attack,
         AttackWeapon,
         Weapon,

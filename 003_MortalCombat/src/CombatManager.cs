@@ -574,7 +574,7 @@ namespace Mortal.Combat
             // Max stamina is 50 plus a tenth of the stat, kept within 50..120. A stat of 300 gives
             // 80, 900 gives 140 and is cut to 120, and a negative value is raised to 50.
             var defaultStamina = 50;
-            var convertStamina = statData.Stats.Get(GameStatType.武力).FinalValue / 10;
+            var convertStamina = statData.Stats.Get(GameStatType.全武學點數).FinalValue / 10;
             var maxStamina = 120;
             var staminaValue = defaultStamina + convertStamina;
             stat.MaxStamina = Mathf.Clamp(staminaValue, defaultStamina, maxStamina);
@@ -582,24 +582,24 @@ namespace Mortal.Combat
             // Data.
             stat.WeaponPoisonValue = 20;
             stat.WeaponParalyzedValue = 20;
-            stat.Strength = statData.Stats.Get(GameStatType.臂力).FinalValue;
-            stat.Stamina = statData.Stats.Get(GameStatType.持久).FinalValue;
-            stat.Dexterity = statData.Stats.Get(GameStatType.靈巧).FinalValue;
-            stat.Training = statData.Stats.Get(GameStatType.修為).FinalValue;
-            stat.Talking = statData.Stats.Get(GameStatType.言語).FinalValue;
-            stat.Fate = statData.Stats.Get(GameStatType.福緣).FinalValue;
+            stat.Strength = statData.Stats.Get(GameStatType.體力).FinalValue;
+            stat.Stamina = statData.Stats.Get(GameStatType.內力).FinalValue;
+            stat.Dexterity = statData.Stats.Get(GameStatType.輕功).FinalValue;
+            stat.Training = statData.Stats.Get(GameStatType.修養).FinalValue;
+            stat.Talking = statData.Stats.Get(GameStatType.嘴力).FinalValue;
+            stat.Fate = statData.Stats.Get(GameStatType.命運).FinalValue;
             stat.Defence = statData.Stats.Get(GameStatType.防禦).FinalValue;
-            stat.Karma = statData.Stats.Get(GameStatType.因果).FinalValue;
-            stat.Disposition = statData.Stats.Get(GameStatType.情緒).FinalValue;
-            stat.Behaviour = statData.Stats.Get(GameStatType.行為).FinalValue;
-            stat.MartialWeapon = statData.Stats.Get(GameStatType.兵武).FinalValue;
-            stat.Internal = statData.Stats.Get(GameStatType.內功).FinalValue;
-            stat.Sword = statData.Stats.Get(GameStatType.劍法).FinalValue;
-            stat.Fist = statData.Stats.Get(GameStatType.拳腳).FinalValue;
-            stat.PoisonResist = statData.Stats.Get(GameStatType.毒抗).FinalValue;
-            stat.ParalyzedResist = statData.Stats.Get(GameStatType.麻抗).FinalValue;
-            stat.Mental = statData.Stats.Get(GameStatType.意志).Value;
-            stat.TotalMartial = statData.Stats.Get(GameStatType.武力).FinalValue;
+            stat.Karma = statData.Stats.Get(GameStatType.道德).FinalValue;
+            stat.Disposition = statData.Stats.Get(GameStatType.性情).FinalValue;
+            stat.Behaviour = statData.Stats.Get(GameStatType.處世).FinalValue;
+            stat.MartialWeapon = statData.Stats.Get(GameStatType.武功暗器).FinalValue;
+            stat.Internal = statData.Stats.Get(GameStatType.陰陽內功).FinalValue;
+            stat.Sword = statData.Stats.Get(GameStatType.武功刀劍).FinalValue;
+            stat.Fist = statData.Stats.Get(GameStatType.武功拳掌).FinalValue;
+            stat.PoisonResist = statData.Stats.Get(GameStatType.抗毒).FinalValue;
+            stat.ParalyzedResist = statData.Stats.Get(GameStatType.抗麻).FinalValue;
+            stat.Mental = statData.Stats.Get(GameStatType.心理衛生).Value;
+            stat.TotalMartial = statData.Stats.Get(GameStatType.全武學點數).FinalValue;
             stat.AttackDamageAddition = GetStatCollectionSummary(_playerAttackDamageAddition);
             stat.AttackDiceAddition = GetStatCollectionSummary(_playerAttackDiceAddition);
             stat.WeaponDamageAddition = GetStatCollectionSummary(_playerWeaponDamageAddition);

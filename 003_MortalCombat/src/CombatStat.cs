@@ -89,6 +89,8 @@ namespace Mortal.Combat
         [MaxValue(100)]
         public int Defence;
 
+        [Label("命運")] public int Fate;
+
         [Label("性情")]
         [MinValue(0)]
         [MaxValue(100)]
@@ -169,6 +171,10 @@ namespace Mortal.Combat
         [MinValue(0)]
         [MaxValue(100)]
         public int Xingyi;
+
+        [Label("全武學點數")] public int TotalMartial;
+
+        [Label("數值平衡")] public CombatStatBalanceData StatBalanceData;
 
         [Label("戰術等級")]
         [MinValue(0)]

@@ -26,6 +26,7 @@ namespace Mortal.Combat
         public bool Plural => this._data.Plural;
         public bool NoRepeat => this._data.NoRepeat;
         public int RemainRounds { get; set; }
+        public int DisplayCount { get; set; } = -1;
         public List<CombatStateEffectUnitScriptable> Effects { get; private set; }
         public bool IsApply { get; private set; }
         public bool IsRemove { get; private set; }
@@ -39,7 +40,7 @@ namespace Mortal.Combat
             this._sourceAction = obj.GetComponent<CombatActionController>();
             this._targetAction = this._sourceAction.TargetAction;
             this._data = data;
-            this.RemainRounds = data.Rounds;
+            this.RemainRounds = data.GetRounds(this._sourceAction);
             this.Disable = false;
             // Units are copied into a new list so changes to Effects never alter the shared
             // scriptable's Units.
@@ -191,6 +192,15 @@ namespace Mortal.Combat
             foreach (var unit in this.Effects)
                 yield return unit.Remove(new CombatStateEffectParameter(this._combatManager, this._sourceAction,
                 this._targetAction, this.UI, this));
+        }
+
+        public IEnumerator OnStateEffectRemoved(CombatActionController removedOwner, string key)
+        {
+            if (this.Disable)
+                yield break;
+            foreach (var unit in this.Effects)
+                yield return unit.OnStateEffectRemoved(new CombatStateEffectParameter(this._combatManager, this._sourceAction,
+                this._targetAction, this.UI, this), removedOwner, key);
         }
 
         public void SetDisable(bool disable)

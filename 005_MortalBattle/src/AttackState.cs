@@ -27,7 +27,7 @@ namespace Mortal.Battle
                 _currentFireTime = 0;
                 _targetHealth = _character.CurrentTarget.GetComponent<CharacterHealth>();
                 _character.TowardTarget();
-                _attackCharacter.Attack();
+                _attackCharacter.Attack1();
                 _character.ResetCurrentAttackTime();
             }
         }

@@ -54,7 +54,7 @@ namespace Mortal.Battle
 
         public Vector3 GetCenter(Vector3 actorPosition)
         {
-            return _rangeType == BattleEventRangeType.RelativeSubject
+            return _rangeType == BattleEventRangeType.RelativeToActor
                 ? actorPosition + _center
                 : _center;
         }

@@ -202,9 +202,9 @@ namespace Mortal.Battle
 
         private Vector3 GetTargetPosition(Vector3 origin)
         {
-            // Falls back to the fixed position when the type is not NearestEnemy or no valid
+            // Falls back to the fixed position when the type is not Nearest or no valid
             // target exists.
-            if (_targetType == BattleSupportTargetType.NearestEnemy && TryFindNearestTarget(origin, out Vector3 position)) return position;
+            if (_targetType == BattleSupportTargetType.Nearest && TryFindNearestTarget(origin, out Vector3 position)) return position;
             return _targetPosition.Resolve();
         }
 

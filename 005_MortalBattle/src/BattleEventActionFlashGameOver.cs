@@ -31,8 +31,8 @@ namespace Mortal.Battle
 
             if (_holdDuration > 0f) yield return new WaitForSeconds(_holdDuration);
 
-            // Every value other than Victory maps to Lose.
-            GameOverType gameOverType = _result == BattleForceResult.Victory ? GameOverType.Win : GameOverType.Lose;
+            // Every value other than FriendWin maps to EnemyWin.
+            GameOverType gameOverType = _result == BattleForceResult.FriendWin ? GameOverType.FriendWin : GameOverType.EnemyWin;
             // Shown while the screen is fully covered, so the fade-out reveals the result screen.
             levelManager.ShowGameOver(gameOverType, true);
 

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using NaughtyAttributes;
+using Mortal.Core;
 
 namespace Mortal.Battle
 {

@@ -164,14 +164,20 @@ namespace Mortal.Battle {
         }
 
         //執行事件
-        public void ExecuteEvent(int time) {
+        public void ExecuteEvent(int time, GameLevelManager manager) {
             // A level with no events array does nothing here.
             if(_events == null) return;
 
-            // Every event whose time check passes fires, so several can fire in one call.
+            // Every event whose trigger check passes fires, so several can fire in one call.
             foreach(var e in _events) {
-                if(e.CheckTime(time)) e.ExecuteAction();
+                if(e.CheckTrigger(time)) manager.StartCoroutine(e.ExecuteAction());
             }
+        }
+
+        //重新挑戰時清除事件的觸發紀錄
+        public void ResetEvents() {
+            if(_events == null) return;
+            foreach(var e in _events) e.ResetTrigger();
         }
         
         //取得Namekey

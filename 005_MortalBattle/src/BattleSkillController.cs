@@ -61,12 +61,18 @@ namespace Mortal.Battle
         public virtual IEnumerator Init(Vector3 direciton)
         {
             //初始化
+            AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
             if (_animatorAssetController != null)
             {
-                yield return _animatorAssetController.LoadData();
+                var load = _animatorAssetController.LoadData();
+                // The damage window is closed before each yield so it never stays open across frames.
+                AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
+                yield return load;
+                AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
             }
             //顯示
             gameObject.SetActive(true);
+            AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
         }
 
         public virtual IEnumerator Intro()
@@ -76,7 +82,9 @@ namespace Mortal.Battle
 
         public virtual IEnumerator Attack()
         {
+            AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
             Debug.Log($"{name} attack.");
+            AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
             yield return null;
         }
 

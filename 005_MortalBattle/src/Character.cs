@@ -240,7 +240,7 @@ namespace Mortal.Battle
         /// <summary>
         /// 扣血。回傳 false 代表本次攻擊被閃避（閃避等級判定成功時）。
         /// </summary>
-        public bool TakeDamage(int damage, bool isCriticalHit, bool canDodge = false, Character attacker = null)
+        public bool TakeDamage(int damage, bool isCriticalHit = false, bool canDodge = false, Character attacker = null)
         {
             // Ignored hits still return true, because only a dodge returns false.
             if (Ignore) return true;
@@ -314,7 +314,7 @@ namespace Mortal.Battle
             return true;
         }
 
-        public void TakeMaxDamage(bool isCriticalHit)
+        public void TakeMaxDamage(bool isCriticalHit = false)
         {
             var damage = Health.MaxHealth;
             TakeDamage(damage, isCriticalHit);

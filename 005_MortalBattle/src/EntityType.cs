@@ -11,7 +11,8 @@ namespace Mortal.Battle
         Player = 0,
         Friend = 1,
         Enemy = 2,
-        Neutral = 3
+        Neutral = 3,
+        Self = 4
     }
 
 }

@@ -238,6 +238,7 @@ namespace Mortal.Battle {
             _animationEvent.OnSpecialAttack1 -= SpecialAttack1_Handler;
             _animationEvent.OnSpecialAttack2 -= SpecialAttack2_Handler;
             _animationEvent.OnShield -= Shield_Handler;
+            _animationEvent.OnBlock -= Block_Handler;
 
             if (_shieldSkillCoroutine != null) {
                 StopCoroutine(_shieldSkillCoroutine);

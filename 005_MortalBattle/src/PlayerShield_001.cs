@@ -14,13 +14,18 @@ namespace Mortal.Battle
         /// </summary>
         public override IEnumerator Init(Vector3 direction)
         {
-            yield return base.Init(direction);
+            LegendOfMortalAccessibilityMod.AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
+            var init = base.Init(direction);
+            LegendOfMortalAccessibilityMod.AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
+            yield return init;
 
+            LegendOfMortalAccessibilityMod.AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
             var playerCharacter = FindObjectOfType<PlayerCharacter>();
             if (playerCharacter != null)
             {
                 playerCharacter.TriggerShield = true;
             }
+            LegendOfMortalAccessibilityMod.AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
         }
     }
 }

@@ -85,8 +85,8 @@ namespace Mortal.Battle
                 return;
             }
 
-            // faceTowards is false, so the character keeps facing the target while it backs away.
-            _character.Character.Movement.Move(_direction, faceTowards: false);
+            // flip is false, so the character keeps facing the target while it backs away.
+            _character.Character.Movement.Move(_direction, flip: false);
         }
 
         public override void OnExit()

@@ -25,7 +25,7 @@ namespace Mortal.Battle
 
         #region public method
 
-        public Entity Search()
+        public Entity Search(float checkDistance = float.PositiveInfinity)
         {   
             if (!_entity.TryFindAttackTargets(out IEnumerable<Entity> targets))
             {

@@ -244,7 +244,7 @@ namespace Mortal.Battle
         #endregion
 
 
-        public void Attack()
+        public void Attack1()
         {
             _character.Animation.TriggerAttack1();
         }

@@ -212,7 +212,7 @@ namespace Mortal.Battle
             return Random.Range(0,1.0f) <= _castRate;
         }
 
-        public void Attack()
+        public void Attack1()
         {
             _character.Animation.TriggerAttack1();
         }

@@ -61,7 +61,7 @@ namespace Mortal.Battle
         /// <param name="damage">原始傷害</param>
         /// <param name="criticalHitRate">暴擊率</param>
         /// <param name="defenceRate">防禦力</param>
-        public static WeaponDamageResult GetDamage(int damage, float criticalHitRate, float defenceRate)
+        public static WeaponDamageResult GetDamage(int damage, float criticalHitRate, float defenceRate = 0f)
         {
             float criticalHitMultiplier = 1.5f;
 

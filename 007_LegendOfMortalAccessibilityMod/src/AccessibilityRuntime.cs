@@ -15,7 +15,7 @@ namespace LegendOfMortalAccessibilityMod
     /// verification check, decides which navigator owns the current frame, and writes spoken text
     /// to files in the game root.
     /// </summary>
-    public static class AccessibilityRuntime
+    public static partial class AccessibilityRuntime
     {
         private static readonly SelectionAnnouncer Announcer = new SelectionAnnouncer();
         private static readonly ReadOnlyTextNavigator ReadOnlyNavigator = new ReadOnlyTextNavigator();
@@ -184,6 +184,12 @@ namespace LegendOfMortalAccessibilityMod
                     return;
                 }
 
+                if (PinballNavigator.OwnsObject(instance))
+                {
+                    WriteDiagnostic("NotifySelection suppressed for pinball object.");
+                    return;
+                }
+
                 WriteDescription(UnitySelectionDescriber.DescribeObject(instance));
             }
             catch (Exception exception)
@@ -278,6 +284,12 @@ namespace LegendOfMortalAccessibilityMod
                 if (MartialTrainingNavigator.OwnsObject(instance))
                 {
                     WriteDiagnostic("NotifySelection with label suppressed for martial training object.");
+                    return;
+                }
+
+                if (PinballNavigator.OwnsObject(instance))
+                {
+                    WriteDiagnostic("NotifySelection with label suppressed for pinball object.");
                     return;
                 }
 
@@ -453,6 +465,8 @@ namespace LegendOfMortalAccessibilityMod
                 ArmSystemMenuProbeAfterEsc();
                 if (ShouldProbeSystemMenuPriority())
                 {
+                    // A pinball charge must not be released under the system menu.
+                    PinballNavigator.Suspend();
                     // A record confirm dialog outranks the system menu itself.
                     bool recordConfirmActive = ConfirmDialogNavigator.Tick();
                     if (RuntimeNavigationPriority.ChooseFirstActive(
@@ -510,6 +524,12 @@ namespace LegendOfMortalAccessibilityMod
 
                 bool realtimeBattleActive = RealtimeBattleNavigator.Tick();
                 if (realtimeBattleActive)
+                {
+                    return;
+                }
+
+                bool pinballActive = PinballNavigator.Tick();
+                if (pinballActive)
                 {
                     return;
                 }
@@ -617,6 +637,11 @@ namespace LegendOfMortalAccessibilityMod
                     _panelNavigator.Tick();
                 }
 
+                if (_titleMenuNavigator != null && _titleMenuNavigator.isActiveAndEnabled)
+                {
+                    _titleMenuNavigator.Tick();
+                }
+
                 // These three ticks never end the frame. Combat and combat status can still claim
                 // it afterwards, and the HUD keys run only if neither does.
                 ReadOnlyNavigator.Tick();
@@ -639,6 +664,12 @@ namespace LegendOfMortalAccessibilityMod
             catch (Exception exception)
             {
                 WriteDiagnostic("TickPanelNavigation failed: " + exception.Message);
+            }
+            finally
+            {
+                // After the navigators of this frame: a keyboard guard none of them renewed gives
+                // its bindings back.
+                NativeKeyboardInputGuard.ReleaseIfUnused();
             }
         }
 
@@ -785,6 +816,7 @@ namespace LegendOfMortalAccessibilityMod
             try
             {
                 _panelNavigator = null;
+                _titleMenuNavigator = UnitySelectionDescriber.AttachTitleMenuNavigator(instance);
                 _systemMenuPriorityActive = true;
                 _rootMenuSignalActive = true;
                 _systemMenuProbeUntilTicks = DateTime.UtcNow.Ticks + SystemMenuEscProbeWindowMs * 10000L;
@@ -811,6 +843,7 @@ namespace LegendOfMortalAccessibilityMod
 
             StoryHudReader.InvalidateActiveComponentCache();
             GameMenuNavigator.Reset();
+            _titleMenuNavigator = null;
             _systemMenuPriorityActive = false;
             _rootMenuSignalActive = false;
             _systemMenuProbeUntilTicks = 0;
@@ -1401,6 +1434,7 @@ namespace LegendOfMortalAccessibilityMod
             RealtimeBattleNavigator.Reset();
             CombatStatusNavigator.Reset();
             CombatNavigator.Reset();
+            PinballNavigator.Reset();
             _lastStoryText = string.Empty;
             _lastHudKeyTicks = 0;
             _lastCombatRuntimeText = string.Empty;

@@ -999,6 +999,7 @@ namespace LegendOfMortalAccessibilityMod
         }
     }
 
+#if COPY_007 // CombatStatusText and ConfirmDialogCursor below repeat their 001 copies (001/CombatStatusText.cs, 001/ConfirmDialogNavigator.cs), which are built
     internal static class CombatStatusText
     {
         public static string Item(string label, string value)
@@ -1167,4 +1168,5 @@ namespace LegendOfMortalAccessibilityMod
             return next;
         }
     }
+#endif
 }

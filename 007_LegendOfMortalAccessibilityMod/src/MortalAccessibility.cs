@@ -759,6 +759,19 @@ namespace LegendOfMortalAccessibilityMod {
         }
     }
 
+    /// <summary>
+    /// Row and column of an item in the rows GridNavigator builds; (-1, -1) when it is not there.
+    /// </summary>
+    internal struct GridPosition {
+        public readonly int Row;
+        public readonly int Column;
+
+        public GridPosition(int row, int column) {
+            Row = row;
+            Column = column;
+        }
+    }
+
     internal static class GridNavigator {
         public static GridPosition Locate(IList<GridPoint> points, int itemIndex) {
             List<List<GridPoint>> rows = BuildRows(points);

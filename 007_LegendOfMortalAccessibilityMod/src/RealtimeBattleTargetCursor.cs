@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace LegendOfMortalAccessibilityMod
 {
     /// <summary>
@@ -76,6 +78,14 @@ namespace LegendOfMortalAccessibilityMod
         public static bool ShouldInvokeButtonFallback(bool submitHandled, bool hasButton)
         {
             return !submitHandled && hasButton;
+        }
+
+        /// <summary>
+        /// Index of the target id in the rebuilt list, or -1 when it is gone or none was chosen.
+        /// </summary>
+        public static int FindIdentity(int id, List<int> ids)
+        {
+            return id == 0 || ids == null ? -1 : ids.IndexOf(id);
         }
 
         public static bool IsKnownType(string type)

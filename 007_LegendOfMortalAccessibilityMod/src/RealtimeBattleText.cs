@@ -323,6 +323,33 @@ namespace LegendOfMortalAccessibilityMod
             return horizontal + vertical + "方";
         }
 
+        /// <summary>
+        /// A 0-to-1 rate spoken as a whole percentage, so 0.25 gives "闪避率 25%". Empty when the
+        /// value could not be read.
+        /// </summary>
+        public static string Rate(string label, float? value)
+        {
+            if (!value.HasValue || float.IsNaN(value.Value) || float.IsInfinity(value.Value))
+            {
+                return string.Empty;
+            }
+            return WithLabel(label, Math.Round(value.Value * 100f).ToString("0", CultureInfo.InvariantCulture) + "%");
+        }
+
+        /// <summary>
+        /// One 积极度 bar: its points and, when known, its level, e.g. "正向积极度 250，等级 2". Empty
+        /// when the points could not be read.
+        /// </summary>
+        public static string Progress(string label, int? data, int? level)
+        {
+            if (!data.HasValue)
+            {
+                return string.Empty;
+            }
+            string text = WithLabel(label, data.Value.ToString(CultureInfo.InvariantCulture));
+            return level.HasValue ? text + "，等级 " + level.Value.ToString(CultureInfo.InvariantCulture) : text;
+        }
+
         private static string WithLabel(string label, string value)
         {
             string clean = AccessibleText.Clean(value);

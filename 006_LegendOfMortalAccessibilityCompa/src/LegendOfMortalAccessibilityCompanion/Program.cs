@@ -15,6 +15,8 @@ namespace LegendOfMortalAccessibilityCompanion
         private const int VkEscape = 0x1B;
         private const int VkSpace = 0x20;
         private const int VkReturn = 0x0D;
+        private const int VkUp = 0x26;
+        private const int VkDown = 0x28;
 
         private static readonly string[] LocalizationKeys = new string[]
         {
@@ -34,6 +36,8 @@ namespace LegendOfMortalAccessibilityCompanion
 
         private static bool _wasEscape;
         private static bool _wasSubmit;
+        private static bool _wasUp;
+        private static bool _wasDown;
         private static string _logPath;
         private static string _statePath;
         private static string _runtimeEventPath;
@@ -189,6 +193,17 @@ namespace LegendOfMortalAccessibilityCompanion
                     Log("Root menu state inactive by submit.");
                 }
                 _wasSubmit = submit;
+
+                bool up = isForeground && IsKeyDown(VkUp);
+                bool down = isForeground && IsKeyDown(VkDown);
+                string label = up && !_wasUp ? _menuState.Move(-1) : down && !_wasDown ? _menuState.Move(1) : null;
+                _wasUp = up;
+                _wasDown = down;
+                if (label != null && tolkLoaded)
+                {
+                    try { Tolk_Output(label, true); }
+                    catch (Exception ex) { Log("Tolk output failed: " + ex.Message); }
+                }
 
                 Thread.Sleep(20);
             }

@@ -1,0 +1,4 @@
+// BattleSkillPanel.cs imports Mortal.Management and takes nothing from it; this declares it.
+namespace Mortal.Management
+{
+}

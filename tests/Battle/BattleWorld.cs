@@ -1,0 +1,239 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using Mortal.Battle;
+using Mortal.Core;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Object = UnityEngine.Object;
+
+namespace Mortal.Tests.Battle
+{
+    // Sets what a scene or an asset would hold: the battle classes keep their references in private serialized fields.
+    static class BattleWorld
+    {
+        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        public static T Set<T>(T target, string field, object value)
+        {
+            FieldFor(target.GetType(), field).SetValue(target, value);
+            return target;
+        }
+
+        public static object Get(object target, string field) => FieldFor(target.GetType(), field).GetValue(target);
+
+        public static object Call(object target, string method, params object[] args)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var m = t.GetMethod(method, All);
+                if (m != null) return m.Invoke(target, args);
+            }
+            throw new MissingMethodException(target.GetType().Name, method);
+        }
+
+        public static T Asset<T>(params (string field, object value)[] set) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            foreach (var (field, value) in set) Set(asset, field, value);
+            return asset;
+        }
+
+        // A GameObject holding the given components (added while inactive, so Awake runs once all are there and
+        // wired): every serialized field left empty gets what the serializer or a scene would give it.
+        public static GameObject Build(string name, params Type[] components)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            foreach (var t in components) Wire(go.AddComponent(t), 3);
+            return go;
+        }
+
+        public static void Wire(object o, int depth)
+        {
+            for (var t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(All))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || f.IsStatic) continue;
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    var current = f.GetValue(o);
+                    if (current != null && !(current is Object uo && uo == null)) continue;
+                    var value = Make(f.FieldType, o as Component, depth);
+                    if (value != null) f.SetValue(o, value);
+                }
+        }
+
+        static object Make(Type t, Component owner, int depth)
+        {
+            if (t == typeof(string)) return "";
+            if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+            if (depth <= 0 || t.IsAbstract || t.IsInterface) return null;
+            if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
+            {
+                var go = new GameObject(t.Name);
+                go.SetActive(false);
+                if (owner != null) go.transform.SetParent(owner.transform, false);
+                if (t == typeof(GameObject)) { go.SetActive(true); return go; }
+                var c = t == typeof(Transform) ? go.transform : go.AddComponent(t);
+                Wire(c, depth - 1);
+                go.SetActive(true);
+                return c;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(t))
+            {
+                var so = ScriptableObject.CreateInstance(t);
+                Wire(so, depth - 1);
+                return so;
+            }
+            if (t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null && t.Assembly != typeof(Object).Assembly)
+            {
+                var v = Activator.CreateInstance(t);
+                Wire(v, depth - 1);
+                return v;
+            }
+            return null;
+        }
+
+        // The battle's input: the Player map GameLevelManager and PlayerController look up.
+        public static InputActionAsset Input()
+        {
+            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            var player = asset.AddActionMap("Player");
+            player.AddAction("Move").AddCompositeBinding("2DVector", "up", "<Keyboard>/upArrow", "down", "<Keyboard>/downArrow", "left", "<Keyboard>/leftArrow", "right", "<Keyboard>/rightArrow");
+            player.AddAction("Dodge", "<Keyboard>/space");
+            player.AddAction("Attack1", "<Keyboard>/z");
+            player.AddAction("Attack2", "<Keyboard>/x", "Press(behavior=1)");
+            player.AddAction("Talk", "<Keyboard>/c");
+            player.AddAction("Menu", "<Keyboard>/escape");
+            player.AddAction("Skill1", "<Keyboard>/1");
+            return asset;
+        }
+
+        // A live battle manager (Instance) with its panels and data wired as the scene would hold them.
+        public static GameLevelManager Manager(InputActionAsset input = null, GameObject player = null)
+        {
+            new GameObject("Localization").AddComponent<LocalizationManager>();
+            Build("SoundManager", typeof(SoundManager)).SetActive(true);
+            var go = new GameObject("GameLevelManager");
+            go.SetActive(false);
+            var manager = go.AddComponent<GameLevelManager>();
+            Set(manager, "_inputActionAsset", input ?? Input());
+            if (player != null)
+            {
+                Set(manager, "_player", player.GetComponent<Character>());
+                Set(manager, "_playerController", player.GetComponent<PlayerController>());
+            }
+            Wire(manager, 3);
+            go.SetActive(true);
+            Pool<DamagePopupPool>(typeof(TMPro.TextMeshPro), typeof(DamagePopup));
+            var effects = Build("EffectManager", typeof(EffectManager));
+            Set(effects.GetComponent<EffectManager>(), "_bloodSprayEffect", Vfx());
+            Set(effects.GetComponent<EffectManager>(), "_bloodEffect", Vfx());
+            Set(effects.GetComponent<EffectManager>(), "_particleSystemPoolPrefab", Prefab(typeof(CallbackParticleSystemPool)));
+            effects.SetActive(true);
+            return manager;
+        }
+
+        // An object pool whose prefab holds the given components.
+        public static T Pool<T>(params Type[] prefab) where T : Component
+        {
+            var go = Build(typeof(T).Name, typeof(T));
+            Set(go.GetComponent<T>(), "_prefab", Prefab(prefab));
+            go.SetActive(true);
+            return go.GetComponent<T>();
+        }
+
+        public static GameObject Vfx() => Prefab(typeof(ParticleSystem), typeof(CallbackParticleSystem));
+
+        // A prefab: active itself (so a copy wakes when instantiated) but kept on an inactive shelf, out of play.
+        public static GameObject Prefab(params Type[] components)
+        {
+            var shelf = new GameObject("Prefabs");
+            shelf.SetActive(false);
+            var go = Build(components[components.Length - 1].Name, components);
+            go.transform.SetParent(shelf.transform, false);
+            go.SetActive(true);
+            return go;
+        }
+
+        // A fighter as its prefab holds it: the shared character components, then the given ones (NpcCharacter,
+        // PlayerCharacter, a state machine...). Left inactive so a test can set fields before Awake.
+        public static GameObject Fighter(string name, EntityType type, int health, params Type[] more)
+        {
+            var types = new List<Type> { typeof(Entity), typeof(CharacterHealth), typeof(CharacterMovement), typeof(CharacterController),
+                typeof(CharacterUI), typeof(CharacterStateEffect), typeof(CharacterMana), typeof(Character) };
+            types.AddRange(more);
+            var go = new GameObject(name);
+            go.SetActive(false);
+            foreach (var t in types) go.AddComponent(t);
+            // the animated body: its animator, and the animation events every part of the fighter listens to
+            var body = new GameObject("Body");
+            body.transform.SetParent(go.transform, false);
+            body.AddComponent<Animator>();
+            body.AddComponent<SpriteRenderer>();
+            var eventType = typeof(CharacterAnimationEvent);   // the most derived one the fighter's parts ask for
+            foreach (var t in more)
+                for (var b = t; b.Assembly != typeof(Object).Assembly; b = b.BaseType)
+                    foreach (var f in b.GetFields(All))
+                        if (eventType.IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract) eventType = f.FieldType;
+            var parts = new Component[] { body.AddComponent<CharacterAnimation>(), body.AddComponent(eventType) };
+            Wire(parts[0], 2);
+            foreach (var c in go.GetComponents<Component>())
+                for (var t = c.GetType(); t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                    foreach (var f in t.GetFields(All))
+                        foreach (var part in parts)
+                            if (f.FieldType.IsInstanceOfType(part) && f.GetCustomAttribute<SerializeField>() != null) f.SetValue(c, part);
+            Set(go.GetComponent<Entity>(), "_originType", type);
+            Set(go.GetComponent<CharacterHealth>(), "_defaultHealth", Asset<HealthData>(("_health", health)));
+            Set(go.GetComponent<Character>(), "_defenceLevel", Asset<DefenceLevelData>(("_levelData", new[] { 0f })));
+            foreach (var c in go.GetComponents<Component>())   // parts of one prefab point at each other
+                for (var t = c.GetType(); t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                    foreach (var f in t.GetFields(All))
+                        if (f.GetCustomAttribute<SerializeField>() != null && f.GetValue(c) == null && typeof(Component).IsAssignableFrom(f.FieldType)
+                            && go.GetComponent(f.FieldType) != null) f.SetValue(c, go.GetComponent(f.FieldType));
+            Set(go.GetComponent<CharacterMana>(), "_maxMana", Asset<ManaData>(("_mana", 100)));
+            var npc = go.GetComponent<NpcCharacter>();
+            if (npc != null) Set(npc, "_relaxWaterData", Asset<RelaxWaterLevelData>(("_levelData", new[] { new RelaxWaterStat() })));
+            foreach (var c in go.GetComponents<Component>()) Wire(c, 3);
+            return go;
+        }
+
+        // The player's fighter, reading the battle's input.
+        public static GameObject Player(InputActionAsset input)
+        {
+            var go = Fighter("Player", EntityType.Player, 100, typeof(PlayerCharacter), typeof(PlayerController), typeof(PlayerStateMachine));
+            Set(go.GetComponent<PlayerController>(), "_inputActionAsset", input);
+            return go;
+        }
+
+        // Runs a coroutine of the game to its end, frame by frame, as the engine would.
+        public static void Run(IEnumerator routine, int maxFrames = 5000)
+        {
+            var host = new GameObject("Runner").AddComponent<Runner>();
+            bool done = false;
+            host.StartCoroutine(Wrap(routine, () => done = true));
+            for (int i = 0; i < maxFrames && !done; i++) HostLoop.Step();
+            if (!done) throw new TimeoutException("coroutine did not finish");
+        }
+
+        static IEnumerator Wrap(IEnumerator routine, Action done)
+        {
+            yield return routine;
+            done();
+        }
+
+        class Runner : MonoBehaviour { }
+
+        static FieldInfo FieldFor(Type type, string field)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, All);
+                if (f != null) return f;
+            }
+            throw new MissingFieldException(type.Name, field);
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using Mortal.Battle;
+using Mortal.Core;
+using UnityEngine;
+using Xunit;
+using static Mortal.Tests.Battle.BattleWorld;
+
+namespace Mortal.Tests.Battle
+{
+    public class DamageTests
+    {
+        [Fact]
+        public void DamageGoesThroughCriticalDefenceDodgeAndReflectionAndADeathDropsItsItems()
+        {
+            HostLoop.Reset();
+            Manager();
+            Pool<DropMoneyPool>(typeof(Rigidbody), typeof(Money));
+
+            var enemyGo = Fighter("enemy", EntityType.Enemy, 100, typeof(NpcCharacter));
+            var playerGo = Fighter("player", EntityType.Player, 100);
+            enemyGo.SetActive(true);
+            playerGo.SetActive(true);
+            HostLoop.Step();
+            var enemy = enemyGo.GetComponent<Character>();
+            var player = playerGo.GetComponent<Character>();
+
+            // a sure critical: 7 x 1.5 = 10.5 rounds to even (10), then a fifth is taken off for defence
+            var hit = WeaponUtils.GetDamage(7, 1f, 0.2f);
+            Assert.True(hit.IsCriticalHit);
+            Assert.Equal(8, hit.Damage);
+            Assert.Equal(0, WeaponUtils.GetDamage(10, -1f, 1.5f).Damage);
+
+            enemy.ReflectMultiplier.SetIncrement(0.25f);
+            Assert.True(enemy.TakeDamage(40, false, true, player));
+            Assert.Equal(60, enemy.CurrentHealth);
+            Assert.Equal(90, player.CurrentHealth);         // a quarter reflected back
+
+            enemy.DodgeMultiplier.SetIncrement(1f);
+            Assert.False(enemy.TakeDamage(30, false, true, player));
+            Assert.True(enemy.TakeDamage(30, false, false, player));   // a hit that cannot be dodged lands
+            Assert.Equal(30, enemy.CurrentHealth);
+
+            var npc = enemyGo.GetComponent<NpcCharacter>();
+            Set(npc, "_dropItemType", new[] { DropItemType.銀兩 });
+            Set(npc, "_dropItemRate", 2f);
+            enemy.TakeDamage(99);
+            Assert.Equal(0, enemy.CurrentHealth);
+            new NpcDeathState(npc).OnEnter();
+            Assert.True(enemy.IsDead);
+            var coins = Object.FindObjectsOfType<Money>();
+            Assert.InRange(coins.Length, 5, 14);
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using Mortal.Combat;
+using UnityEngine;
+using Xunit;
+using static Mortal.Tests.Combat.CombatWorld;
+
+namespace Mortal.Tests.Combat
+{
+    public class CombatStateEffectTests
+    {
+        static CombatStateEffectScriptable State(string key, CombatStateEffectType type, int rounds, params CombatStateEffectUnitScriptable[] units)
+        {
+            var s = ScriptableObject.CreateInstance<CombatStateEffectScriptable>();
+            Set(s, "_key", key);
+            Set(s, "_type", type);
+            Set(s, "_rounds", rounds);
+            Set(s, "_show", false);
+            Set(s, "_units", units);
+            return s;
+        }
+
+        static B_Stat_003 Boost(CombatStatType stat, float rate)
+        {
+            var unit = ScriptableObject.CreateInstance<B_Stat_003>();
+            Set(unit, "_statType", new[] { stat });
+            Set(unit, "_rate", rate);
+            return unit;
+        }
+
+        [Fact]
+        public void CountdownEffectChangesAStatUntilItsRoundsRunOut()
+        {
+            Reset();
+            var a = Fighter("A", d => d.Dexterity = 80);
+            var b = Fighter("B");
+            Face(a, b);
+            var haste = State("B900", CombatStateEffectType.倒數效果, 2, Boost(CombatStatType.輕功, 0.25f));
+
+            Run(a.AddEffect(haste.Init(a.gameObject)));
+            Assert.Equal(100, a.Stat.Dexterity.FinalValue);
+            for (int round = 0; round < 2; round++)
+            {
+                Assert.True(a.ExistEffect("B900"));
+                Run(a.ApplyEffectInitAction());
+                Run(a.UpdateRemainEffect(b));
+            }
+            Assert.False(a.ExistEffect("B900"));
+            Assert.Equal(80, a.Stat.Dexterity.FinalValue);
+        }
+
+        [Fact]
+        public void RepeatsMergeOrAreRefusedAndHeldStatesOverrideRounds()
+        {
+            Reset();
+            var a = Fighter("A");
+            var b = Fighter("B");
+            Face(a, b);
+            var puppet = State("S900", CombatStateEffectType.次數, 2);
+            Run(a.AddEffect(puppet.Init(a.gameObject)));
+            Run(a.AddEffect(puppet.Init(a.gameObject)));
+            Assert.Equal(1, a.CountEffect("S900"));
+            Assert.Equal(4, a.GetEffect("S900").RemainRounds);
+
+            var once = State("S901", CombatStateEffectType.常駐, -1);
+            Set(once, "_noRepeat", true);
+            Run(a.AddEffect(once.Init(a.gameObject)));
+            Run(a.AddEffect(once.Init(a.gameObject)));
+            Assert.Equal(1, a.CountEffect("S901"));
+
+            // holding S900 gives the poison 5 rounds instead of 2
+            var poison = State("D900", CombatStateEffectType.倒數效果, 2);
+            var row = new CombatStateRoundOverride();
+            Set(row, "_state", puppet);
+            Set(row, "_rounds", 5);
+            Set(poison, "_roundOverrides", new[] { row });
+            Assert.Equal(5, poison.Init(a.gameObject).RemainRounds);
+            Assert.Equal(2, poison.Init(b.gameObject).RemainRounds);
+        }
+
+        [Fact]
+        public void CrazyModeForcesItsActionOrLeavesTheFighterIdle()
+        {
+            Reset();
+            var a = Fighter("A", d => d.DefaultStamina = 100);
+            a.ResetDefaultActionCost();
+            Assert.False(a.IsAutoAction());
+            Assert.True(a.CanUseTalkAction() && a.CanUseBlockAction() && a.CanUseUltimateAction());
+
+            a.Stat.CrazyMode = CombatCrazyMode.Block;
+            Assert.True(a.IsAutoAction());
+            Assert.Equal(new[] { false, false, false, true, false }, new[]
+            {
+                a.CanUseTalkAction(), a.CanUseAttackAction(), a.CanUseWeaponAction(), a.CanUseBlockAction(), a.CanUseUltimateAction(),
+            });
+            var forced = a.AutoAction();
+            Assert.Equal((CombatActionType.備揍, CombatActionResultType.自動攻擊), (forced.Action, forced.ResultType));
+
+            Run(a.Stat.ModifyStamina(-100));
+            var idle = a.AutoAction();
+            Assert.Equal((CombatActionType.無動作, CombatActionResultType.無氣力), (idle.Action, idle.ResultType));
+        }
+    }
+}
