@@ -165,6 +165,7 @@ namespace Mortal.Free
             _clickAction.performed += NextInputAction;
             _submitAction.performed += NextInputAction;
             _saveAction.performed += SaveActionPerformed;
+            _toggleSelectedAction.performed += ToggleSelectedPerformed;
         }
 
         private void OnDisable()
@@ -174,6 +175,7 @@ namespace Mortal.Free
             _clickAction.performed -= NextInputAction;
             _submitAction.performed -= NextInputAction;
             _saveAction.performed -= SaveActionPerformed;
+            _toggleSelectedAction.performed -= ToggleSelectedPerformed;
         }
 
         private IEnumerator Start()
@@ -215,7 +217,7 @@ namespace Mortal.Free
             _factionTeam.UpdateStatus();
 
             var locale = LocalizationManager.Instance.LocaleResolver;
-            int nowTitleId = _statManager.Stats.Get(GameStatType.Title).FinalValue;
+            int nowTitleId = _statManager.Stats.Get(GameStatType.稱號).FinalValue;
             _titleText.text = locale.GetString($"PlayerInfo/Title/{nowTitleId}");
 
             ChangeDayEnvironment();
@@ -474,8 +476,8 @@ namespace Mortal.Free
             // sprite and objects as they are.
             switch (env)
             {
-                case DayEnvironmentType.Day: ChangeDayEnv(); break;
-                case DayEnvironmentType.Night: ChangeNightEnv(); break;
+                case DayEnvironmentType.白天: ChangeDayEnv(); break;
+                case DayEnvironmentType.晚上: ChangeNightEnv(); break;
             }
         }
 
@@ -501,7 +503,7 @@ namespace Mortal.Free
         public IEnumerator UpdateActionValue(int value)
         {
             var stats = PlayerStatManagerData.Instance;
-            stats.Stats.Add(GameStatType.ActionPoint, value);
+            stats.Stats.Add(GameStatType.行動次數, value);
             yield return null;
         }
 

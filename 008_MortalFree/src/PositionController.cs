@@ -22,7 +22,7 @@ namespace Mortal.Free
         Text _costActionText;
 
         [SerializeField, LabelAttribute("場所")]
-        PositionType _position = PositionType.None;
+        PositionType _position = PositionType.無;
 
         [SerializeField, LabelAttribute("進入音效")]
         SoundData _soundData;
@@ -129,7 +129,7 @@ namespace Mortal.Free
             }
 
             // 是否有主線劇情
-            if (_missionsManager.MainMissionStart && _missionsManager.MainMissionPosition != PositionType.None)
+            if (_missionsManager.MainMissionStart && _missionsManager.MainMissionPosition != PositionType.無)
             {
                 // 判斷往來場所
                 if (_missionsManager.MainMissionPosition != _position)
@@ -241,7 +241,7 @@ namespace Mortal.Free
         /// </summary>
         bool HasActionPoint()
         {
-            int actionPoint = _gameStatManager.Stats.Get(GameStatType.Action).FinalValue;
+            int actionPoint = _gameStatManager.Stats.Get(GameStatType.行動次數).FinalValue;
             return actionPoint >= _costAction;
         }
 
@@ -342,7 +342,7 @@ namespace Mortal.Free
             yield return new WaitForSeconds(0.5F);
 
             string dialog = "這會兒有些晚了，改日再說吧。";
-            StartCoroutine(_freeManager.SayDialog(PortraitType.Narrator, dialog));
+            StartCoroutine(_freeManager.SayDialog(PortraitType.平常, dialog));
         }
 
         void InitColliderEvent()

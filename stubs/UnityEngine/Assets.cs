@@ -1,4 +1,4 @@
-// Stands in for Unity's asset objects (Sprite, Texture, Texture2D, Material, Shader, MaterialPropertyBlock, AudioClip,
+// Stands in for Unity's asset objects (Sprite, Texture, Material, Shader, MaterialPropertyBlock, AudioClip,
 // TextAsset, Font) and ColorUtility: plain holders of the values the code sets and reads; nothing is drawn or played.
 using System;
 using System.Collections.Generic;
@@ -6,27 +6,8 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-    }
-    public sealed class Texture2D : Texture
-    {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
-    }
-    public sealed class Sprite : Object
-    {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-            => new Sprite { texture = texture, rect = rect, pivot = pivot };
-    }
+    public class Texture : Object { }
+    public sealed class Sprite : Object { }
 
     public sealed class Shader : Object
     {

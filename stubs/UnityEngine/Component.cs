@@ -35,8 +35,8 @@ namespace UnityEngine
             if (destroyed) return;
             if (this is Behaviour b) b.Deactivated(true);
             if (this is MonoBehaviour mb && mb.awoken) Messages.Send(mb, "OnDestroy");
-            OnObjectDestroyed();
             owner.components.Remove(this);
+            OnObjectDestroyed();
         }
         internal override void OnObjectDestroyed()
         {

@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
-        internal bool dontDestroyOnLoad;
+        internal bool dontDestroyOnLoad, destroying;
         internal Scene sceneOf;
         bool active = true;
         Transform tr;
@@ -150,26 +150,27 @@ namespace UnityEngine
 
         internal void DestroyGameObject()
         {
-            if (destroyed) return;
+            if (destroyed || destroying) return;
             List<GameObject> subtree = Hierarchy(true).ToList();
+            foreach (GameObject g in subtree) g.destroying = true;
             if (activeInHierarchy)
             {
                 List<GameObject> before = subtree.Where(g => g.activeInHierarchy).ToList();
                 active = false;
                 SendActivation(before);
             }
+            tr.SetParentRaw(null);
             subtree.Reverse();
             foreach (GameObject g in subtree)
             {
+                all.Remove(g);
                 foreach (Component c in g.components.ToArray())
                 {
                     if (c is MonoBehaviour mb && mb.awoken) Messages.Send(mb, "OnDestroy");
                     c.OnObjectDestroyed();
                 }
                 g.OnObjectDestroyed();
-                all.Remove(g);
             }
-            tr.SetParentRaw(null);
         }
     }
 

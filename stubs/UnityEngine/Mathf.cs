@@ -1,5 +1,5 @@
-// Stands in for UnityEngine.Mathf and UnityEngine.Random (System.Random underneath, seeded by InitState, state
-// saved and restored through Random.State).
+// Stands in for UnityEngine.Mathf and UnityEngine.Random (a seeded xorshift generator whose state is saved and
+// restored through Random.State).
 using System;
 
 namespace UnityEngine
@@ -45,48 +45,54 @@ namespace UnityEngine
             => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
     }
 
+    // Xorshift128 over four 32-bit words; the state is those words (serialized as s0..s3, as savers read them).
     public static class Random
     {
-        static System.Random rng = new System.Random(0);
-        static int seed;
-        static long draws;
+        static State current;
+        static Random() => Reset();
 
         [Serializable]
         public struct State
         {
-            internal int seed;
-            internal long draws;
+            [SerializeField] internal int s0, s1, s2, s3;
         }
-        public static State state
+        public static State state { get => current; set => current = value; }
+
+        public static void InitState(int seed)
         {
-            get => new State { seed = seed, draws = draws };
-            set
+            unchecked
             {
-                InitState(value.seed);
-                for (long i = 0; i < value.draws; i++) Next();
+                uint x = (uint)seed;
+                current.s0 = (int)x;
+                current.s1 = (int)(x = 1812433253u * x + 1u);
+                current.s2 = (int)(x = 1812433253u * x + 1u);
+                current.s3 = (int)(1812433253u * x + 1u);
             }
         }
-        public static void InitState(int newSeed)
+        static uint Next()
         {
-            seed = newSeed;
-            draws = 0;
-            rng = new System.Random(newSeed);
+            unchecked
+            {
+                uint t = (uint)current.s0 ^ ((uint)current.s0 << 11);
+                uint w = (uint)current.s3;
+                current.s0 = current.s1;
+                current.s1 = current.s2;
+                current.s2 = current.s3;
+                w = w ^ (w >> 19) ^ t ^ (t >> 8);
+                current.s3 = (int)w;
+                return w;
+            }
         }
-        static double Next()
-        {
-            draws++;
-            return rng.NextDouble();
-        }
-        public static float value => (float)Next();
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)Next() * (maxInclusive - minInclusive);
+        public static float value => (Next() & 0x7FFFFF) / (float)0x7FFFFF;
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + value * (maxInclusive - minInclusive);
         public static int Range(int minInclusive, int maxExclusive)
-            => maxExclusive <= minInclusive ? minInclusive : minInclusive + (int)Math.Min(Math.Floor(Next() * ((long)maxExclusive - minInclusive)), (long)maxExclusive - minInclusive - 1);
+            => maxExclusive <= minInclusive ? minInclusive : (int)(minInclusive + Next() % (uint)((long)maxExclusive - minInclusive));
         public static Vector2 insideUnitCircle
         {
             get
             {
-                double angle = Next() * 2 * Math.PI, r = Math.Sqrt(Next());
-                return new Vector2((float)(Math.Cos(angle) * r), (float)(Math.Sin(angle) * r));
+                float angle = value * 2f * Mathf.PI, r = Mathf.Sqrt(value);
+                return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
             }
         }
         internal static void Reset() => InitState(0);

@@ -32,8 +32,8 @@ namespace UnityEngine
             if (destroyed) return;
             Messages.Send(this, "OnDisable");
             Messages.Send(this, "OnDestroy");
-            base.OnObjectDestroyed();
             all.Remove(this);
+            base.OnObjectDestroyed();
         }
 
     }

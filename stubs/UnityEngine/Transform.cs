@@ -71,10 +71,10 @@ namespace UnityEngine
         static float Div(float a, float b) => b == 0f ? a : a / b;
         internal void SetParentRaw(Transform p)
         {
-            if (p == this || (p != null && p.IsChildOf(this))) return;
-            parentTr?.children.Remove(this);
+            if (ReferenceEquals(p, this) || (!ReferenceEquals(p, null) && p.IsChildOf(this))) return;
+            if (!ReferenceEquals(parentTr, null)) parentTr.children.Remove(this);
             parentTr = p;
-            p?.children.Add(this);
+            if (!ReferenceEquals(p, null)) p.children.Add(this);
         }
 
         void SetSiblingIndex(int index)
@@ -154,14 +154,14 @@ namespace UnityEngine
                 anchoredPosition += new Vector2(d.x * pivot.x, d.y * pivot.y);
             }
         }
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        // Bottom left, top left, top right, bottom right of the rectangle (sizeDelta around the pivot), in world space.
         public void GetWorldCorners(Vector3[] fourCornersArray)
         {
-            Rect r = rect;
-            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+            float xMin = -pivot.x * sizeDelta.x, yMin = -pivot.y * sizeDelta.y, xMax = xMin + sizeDelta.x, yMax = yMin + sizeDelta.y;
+            fourCornersArray[0] = TransformPoint(new Vector3(xMin, yMin, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(xMin, yMax, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(xMax, yMax, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(xMax, yMin, 0f));
         }
     }
 }

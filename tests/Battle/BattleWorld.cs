@@ -70,10 +70,14 @@ namespace Mortal.Tests.Battle
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
             if (depth <= 0 || t.IsAbstract || t.IsInterface) return null;
+            // a fighter is not made up for a panel or manager that points at one: it gets the live one, if any
+            if (typeof(Character).IsAssignableFrom(t) || typeof(PlayerCharacter).IsAssignableFrom(t) || typeof(PlayerController).IsAssignableFrom(t))
+                return Object.FindObjectOfType(t);
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
                 var go = new GameObject(t.Name);
                 go.SetActive(false);
+                go.AddComponent<RectTransform>();              // panels place themselves by their anchored position
                 if (owner != null) go.transform.SetParent(owner.transform, false);
                 if (t == typeof(GameObject)) { go.SetActive(true); return go; }
                 var c = t == typeof(Transform) ? go.transform : go.AddComponent(t);
@@ -81,6 +85,7 @@ namespace Mortal.Tests.Battle
                 go.SetActive(true);
                 return c;
             }
+            if (t == typeof(InputActionAsset) && input != null) return input;
             if (typeof(ScriptableObject).IsAssignableFrom(t))
             {
                 var so = ScriptableObject.CreateInstance(t);
@@ -96,18 +101,24 @@ namespace Mortal.Tests.Battle
             return null;
         }
 
+        static InputActionAsset input;   // the battle's one asset, which every panel reading input is given
+
         // The battle's input: the Player map GameLevelManager and PlayerController look up.
         public static InputActionAsset Input()
         {
-            var asset = ScriptableObject.CreateInstance<InputActionAsset>();
+            var asset = input = ScriptableObject.CreateInstance<InputActionAsset>();
+            var ui = asset.AddActionMap("UI");
+            ui.AddAction("Submit").AddBinding("<Keyboard>/enter");
+            ui.AddAction("Click");
             var player = asset.AddActionMap("Player");
             player.AddAction("Move").AddCompositeBinding("2DVector", "up", "<Keyboard>/upArrow", "down", "<Keyboard>/downArrow", "left", "<Keyboard>/leftArrow", "right", "<Keyboard>/rightArrow");
-            player.AddAction("Dodge", "<Keyboard>/space");
-            player.AddAction("Attack1", "<Keyboard>/z");
-            player.AddAction("Attack2", "<Keyboard>/x", "Press(behavior=1)");
-            player.AddAction("Talk", "<Keyboard>/c");
-            player.AddAction("Menu", "<Keyboard>/escape");
-            player.AddAction("Skill1", "<Keyboard>/1");
+            const string keys = "Keyboard&Mouse";
+            player.AddAction("Dodge").AddBinding("<Keyboard>/space", keys);
+            player.AddAction("Attack1").AddBinding("<Keyboard>/z", keys);
+            player.AddAction("Attack2").AddBinding("<Keyboard>/x", keys, "Press(behavior=1)");
+            player.AddAction("Talk").AddBinding("<Keyboard>/c", keys);
+            player.AddAction("Menu").AddBinding("<Keyboard>/escape", keys);
+            player.AddAction("Skill1").AddBinding("<Keyboard>/a", keys);
             return asset;
         }
 

@@ -34,9 +34,9 @@ namespace Mortal.Tests.Battle
             var playerGo = Player(input);
             var ready = new GameObject("ReadyPoint").transform;
             playerGo.GetComponent<Character>().SetReadyPoint(ready);
+            playerGo.SetActive(true);
             var manager = Manager(input, playerGo);
             manager.IsReady = true;
-            playerGo.SetActive(true);
             var machine = playerGo.GetComponent<PlayerStateMachine>();
             var player = playerGo.GetComponent<PlayerCharacter>();
             StepUntil(() => State(machine) is PlayerNormalState);
@@ -74,11 +74,10 @@ namespace Mortal.Tests.Battle
             input.FindAction("Player/Skill1").Enable();
             skills.Setup();
 
-            Press(Key.Digit1);                                   // still cooling down from the assignment
+            Press(Key.A);                                   // still cooling down from the assignment
             Assert.Null(UnityEngine.Object.FindObjectOfType<PlayerShield_001>());
             HostLoop.Run(130);
-            Press(Key.Digit1);
-            System.IO.File.AppendAllText("/tmp/dbg.txt", $"DBG cd={Get(buttonGo.GetComponent<SkillButton>(), "_isCoolDown")} t={Get(buttonGo.GetComponent<SkillButton>(), "_currentCooldownTime")} lm={Get(buttonGo.GetComponent<SkillButton>(), "_levelManager")} sm={Get(buttonGo.GetComponent<SkillButton>(), "_skillManager")} shield={UnityEngine.Object.FindObjectsOfType<PlayerShield_001>(true).Length} trig={player.TriggerShield} state={State(machine)} act={input.FindAction("Player/Skill1").enabled}\n");
+            Press(Key.A);
             StepUntil(() => State(machine) is PlayerShield_State);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<PlayerShield_001>());
             Assert.True((bool)Get(buttonGo.GetComponent<SkillButton>(), "_isCoolDown"));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mortal.Combat;
+using Lean.Localization;
 using Mortal.Core;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -21,6 +22,8 @@ namespace Mortal.Tests.Combat
         public CombatScene(Action<CombatStat> player = null, Action<CombatStat> enemy = null)
         {
             CombatWorld.Reset();
+            LeanLocalization.CurrentLanguage = "English";
+            foreach (var phrase in Phrases) LeanLocalization.AddTranslation("English", phrase.Key, phrase.Value);
             Application.logMessageReceived += (text, stack, type) => Log.Add(type + ": " + text);
 
             PlayerStats = ScriptableObject.CreateInstance<PlayerStatManagerData>();
@@ -59,10 +62,11 @@ namespace Mortal.Tests.Combat
             Build<SoundManager>("Sound");
             Build<SceneController>("Scenes");
             var popup = new GameObject("Popup");
-            popup.SetActive(false);
+            popup.AddComponent<TMPro.TextMeshPro>();
             Wire(popup.AddComponent<CombatDisplayValue>());
             Build<CombatDisplayValuePool>("Popups", ("_prefab", popup));
 
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Player = Side("Player", player);
             Enemy = Side("Enemy", enemy);
             Known[typeof(CombatActionController)] = Player;
@@ -82,6 +86,19 @@ namespace Mortal.Tests.Combat
             Manager = Build<CombatManager>("Combat", ("_levelConfig", config), ("_playerAction", Player), ("_enemyAction", Enemy), ("_effectDatabase", database),
                 ("_combatLevel", Level));
         }
+
+        // The phrases of the game's translation tables that the duel formats or announces.
+        public static readonly Dictionary<string, string> Phrases = new Dictionary<string, string>
+        {
+            ["CombatCharacter/Name/Player"] = "Hero", ["CombatCharacter/Name/Enemy"] = "Bandit",
+            ["CombatInfo/displayHp"] = "HP {0}", ["CombatInfo/displayMp"] = "MP {0}", ["CombatInfo/staminaLevel"] = "Level {0}",
+            ["CombatInfo/poison1"] = "Poison {0}", ["CombatInfo/poison2"] = "Poison {0}", ["CombatInfo/poison3"] = "Poison {0}",
+            ["CombatInfo/paralyzed1"] = "Paralysis {0}", ["CombatInfo/paralyzed2"] = "Paralysis {0}", ["CombatInfo/paralyzed3"] = "Paralysis {0}",
+            ["CombatInfo/restoreMp"] = "+{0} MP", ["CombatInfo/costMp"] = "-{0} MP", ["CombatInfo/actionHitRate"] = "{0}",
+            ["CombatAction/curse"] = "Curse", ["CombatAction/attack"] = "Stab", ["CombatAction/weapon"] = "Dart",
+            ["CombatAction/block"] = "Guard", ["CombatAction/ultimate"] = "Ultimate",
+            ["CombatInfo/miss"] = "Miss", ["CombatInfo/noDamage"] = "No damage",
+        };
 
         static CombatActionController Side(string name, Action<CombatStat> set)
         {

@@ -30,6 +30,23 @@ namespace Mortal.Tests.Core
         }
 
         /// <summary>
+        /// A component on a new inactive object with its fields set; activating the object runs
+        /// Awake and OnEnable as a scene load does.
+        /// </summary>
+        public static T Component<T>(Transform parent, params object[] fieldValues) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            T component = go.AddComponent<T>();
+            for (int i = 0; i < fieldValues.Length; i += 2)
+                Set(component, (string)fieldValues[i], fieldValues[i + 1]);
+            return component;
+        }
+
+        public static GameObject Child(Transform parent) => Component<Transform>(parent).gameObject;
+
+        /// <summary>
         /// The system assets, holding every stat, every character and the flags the systems read.
         /// </summary>
         public static Dictionary<Type, ScriptableObject> GameWorld(params string[] flagNames)

@@ -40,7 +40,7 @@ namespace Mortal.Tests.Mod
                 Assert.StartsWith("request=", request[1]);
                 Assert.Equal("inactive", File.ReadAllText(Path.Combine(root, "LegendOfMortalAccessibilityCompanion.state")));
                 Assert.Contains("Companion process start requested.", File.ReadAllText(Path.Combine(root, "LegendOfMortalAccessibilityMod.log")));
-                // The companion runs on its own; its log is read once it has exited (it follows no process named Mortal).
+                // The companion follows the host (a process named Mortal); its log is read once it has exited.
                 string companionLog = Path.Combine(root, "LegendOfMortalAccessibilityCompanion.log");
                 for (int i = 0; i < 200 && !(File.Exists(companionLog) && File.ReadAllText(companionLog).Contains("Companion exiting.")); i++) Thread.Sleep(100);
                 Assert.Contains("Companion entered unverified passive loop.", File.ReadAllText(companionLog));

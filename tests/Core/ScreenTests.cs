@@ -1,0 +1,52 @@
+using Mortal.Core;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Mortal.Tests.Core
+{
+    public class ScreenTests
+    {
+        [Fact]
+        public void LoadoutPutsChosenSkillInSlotAndEmptiesItsOldSlot()
+        {
+            HostLoop.Reset();
+            var world = CoreKit.GameWorld();
+            var player = CoreKit.Asset<PlayerStatManagerData>(world);
+            var skills = CoreKit.Asset<BattleSkillDataCollection>(world);
+            foreach (string key in new[] { "Fire", "Ice" })
+                skills.List.Add(CoreKit.Set(ScriptableObject.CreateInstance<BattleSkillData>(), "_key", key));
+            player.SetPlayerBattleSkill(1, "Fire");
+
+            // The scene: two slots and the skill list, joined by their event assets and listeners.
+            var slotEvent = ScriptableObject.CreateInstance<SetSkillButtonEvent>();
+            var skillEvent = ScriptableObject.CreateInstance<BattleSkillInfoButtonEvent>();
+            var root = new GameObject("loadout").transform;
+            SetSkillButton Slot(int index) => CoreKit.Component<SetSkillButton>(root, "_index", index, "_collection", skills,
+                "_icon", CoreKit.Component<Image>(root), "_clickEvent", slotEvent);
+            var slots = new[] { Slot(1), Slot(2) };
+            var prefab = CoreKit.Component<BattleSkillInfoButton>(null, "_normal", CoreKit.Child(null), "_selected", CoreKit.Child(null),
+                "_hover", CoreKit.Child(null), "_icons", new Image[0], "_dataEvent", skillEvent).gameObject;
+            var container = CoreKit.Child(root).transform;
+            var panel = CoreKit.Component<BattleSkillPanel>(root, "_data", skills, "_emptyTextObj", CoreKit.Child(root),
+                "_skillButtonPrefab", prefab, "_container", container, "_titleText", CoreKit.Component<Text>(root),
+                "_descText", CoreKit.Component<Text>(root), "_setSkillButtons", slots);
+            var slotResponse = new SetSkillButtonUnityEvent();
+            slotResponse.AddListener(panel.UpdateCurrentSetSkill);
+            CoreKit.Component<SetSkillButtonEventListener>(root, "_itemEvent", slotEvent, "_itemResponse", slotResponse);
+            var skillResponse = new BattleSkillInfoButtonUnityEvent();
+            skillResponse.AddListener(panel.SetSkill);
+            CoreKit.Component<BattleSkillInfoButtonEventListener>(root, "_itemEvent", skillEvent, "_itemResponse", skillResponse);
+            foreach (Transform child in root) child.gameObject.SetActive(true);
+            Assert.Equal("Fire", slots[0].Data.Key);
+
+            // Choose slot 2, then Fire from the list.
+            slots[1].OnSubmit(null);
+            container.GetChild(0).GetComponent<BattleSkillInfoButton>().OnSubmit(null);
+
+            Assert.Equal("Fire", player.BattleSkill_2);
+            Assert.Equal("", player.BattleSkill_1);
+            Assert.Null(slots[0].Data);
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using Mortal.Core;
+using Mortal.Tests.Mod;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using static Mortal.Tests.Screens.ScreenKit;
+
+namespace Mortal.Tests.Screens
+{
+    public class TitleTests
+    {
+        [Fact]
+        public void SlotPanelHooksWriteStateAndArrowsSpeakEachUsableTitleButton()
+        {
+            using (var world = new ModWorld())
+            {
+                world.PassGate();
+                Events();
+                var title = Make<TitleManager>(null);
+                Button Entry(string label)
+                {
+                    Button button = ScreenKit.Button(title.transform, label);
+                    Set(button.gameObject.AddComponent<MenuToggleButton>(), "_normal", new GameObject(), "_enable", new GameObject());
+                    return button;
+                }
+                Button[] buttons = { Entry("启程"), Entry("环境设定"), Entry("讲经堂") };
+                buttons[2].interactable = false;
+                var slots = Make<CommonPanel>(title.transform, "_openEvent", new OBB.Framework.ScriptableEvent.GameEvent[0],
+                    "_closeEvent", new OBB.Framework.ScriptableEvent.GameEvent[0]);
+                Set(title, "_buttons", buttons, "_startButton", buttons[0], "_slotPanel", slots);
+                foreach (string panel in new[] { "_chapter", "_missions", "_combat", "_testPanel", "_deletePanel", "_previewPanel" })
+                    Set(title, panel, Make<CanvasGroup>(title.transform));
+                title.gameObject.SetActive(true);
+
+                title.OpenSlot();
+                Assert.Equal("state\tinactive", world.Event());
+                title.CloseSlot();
+                Assert.Equal("state\troot", world.Event());
+
+                title.SelectStartButton();
+                Press(Key.DownArrow);
+                Assert.Equal("selection\t环境设定", world.Event());
+                Press(Key.DownArrow);
+                Assert.Equal("selection\t环境设定", world.Event());
+                Press(Key.UpArrow);
+                Assert.Equal("selection\t启程", world.Event());
+            }
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using Fungus;
+using Lean.Localization;
+using Mortal.Core;
+using Mortal.Tests.Mod;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using static Mortal.Tests.StoryScreens.StoryKit;
+
+namespace Mortal.Tests.StoryScreens
+{
+    /// <summary>The story's own lines, choices and messages, spoken through the game's dialogs and panels.</summary>
+    public class StoryLineTests
+    {
+        internal static CharacterSayDialog SayDialog()
+        {
+            CharacterSayDialog dialog = Add<CharacterSayDialog>(null, "SayDialog", false);
+            Set(dialog, "nameTextGO", Label(dialog.transform, "", "Name").gameObject);
+            Set(dialog, "storyTextGO", Label(dialog.transform, "", "Story").gameObject);
+            Set(dialog, "_titleText", Label(dialog.transform, "", "Title"));
+            dialog.gameObject.SetActive(true);
+            return dialog;
+        }
+
+        internal static void Say(SayDialog dialog, string name, string line)
+        {
+            dialog.SetCharacterName(name, Color.white);
+            dialog.DoSay(line, true, false, false, false, false, null, null);
+        }
+
+        [Fact]
+        public void DialogueLineIsSpokenAsSpeakerAndLineAndANamelessLineIsNot()
+        {
+            using (var world = new ModWorld())
+            {
+                world.PassGate();
+                CharacterSayDialog dialog = SayDialog();
+
+                Say(dialog, "白兰,掌门", "你来了。");
+                Assert.Equal("story\t白兰：你来了。", world.Event());
+
+                Say(dialog, "", "风声渐起。");
+                Assert.Equal("story\t白兰：你来了。", world.Event());
+            }
+        }
+
+        [Fact]
+        public void ChoiceMenuSpeaksItsPromptThenEachChoiceAndAnUnusableOneIsNotSubmitted()
+        {
+            using (var world = new ModWorld())
+            {
+                world.PassGate();
+                Ticker();
+                CustomMenuDialog menu = Add<CustomMenuDialog>(null, "MenuDialog", false);
+                Set(menu, "_inputActionAsset", Actions("UI/Navigate"));
+                Label(menu.transform, "何去何从？", "Prompt");
+                for (int i = 0; i < 3; i++) Button(menu.transform, "", "Option" + i);
+                menu.gameObject.SetActive(true);
+                Assert.Equal("selection\t何去何从？", world.Event());
+
+                menu.AddOption("北上", true, null, null);
+                menu.AddOption("南下", false, null, null);
+                menu.AddOption("东行", true, null, null);
+                HostLoop.Step();
+                Assert.Equal("selection\t北上", world.Event());
+
+                Press(Key.DownArrow);
+                Assert.Equal("selection\t南下，不可用", world.Event());
+                System.IO.File.Delete(world.EventPath);
+                Press(Key.Enter);
+                Assert.Equal("selection\t南下，不可用", world.Event());
+                Press(Key.DownArrow);
+                Assert.Equal("selection\t东行", world.Event());
+            }
+        }
+
+        [Fact]
+        public void GameMessagesAreQueuedInOrderAndAnUnchangedTalentSaysNothing()
+        {
+            using (var world = new ModWorld())
+            {
+                world.PassGate();
+                LeanLocalization.AddTranslation("zh", "PlayerTalent/Sword", "剑术");
+                LeanLocalization.AddTranslation("zh", "PlayerTalent/Format/New", "习得{0}");
+                LeanLocalization.AddTranslation("zh", "PlayerTalent/Format/LevelUp", "{0}提升至{1}级");
+                LeanLocalization.CurrentLanguage = "zh";
+                Add<LocalizationManager>(null);
+                FloatingText prefab = Add<FloatingText>(null, "Message", false);
+                Set(prefab, "_text", Label(prefab.transform, ""));
+                Set(prefab, "_canvasGroup", prefab.gameObject.AddComponent<CanvasGroup>());
+                GameMessagePanel panel = Add<GameMessagePanel>(null);
+                Set(panel, "_messagePrefab", prefab.gameObject);
+                prefab.gameObject.SetActive(true);
+
+                panel.DisplayTalentMessage("PlayerTalent/Sword", 0, 1, false);
+                panel.DisplayTalentMessage("PlayerTalent/Sword", 1, 0, false);
+                panel.DisplayTalentMessage("PlayerTalent/Sword", 1, 1, false);
+
+                Assert.Equal(new[] { "queued\t习得剑术", "queued\t剑术提升至2级" }, world.QueuedTexts());
+            }
+        }
+    }
+}
