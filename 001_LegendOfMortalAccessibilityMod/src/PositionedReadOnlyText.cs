@@ -240,7 +240,7 @@ namespace LegendOfMortalAccessibilityMod
                 }
 
                 var center = GetCenter(text.transform as RectTransform);
-                texts.Add(new TextItem(center.x, center.y, value));
+                texts.Add(new TextItem(center.x, center.y, text.text));
             }
 
             var tmpTexts = root.GetComponentsInChildren<TMPro.TMP_Text>(false);
@@ -259,7 +259,7 @@ namespace LegendOfMortalAccessibilityMod
                 }
 
                 var center = GetCenter(text.transform as RectTransform);
-                texts.Add(new TextItem(center.x, center.y, value));
+                texts.Add(new TextItem(center.x, center.y, text.text));
             }
 
             texts.Sort(CompareTextItem);

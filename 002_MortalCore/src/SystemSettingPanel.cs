@@ -12,6 +12,8 @@ namespace Mortal.Core
         [SerializeField] private Toggle _autoSaveHome;
         [SerializeField] private Toggle _skipUnreadStory;
         [SerializeField] private Toggle _readStoryColor;
+        [SerializeField] private Toggle _braveMode;
+        [SerializeField] private Toggle[] _dialogUISizeToggle;
         [SerializeField] private Toggle _fullscreenToggle;
         [SerializeField] private Slider _masterVolume;
         [SerializeField] private Slider _musicVolume;
@@ -100,6 +102,14 @@ namespace Mortal.Core
         public void SetReadStoryColor(bool value)
         {
             SystemSettings.SetReadStoryColor(value);
+        }
+        public void SetBraveMode(bool value)
+        {
+            SystemSettings.SetBraveMode(value);
+        }
+        public void SetDialogUISize(int index)
+        {
+            SystemSettings.SetDialogUISize(index);
         }
         public void SetLanguage(int index)
         {

@@ -11,10 +11,10 @@ namespace Mortal.Battle
     public class BattleSkillItem
     {
         /// <summary>
-        /// Pairs a skill slot type with its controller prefab. The slot type defaults to Skill_1.
+        /// Pairs a skill slot type with its controller prefab. The slot type defaults to 大師兄.
         /// </summary>
         [SerializeField]
-        private BattleSkillType _skillType = BattleSkillType.Skill_1;
+        private BattleSkillType _skillType = BattleSkillType.大師兄;
         public BattleSkillType SkillType => _skillType;
 
         [SerializeField]

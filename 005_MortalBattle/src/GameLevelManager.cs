@@ -732,7 +732,7 @@ namespace Mortal.Battle {
             // stats only when the battle ends some other way.
             if (finish) {
                 var quests = PlayerStatManagerData.Instance.Stats;
-                var addMoney = quests.Get(GameStatType.Money);
+                var addMoney = quests.Get(GameStatType.銀兩);
                 addMoney.AddValue(_moneyPicked.Count);
             }
 

@@ -18,7 +18,7 @@ namespace Mortal.Battle {
         }
 
         [SerializeField]
-        private Core.UpgradeItemType _itemType = Core.UpgradeItemType.Knife;
+        private Core.UpgradeItemType _itemType = Core.UpgradeItemType.平射;
     }
 
 }

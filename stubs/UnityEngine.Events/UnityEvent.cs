@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Events (UnityEvent, UnityEvent<T0..T2>, UnityEventBase, UnityAction delegates): runtime
+// Stands in for UnityEngine.Events (UnityEvent, UnityEvent<T0>, UnityEventBase, UnityAction delegates): runtime
 // listeners added, removed and invoked in order. Persistent (inspector-set) listeners don't exist without an editor,
 // so the persistent-listener queries report none.
 using System;
@@ -9,7 +9,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -34,7 +33,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke()
         {
             foreach (Delegate d in Snapshot()) ((UnityAction)d)();
@@ -49,17 +47,6 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0)
         {
             foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1);
         }
     }
 }

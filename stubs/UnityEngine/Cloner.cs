@@ -24,13 +24,7 @@ namespace UnityEngine
                 copy.Initialize();
                 return copy;
             }
-            if (!(original is GameObject) && !(original is Component))
-            {
-                Object plain = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, plain, new Dictionary<Object, Object>());
-                plain.name = original.name + "(Clone)";
-                return plain;
-            }
+            if (!(original is GameObject) && !(original is Component)) return original.ShallowCopy();
 
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();

@@ -12,7 +12,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId;
-        readonly int instanceId = ++nextId;
+        int instanceId = ++nextId;
         internal bool destroyed;
         string objectName = "";
 
@@ -44,11 +44,19 @@ namespace UnityEngine
         {
             if (IsNull(obj)) return;
             if (obj is GameObject go) go.DestroyGameObject();
-            else if (obj is Transform tr) throw new InvalidOperationException("Can't destroy Transform component of '" + tr.gameObject.name + "'.");
+            else if (obj is Transform tr) Debug.LogError("Can't destroy Transform component of '" + tr.gameObject.name + "'.");
             else if (obj is Component c) c.DestroyComponent();
             else obj.OnObjectDestroyed();
         }
         internal virtual void OnObjectDestroyed() => destroyed = true;
+        // A field-by-field copy with an identity of its own (Instantiate of an asset such as a Material).
+        internal Object ShallowCopy()
+        {
+            Object copy = (Object)MemberwiseClone();
+            copy.instanceId = ++nextId;
+            copy.name = name + "(Clone)";
+            return copy;
+        }
 
         public static void DontDestroyOnLoad(Object target)
         {

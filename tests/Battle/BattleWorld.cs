@@ -1,7 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.IO;
+using LegendOfMortalAccessibilityMod;
 using Mortal.Battle;
 using Mortal.Core;
 using UnityEngine;
@@ -22,16 +24,6 @@ namespace Mortal.Tests.Battle
         }
 
         public static object Get(object target, string field) => FieldFor(target.GetType(), field).GetValue(target);
-
-        public static object Call(object target, string method, params object[] args)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var m = t.GetMethod(method, All);
-                if (m != null) return m.Invoke(target, args);
-            }
-            throw new MissingMethodException(target.GetType().Name, method);
-        }
 
         public static T Asset<T>(params (string field, object value)[] set) where T : ScriptableObject
         {
@@ -72,7 +64,7 @@ namespace Mortal.Tests.Battle
             if (depth <= 0 || t.IsAbstract || t.IsInterface) return null;
             // a fighter is not made up for a panel or manager that points at one: it gets the live one, if any
             if (typeof(Character).IsAssignableFrom(t) || typeof(PlayerCharacter).IsAssignableFrom(t) || typeof(PlayerController).IsAssignableFrom(t))
-                return Object.FindObjectOfType(t);
+                return Object.FindObjectsOfType(t).FirstOrDefault();
             if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
             {
                 var go = new GameObject(t.Name);
@@ -118,7 +110,7 @@ namespace Mortal.Tests.Battle
             player.AddAction("Attack2").AddBinding("<Keyboard>/x", keys, "Press(behavior=1)");
             player.AddAction("Talk").AddBinding("<Keyboard>/c", keys);
             player.AddAction("Menu").AddBinding("<Keyboard>/escape", keys);
-            player.AddAction("Skill1").AddBinding("<Keyboard>/a", keys);
+            player.AddAction("Skill1").AddBinding("<Keyboard>/q", keys);
             return asset;
         }
 
@@ -127,6 +119,8 @@ namespace Mortal.Tests.Battle
         {
             new GameObject("Localization").AddComponent<LocalizationManager>();
             Build("SoundManager", typeof(SoundManager)).SetActive(true);
+            Build("Camera", typeof(Cinemachine.CinemachineVirtualCamera), typeof(CameraShake)).SetActive(true);
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             var go = new GameObject("GameLevelManager");
             go.SetActive(false);
             var manager = go.AddComponent<GameLevelManager>();
@@ -211,6 +205,134 @@ namespace Mortal.Tests.Battle
             return go;
         }
 
+        // The game's data a battle reads and saves: the player's stats (with the silver the result credits), missions,
+        // shop and the save system, as a loaded game holds them; scene key "Test".
+        public static PlayerStatManagerData Game()
+        {
+            var stats = ScriptableObject.CreateInstance<PlayerStatManagerData>();
+            Wire(stats, 3);
+            Set(stats, "<StoryKeyList>k__BackingField", new List<string>());   // as a loaded game leaves it
+            stats.SetSceneKey("Test");
+            Lean.Localization.LeanLocalization.CurrentLanguage = "en";
+            Lean.Localization.LeanLocalization.AddTranslation("en", "System/BattleGetMoney", "Silver: {0}");
+            var money = Asset<GameStat>(("_type", GameStatType.銀兩), ("_max", 9999));
+            stats.Stats.List.Add(money);
+            var alpha = Asset<FlagData>();
+            alpha.name = "Alpha_001";
+            var flags = Asset<FlagCollectionData>(("_list", new List<FlagData> { alpha }));
+            var missions = Asset<MissionManagerData>(("_playerStat", stats), ("_flagsCollection", new[] { flags }));
+            Wire(missions, 3);
+            var shop = Asset<ShopDatabase>();
+            Wire(shop, 3);
+            shop.ResetItems();
+            Wire(Asset<SaveSystem>(("_playerStat", stats), ("_missionData", missions), ("_shopDatabase", shop)), 3);
+            return stats;
+        }
+
+        // A side's spawner and its formation of spawn points, as the level's prefabs hold them.
+        public static (GameObject spawner, GameObject points) Side(int points, params GameObject[] npcs)
+        {
+            var spawner = Prefab(typeof(NpcSpawner));
+            foreach (var npc in npcs) spawner.GetComponent<NpcSpawner>().NpcPresets.Add(new NpcSpawnPreset { Prefab = npc });
+            var formation = Prefab(typeof(Transform));
+            for (int i = 0; i < points; i++) new GameObject("Point", typeof(CharacterSpawnPoint)).transform.SetParent(formation.transform, false);
+            return (spawner, formation);
+        }
+
+        // Level "BL_Test": one friend (no one spawned for it) against the given enemy on one spawn point.
+        public static BattleLevel Level(GameObject enemy, params (string field, object value)[] set)
+        {
+            var friends = Side(1);
+            var enemies = Side(1, enemy);
+            var neutrals = Side(0);
+            var level = Asset<BattleLevel>(("_friendUsePeople", true), ("_friendPeople", 1), ("_enemyUsePeople", true), ("_enemyPeople", 1),
+                ("_friendSpawnerPrefab", friends.spawner), ("_friendSpawnPointsPrefab", friends.points),
+                ("_enemySpawnerPrefab", enemies.spawner), ("_enemySpawnPointsPrefab", enemies.points),
+                ("_neutralSpawnerPrefab", neutrals.spawner), ("_neutralSpawnPointsPrefab", neutrals.points));
+            foreach (var (field, value) in set) Set(level, field, value);
+            Wire(level, 2);
+            level.name = "BL_Test";
+            return level;
+        }
+
+        // The battle scene: the game's data, the scene's managers and the level manager, which starts the level on its
+        // first frame (the player is made live first, as the scene holds it).
+        public static GameLevelManager StartBattle(InputActionAsset input, GameObject player, BattleLevel level)
+        {
+            Game();
+            Build("SceneController", typeof(SceneController)).SetActive(true);
+            Build("NpcManager", typeof(NpcManager)).SetActive(true);
+            Build("SkillManager", typeof(SkillManager)).SetActive(true);
+            player.SetActive(true);
+            var manager = Manager(input, player);
+            Set(manager, "_levelConfig", Asset<BattleLevelConfig>(("_list", new List<BattleLevel> { level })));
+            Set(manager, "_characterReadyTime", 0.1f);
+            Set(manager, "_playerCameraTime", 0.1f);
+            Set(manager, "_videoPlayer", null);
+            return manager;
+        }
+
+        // The mod's output as a run past its gate leaves it (test code only: the gate's state is set by reflection, as a
+        // passed check leaves it): the game root is a fresh folder, whose event file holds the last thing said and whose
+        // queue file the lines queued.
+        public static string Root;
+
+        public static void PassModGate()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "mortal-battle-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(Root, "Mortal_Data"));
+            Application.dataPath = Path.Combine(Root, "Mortal_Data");
+            foreach (var (field, value) in new (string, object)[] { ("_eventPath", null), ("_queuePath", null), ("_verificationChecked", true), ("_verificationVerified", true) })
+                typeof(AccessibilityRuntime).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+            AccessibilityRuntime.Reset();
+        }
+
+        // Puts the gate back as a run starts (unchecked) and drops the folder.
+        public static void CloseModGate()
+        {
+            foreach (var (field, value) in new (string, object)[] { ("_eventPath", null), ("_queuePath", null), ("_verificationChecked", false), ("_verificationVerified", false) })
+                typeof(AccessibilityRuntime).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+            HostLoop.Reset();
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+
+        public static string Heard()
+        {
+            var path = Path.Combine(Root, "LegendOfMortalAccessibilityRuntime.event");
+            return File.Exists(path) ? File.ReadAllText(path).Split(new[] { '\t' }, 3)[2] : "";
+        }
+
+        public static string[] Queued()
+        {
+            var path = Path.Combine(Root, "LegendOfMortalAccessibilityRuntime.queue");
+            return File.Exists(path) ? Array.ConvertAll(File.ReadAllLines(path), l => l.Substring(l.IndexOf('\t') + 1)) : new string[0];
+        }
+
+        // Skill slot 1 (key Q) holding the shield skill: its data, the skill prefab, and the slot's button, set up by the
+        // live SkillManager for the live player.
+        public static SkillButton ShieldSkill(InputActionAsset input)
+        {
+            var skill = Prefab(typeof(PlayerShield_001));
+            Set(skill.GetComponent<PlayerShield_001>(), "_cutIn", false);
+            Set(skill.GetComponent<PlayerShield_001>(), "_zoomOut", false);
+            var data = Asset<BattleSkillData>(("_key", "shield"), ("_cooldownTime", 2f), ("_prefab", skill), ("_cutInPrefab", Prefab(typeof(Animator), typeof(SkillCutPanel))));
+            PlayerStatManagerData.Instance.SetPlayerBattleSkill(1, "shield");
+            Build("PlayerInputController", typeof(PlayerInputController)).SetActive(true);
+            var buttonGo = Build("SkillButton", typeof(SkillButton));
+            var button = buttonGo.GetComponent<SkillButton>();
+            Set(button, "_inputActionPath", "Player/Skill1");
+            buttonGo.SetActive(true);
+            var skills = SkillManager.Instance;
+            var player = Object.FindObjectOfType<PlayerCharacter>();
+            Set(skills, "_dataList", Asset<BattleSkillDataCollection>(("_list", new List<BattleSkillData> { data })));
+            Set(skills, "_button_1", button);
+            Set(skills, "_playerTransform", player.transform);
+            Set(skills, "_playerController", player.Controller);
+            input.FindAction("Player/Skill1").Enable();     // the player's input map is on, as PlayerInput leaves it
+            skills.Setup();
+            return button;
+        }
+
         // The player's fighter, reading the battle's input.
         public static GameObject Player(InputActionAsset input)
         {
@@ -218,24 +340,6 @@ namespace Mortal.Tests.Battle
             Set(go.GetComponent<PlayerController>(), "_inputActionAsset", input);
             return go;
         }
-
-        // Runs a coroutine of the game to its end, frame by frame, as the engine would.
-        public static void Run(IEnumerator routine, int maxFrames = 5000)
-        {
-            var host = new GameObject("Runner").AddComponent<Runner>();
-            bool done = false;
-            host.StartCoroutine(Wrap(routine, () => done = true));
-            for (int i = 0; i < maxFrames && !done; i++) HostLoop.Step();
-            if (!done) throw new TimeoutException("coroutine did not finish");
-        }
-
-        static IEnumerator Wrap(IEnumerator routine, Action done)
-        {
-            yield return routine;
-            done();
-        }
-
-        class Runner : MonoBehaviour { }
 
         static FieldInfo FieldFor(Type type, string field)
         {

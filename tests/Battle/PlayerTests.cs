@@ -52,35 +52,18 @@ namespace Mortal.Tests.Battle
             player.ActionProcessing = false;
             StepUntil(() => State(machine) is PlayerNormalState);
 
-            // the skill slot: its data, the shield skill as its prefab, and the button bound to key 1
-            var skill = Prefab(typeof(PlayerShield_001));
-            Set(skill.GetComponent<PlayerShield_001>(), "_cutIn", false);
-            Set(skill.GetComponent<PlayerShield_001>(), "_zoomOut", false);
-            var data = Asset<BattleSkillData>(("_key", "shield"), ("_cooldownTime", 2f), ("_prefab", skill), ("_cutInPrefab", Prefab(typeof(Animator), typeof(SkillCutPanel))));
-            var stats = ScriptableObject.CreateInstance<PlayerStatManagerData>();
-            stats.SetPlayerBattleSkill(1, "shield");
-            Build("PlayerInputController", typeof(PlayerInputController)).SetActive(true);
-            var buttonGo = Build("SkillButton", typeof(SkillButton));
-            Set(buttonGo.GetComponent<SkillButton>(), "_inputActionAsset", input);
-            Set(buttonGo.GetComponent<SkillButton>(), "_inputActionPath", "Player/Skill1");
-            buttonGo.SetActive(true);
-            var skillsGo = Build("SkillManager", typeof(SkillManager));
-            var skills = skillsGo.GetComponent<SkillManager>();
-            Set(skills, "_dataList", Asset<BattleSkillDataCollection>(("_list", new System.Collections.Generic.List<BattleSkillData> { data })));
-            Set(skills, "_button_1", buttonGo.GetComponent<SkillButton>());
-            Set(skills, "_playerTransform", playerGo.transform);
-            Set(skills, "_playerController", player.Controller);
-            skillsGo.SetActive(true);
-            input.FindAction("Player/Skill1").Enable();
-            skills.Setup();
+            // skill slot 1 holds the shield skill
+            ScriptableObject.CreateInstance<PlayerStatManagerData>();
+            Build("SkillManager", typeof(SkillManager)).SetActive(true);
+            var button = ShieldSkill(input);
 
-            Press(Key.A);                                   // still cooling down from the assignment
+            Press(Key.Q);                                   // still cooling down from the assignment
             Assert.Null(UnityEngine.Object.FindObjectOfType<PlayerShield_001>());
             HostLoop.Run(130);
-            Press(Key.A);
+            Press(Key.Q);
             StepUntil(() => State(machine) is PlayerShield_State);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<PlayerShield_001>());
-            Assert.True((bool)Get(buttonGo.GetComponent<SkillButton>(), "_isCoolDown"));
+            Assert.True((bool)Get(button, "_isCoolDown"));
         }
     }
 }

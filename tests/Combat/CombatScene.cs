@@ -4,6 +4,8 @@ using Mortal.Combat;
 using Lean.Localization;
 using Mortal.Core;
 using UnityEngine;
+using System.Reflection;
+using LegendOfMortalAccessibilityMod;
 using UnityEngine.InputSystem;
 using static Mortal.Tests.Combat.CombatWorld;
 
@@ -17,14 +19,12 @@ namespace Mortal.Tests.Combat
         public CombatActionController Player, Enemy;
         public CombatLevel Level;
         public PlayerStatManagerData PlayerStats;
-        public readonly List<string> Log = new List<string>();
 
         public CombatScene(Action<CombatStat> player = null, Action<CombatStat> enemy = null)
         {
             CombatWorld.Reset();
             LeanLocalization.CurrentLanguage = "English";
             foreach (var phrase in Phrases) LeanLocalization.AddTranslation("English", phrase.Key, phrase.Value);
-            Application.logMessageReceived += (text, stack, type) => Log.Add(type + ": " + text);
 
             PlayerStats = ScriptableObject.CreateInstance<PlayerStatManagerData>();
             Known[typeof(PlayerStatManagerData)] = PlayerStats;
@@ -35,6 +35,7 @@ namespace Mortal.Tests.Combat
                 var stat = ScriptableObject.CreateInstance<GameStat>();
                 Set(stat, "_type", type);
                 Set(stat, "_levelText", new[] { "low", "high" });
+                Set(stat, "_max", 999);
                 stats.List.Add(stat);
             }
             Set(PlayerStats, "_stats", stats);
@@ -72,6 +73,18 @@ namespace Mortal.Tests.Combat
             Known[typeof(CombatActionController)] = Player;
             var ui = Build<CombatUIManager>("CombatUI");
             Known[typeof(CombatUIManager)] = ui;
+            // the status window: its two pages hold the two sides' status panels
+            var window = ((Component)Get(ui, "_statusPanel")).gameObject;
+            window.SetActive(false);
+            var status = window.AddComponent<CombatStatusPanel>();
+            Set(status, "_commonPanel", Get(ui, "_statusPanel"));
+            Wire(status);
+            Set(Get(status, "_playerPanel"), "_hideWhenStart", false);   // the window shows one page on open
+            Set(Get(status, "_enemyPanel"), "_hideWhenStart", false);
+            window.SetActive(true);
+            ((UnityEngine.Events.UnityEvent)Get(Get(ui, "_statusPanel"), "_openResponse")).AddListener(status.OnPanelOpen);
+            ((Component)Get(Player, "_characterStatus")).transform.SetParent(((Component)Get(status, "_playerPanel")).transform, false);
+            ((Component)Get(Enemy, "_characterStatus")).transform.SetParent(((Component)Get(status, "_enemyPanel")).transform, false);
             Level = ScriptableObject.CreateInstance<CombatLevel>();
             Level.name = "CL_Duel";
             Set(Level, "_enemyStat", Enemy.Stat.Data);
@@ -83,7 +96,15 @@ namespace Mortal.Tests.Combat
             var database = ScriptableObject.CreateInstance<CombatStateEffectDatabase>();
             Wire(database);
 
-            Manager = Build<CombatManager>("Combat", ("_levelConfig", config), ("_playerAction", Player), ("_enemyAction", Enemy), ("_effectDatabase", database),
+            // the player's health comes from the life stat, one point each
+            var life = ScriptableObject.CreateInstance<GameStatRateConvertData>();
+            Set(life, "_statData", stats.Get(GameStatType.體力));
+            var health = ScriptableObject.CreateInstance<StatConvertCollectionData>();
+            Wire(health);
+            health.List.Add(life);
+            SetPlayerStat(GameStatType.體力, 100);
+
+            Manager = Build<CombatManager>("Combat", ("_levelConfig", config), ("_playerTotalHealth", new[] { health }), ("_playerAction", Player), ("_enemyAction", Enemy), ("_effectDatabase", database),
                 ("_combatLevel", Level));
         }
 
@@ -96,15 +117,95 @@ namespace Mortal.Tests.Combat
             ["CombatInfo/paralyzed1"] = "Paralysis {0}", ["CombatInfo/paralyzed2"] = "Paralysis {0}", ["CombatInfo/paralyzed3"] = "Paralysis {0}",
             ["CombatInfo/restoreMp"] = "+{0} MP", ["CombatInfo/costMp"] = "-{0} MP", ["CombatInfo/actionHitRate"] = "{0}",
             ["CombatAction/curse"] = "Curse", ["CombatAction/attack"] = "Stab", ["CombatAction/weapon"] = "Dart",
-            ["CombatAction/block"] = "Guard", ["CombatAction/ultimate"] = "Ultimate",
-            ["CombatInfo/miss"] = "Miss", ["CombatInfo/noDamage"] = "No damage",
+            ["CombatAction/block"] = "Guard", ["CombatAction/ultimate"] = "Ultimate", ["CombatAction/idle"] = "Idle",
+            ["CombatInfo/combo"] = "{0} hits", ["CombatInfo/miss"] = "Miss", ["CombatInfo/parrySuccess"] = "Parried",
+            ["CombatInfo/dodgeSuccess"] = "Dodged", ["CombatSkill/Name/S800"] = "Old Master", ["CombatInfo/noDamage"] = "No damage",
         };
+
+        // The accessibility mod behind its gate (set the way a passed check leaves it; test code only), writing
+        // what it speaks under a fresh game root.
+        public string ModRoot;
+
+        public IDisposable StartMod()
+        {
+            ModRoot = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mortal-combat-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ModRoot, "Mortal_Data"));
+            var dataPath = Application.dataPath;
+            Application.dataPath = System.IO.Path.Combine(ModRoot, "Mortal_Data");
+            Gate(true);
+            return new Done(() =>
+            {
+                Gate(false);
+                Application.dataPath = dataPath;
+                try { System.IO.Directory.Delete(ModRoot, true); } catch (System.IO.IOException) { }
+            });
+        }
+
+        static void Gate(bool passed)
+        {
+            foreach (var (field, value) in new (string, object)[] { ("_eventPath", null), ("_queuePath", null), ("_verificationChecked", passed), ("_verificationVerified", passed) })
+                typeof(AccessibilityRuntime).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+            AccessibilityRuntime.Reset();
+        }
+
+        sealed class Done : IDisposable
+        {
+            readonly Action _action;
+            public Done(Action action) { _action = action; }
+            public void Dispose() => _action();
+        }
+
+        // The last announcement (kind and text) and the queued lines.
+        public string Spoken
+        {
+            get
+            {
+                var path = System.IO.Path.Combine(ModRoot, "LegendOfMortalAccessibilityRuntime.event");
+                if (!System.IO.File.Exists(path)) return "";
+                var parts = System.IO.File.ReadAllText(path).Split(new[] { '\t' }, 3);
+                return parts[1] + "\t" + parts[2];
+            }
+        }
+
+        public string[] Queued
+        {
+            get
+            {
+                var path = System.IO.Path.Combine(ModRoot, "LegendOfMortalAccessibilityRuntime.queue");
+                if (!System.IO.File.Exists(path)) return new string[0];
+                return Array.ConvertAll(System.IO.File.ReadAllLines(path), line => line.Substring(line.IndexOf('\t') + 1));
+            }
+        }
+
+        // One key press: down for a frame, then up.
+        public void Press(params Key[] keys)
+        {
+            foreach (var key in keys) Keyboard.current.SetKey(key, true);
+            Step();
+            foreach (var key in keys) Keyboard.current.SetKey(key, false);
+            Step();
+        }
+
+        public void SetPlayerStat(GameStatType type, int value) => Set(PlayerStats.Stats.Get(type), "_value", value);
+
+        public FlagData Flag(string name) => MissionManagerData.Instance.GetFlag(name);
+
+        public string GameLog => ((UnityEngine.UI.Text)Get(CombatUIManager.Instance, "_logText")).text;
+
+        // The action buttons are up, waiting for the player.
+        public bool AwaitingChoice =>
+            ((CanvasGroup)Get(Get(CombatUIManager.Instance, "_actionPanel"), "_canvasGroup")).interactable;
+
+        // The player presses one of the action buttons.
+        public void Choose(string button) =>
+            ((CombatActionButton)Get(Get(CombatUIManager.Instance, "_actionPanel"), button)).OnSubmit(null);
 
         static CombatActionController Side(string name, Action<CombatStat> set)
         {
             var character = new GameObject(name + " Character");
             character.SetActive(false);
             Wire(character.AddComponent<CombatEnemyController>());
+            character.SetActive(true);
             var action = Fighter(name, data =>
             {
                 data.CharacterPrefab = character;
@@ -114,21 +215,24 @@ namespace Mortal.Tests.Combat
             return action;
         }
 
-        // One frame. The characters' animation clips are not in the repo: their events (strike, damage,
-        // end) are played here as the clips would, once an animation has started.
+        // One frame. The characters' animation clips are not in the repo: what their events do is played here
+        // once a clip has started: a strike clip (attack, weapon, ultimate) lands its hit and deals its damage,
+        // and every clip ends.
         public void Step()
         {
             foreach (var side in new[] { Player, Enemy })
             {
                 var character = side.Character;
-                if (character != null && character.CheckAnimationProcessing())
+                if (character == null || !character.CheckAnimationProcessing()) continue;
+                var clip = (string)Get(character, "_currentAnimState");
+                if (clip == "Attack" || clip == "Weapon" || clip == "Ultimate")
                 {
                     character.TakeDamage(0);
                     character.StartCoroutine(character.HandleDamage());
-                    character.SetAnimationEnd();
                 }
+                character.SetAnimationEnd();
             }
-            HostLoop.Step();
+            HostLoop.Step(0.05f);
         }
 
         public bool RunUntil(Func<bool> done, int maxFrames = 20000)

@@ -7,7 +7,7 @@ namespace Mortal.Tests.Combat
 {
     public class CombatStateEffectTests
     {
-        static CombatStateEffectScriptable State(string key, CombatStateEffectType type, int rounds, params CombatStateEffectUnitScriptable[] units)
+        internal static CombatStateEffectScriptable State(string key, CombatStateEffectType type, int rounds, params CombatStateEffectUnitScriptable[] units)
         {
             var s = ScriptableObject.CreateInstance<CombatStateEffectScriptable>();
             Set(s, "_key", key);
@@ -18,7 +18,7 @@ namespace Mortal.Tests.Combat
             return s;
         }
 
-        static B_Stat_003 Boost(CombatStatType stat, float rate)
+        internal static B_Stat_003 Boost(CombatStatType stat, float rate)
         {
             var unit = ScriptableObject.CreateInstance<B_Stat_003>();
             Set(unit, "_statType", new[] { stat });
@@ -97,6 +97,25 @@ namespace Mortal.Tests.Combat
             Run(a.Stat.ModifyStamina(-100));
             var idle = a.AutoAction();
             Assert.Equal((CombatActionType.無動作, CombatActionResultType.無氣力), (idle.Action, idle.ResultType));
+        }
+
+        [Fact]
+        public void RemovingAStateTellsTheStatesThatWatchForIt()
+        {
+            var scene = new CombatScene(player => player.DefaultStamina = 30);
+            Assert.True(scene.RunUntil(() => scene.Manager.EnableHotKey && scene.AwaitingChoice));
+            var poison = State("D900", CombatStateEffectType.倒數效果, 3);
+            var relief = ScriptableObject.CreateInstance<B_Stamina_007>();
+            Set(relief, "_states", new[] { poison });
+            Set(relief, "_addStamina", 5);
+            var player = scene.Player;
+            Run(player.AddEffect(State("S900", CombatStateEffectType.常駐, -1, relief).Init(player.gameObject)));
+            Run(player.AddEffect(poison.Init(player.gameObject)));
+            int stamina = player.Stat.CurrentStamina;
+
+            Run(player.InstantlyRemoveEffectByKey("D900"));
+            Assert.False(player.ExistEffect("D900"));
+            Assert.Equal(stamina + 5, player.Stat.CurrentStamina);
         }
     }
 }

@@ -55,6 +55,7 @@ namespace Mortal.Tests.Combat
             data.MaxStamina = 100;
             data.DefaultStamina = 50;
             set?.Invoke(data);
+            Wire(data);
             data.Reset();
             var go = new GameObject(name);
             go.SetActive(false);
@@ -146,7 +147,7 @@ namespace Mortal.Tests.Combat
                     Wire(so, building);
                     return so;
                 }
-                if (t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null && t.Assembly != typeof(Object).Assembly)
+                if (t.IsClass && t.IsSerializable && t.GetConstructor(Type.EmptyTypes) != null)
                 {
                     var v = Activator.CreateInstance(t);
                     Wire(v, building);

@@ -1,5 +1,7 @@
 using System;
 using System.Reflection;
+using Mortal.Core;
+using OBB.Framework.ScriptableEvent;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -37,13 +39,35 @@ namespace Mortal.Tests.Screens
             return target;
         }
 
-        /// <summary>A button with its label in a child Text, named as the game names them.</summary>
-        public static Button Button(Transform parent, string label, string name = "Button")
+        /// <summary>A button with its label in a child Text.</summary>
+        public static Button Button(Transform parent, string label)
         {
             Button button = Make<Button>(parent);
-            button.name = name;
             Make<Text>(button.transform).text = label;
             return button;
+        }
+
+        /// <summary>A button with the game's MenuToggleButton look on it.</summary>
+        public static Button MenuButton(Transform parent, string label)
+        {
+            Button button = Button(parent, label);
+            Set(button.gameObject.AddComponent<MenuToggleButton>(), "_normal", new GameObject(), "_enable", new GameObject());
+            return button;
+        }
+
+        /// <summary>A panel the game shows and hides through CommonPanel (no open or close events wired).</summary>
+        public static CommonPanel Panel(Transform parent) =>
+            Make<CommonPanel>(parent, "_openEvent", new GameEvent[0], "_closeEvent", new GameEvent[0]);
+
+        /// <summary>The game's persistent scene controller, whose Update ticks the hub each frame.</summary>
+        public static void Ticker() => Make<SceneController>(null).gameObject.SetActive(true);
+
+        /// <summary>The game's localization object, with the given key/text pairs as the current language.</summary>
+        public static void Localize(params string[] pairs)
+        {
+            Lean.Localization.LeanLocalization.CurrentLanguage = "zh";
+            for (int i = 0; i < pairs.Length; i += 2) Lean.Localization.LeanLocalization.AddTranslation("zh", pairs[i], pairs[i + 1]);
+            new GameObject("Localization").AddComponent<LocalizationManager>();
         }
 
         public static EventSystem Events() => new GameObject("EventSystem").AddComponent<EventSystem>();

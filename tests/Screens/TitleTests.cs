@@ -18,17 +18,9 @@ namespace Mortal.Tests.Screens
                 world.PassGate();
                 Events();
                 var title = Make<TitleManager>(null);
-                Button Entry(string label)
-                {
-                    Button button = ScreenKit.Button(title.transform, label);
-                    Set(button.gameObject.AddComponent<MenuToggleButton>(), "_normal", new GameObject(), "_enable", new GameObject());
-                    return button;
-                }
-                Button[] buttons = { Entry("启程"), Entry("环境设定"), Entry("讲经堂") };
+                Button[] buttons = { MenuButton(title.transform, "启程"), MenuButton(title.transform, "环境设定"), MenuButton(title.transform, "讲经堂") };
                 buttons[2].interactable = false;
-                var slots = Make<CommonPanel>(title.transform, "_openEvent", new OBB.Framework.ScriptableEvent.GameEvent[0],
-                    "_closeEvent", new OBB.Framework.ScriptableEvent.GameEvent[0]);
-                Set(title, "_buttons", buttons, "_startButton", buttons[0], "_slotPanel", slots);
+                Set(title, "_buttons", buttons, "_startButton", buttons[0], "_slotPanel", Panel(title.transform));
                 foreach (string panel in new[] { "_chapter", "_missions", "_combat", "_testPanel", "_deletePanel", "_previewPanel" })
                     Set(title, panel, Make<CanvasGroup>(title.transform));
                 title.gameObject.SetActive(true);

@@ -1,7 +1,13 @@
 using System;
 using System.Reflection;
+using System.Threading;
+using Lean.Localization;
 using Mortal.Core;
+using Mortal.Tests.Mod;
+using OBB.Framework.ScriptableEvent;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
@@ -27,6 +33,45 @@ namespace Mortal.Tests.StoryScreens
             throw new MissingFieldException(target.GetType().Name, field);
         }
 
+        /// <summary>
+        /// The run behind the gate with the story scene's systems: Chinese text (key, text, key, text...), the language
+        /// manager, an event system and the ticking scene controller.
+        /// </summary>
+        public static void Scene(ModWorld world, params string[] zh)
+        {
+            world.PassGate();
+            for (int i = 0; i < zh.Length; i += 2) LeanLocalization.AddTranslation("zh", zh[i], zh[i + 1]);
+            LeanLocalization.CurrentLanguage = "zh";
+            Add<LocalizationManager>(null);
+            Add<EventSystem>(null);
+            Ticker();
+        }
+
+        /// <summary>
+        /// The panel's window (its _commonPanel, with the scroll frame): the panel's Open shows it, and showing it
+        /// calls the panel's OnPanelOpen.
+        /// </summary>
+        public static Transform Window(Component panel, UnityAction opened)
+        {
+            CommonPanel window = Card(panel.transform, "Window", false);
+            var response = new UnityEvent();
+            response.AddListener(opened);
+            Set(window, "_openResponse", response);
+            Set(panel, "_commonPanel", window);
+            Set(panel, "_scrollWindow", Add<ScrollWindowBackground>(window.transform));
+            return window.transform;
+        }
+
+        /// <summary>A scene listener handing each raise of the event asset to the response.</summary>
+        public static void Listen<T>(object gameEvent, object response, string eventField = "_itemEvent", string responseField = "_itemResponse")
+            where T : Component
+        {
+            T listener = Add<T>(null, typeof(T).Name, false);
+            Set(listener, eventField, gameEvent);
+            Set(listener, responseField, response);
+            listener.gameObject.SetActive(true);
+        }
+
         /// <summary>A component on a new object under parent; an inactive object waits for SetActive to wake.</summary>
         public static T Add<T>(Transform parent, string name = null, bool active = true) where T : Component
         {
@@ -50,6 +95,27 @@ namespace Mortal.Tests.StoryScreens
             return button;
         }
 
+        /// <summary>A fading panel that raises no events and stays as it is at start.</summary>
+        public static CommonPanel Card(Transform parent, string name, bool active)
+        {
+            CommonPanel card = Add<CommonPanel>(parent, name, active);
+            Set(card, "_openEvent", new GameEvent[0]);
+            Set(card, "_closeEvent", new GameEvent[0]);
+            Set(card, "_hideWhenStart", false);
+            return card;
+        }
+
+        public static MenuToggleButton Tab(Transform parent, string label)
+        {
+            MenuToggleButton tab = Add<MenuToggleButton>(parent, label, false);
+            tab.gameObject.AddComponent<Button>();
+            Label(tab.transform, label);
+            Set(tab, "_normal", Add<RectTransform>(tab.transform, "Normal").gameObject);
+            Set(tab, "_enable", Add<RectTransform>(tab.transform, "Enable").gameObject);
+            tab.gameObject.SetActive(true);
+            return tab;
+        }
+
         public static InputActionAsset Actions(params string[] paths)
         {
             var asset = ScriptableObject.CreateInstance<InputActionAsset>();
@@ -67,8 +133,22 @@ namespace Mortal.Tests.StoryScreens
             return asset.AddActionMap(name);
         }
 
-        /// <summary>The game's scene switcher; its Update is the hub's tick once a frame.</summary>
-        public static void Ticker() => Add<SceneController>(null);
+        /// <summary>
+        /// The game's scene switcher; its Update is the hub's tick once a frame. Its first frame (Start loads the
+        /// title scene and kills every tween) is run here, before the screen is built.
+        /// </summary>
+        public static void Ticker()
+        {
+            Add<SceneController>(null);
+            HostLoop.Step();
+        }
+
+        /// <summary>A frame after the navigators' 300 ms scene probes have come round again.</summary>
+        public static void Settle()
+        {
+            Thread.Sleep(310);
+            HostLoop.Step();
+        }
 
         /// <summary>One frame with the key down, then one with it up.</summary>
         public static void Press(Key key)

@@ -62,7 +62,7 @@ namespace Mortal.Tests.StoryScreens
                 menu.AddOption("北上", true, null, null);
                 menu.AddOption("南下", false, null, null);
                 menu.AddOption("东行", true, null, null);
-                HostLoop.Step();
+                Settle();
                 Assert.Equal("selection\t北上", world.Event());
 
                 Press(Key.DownArrow);
@@ -98,6 +98,35 @@ namespace Mortal.Tests.StoryScreens
                 panel.DisplayTalentMessage("PlayerTalent/Sword", 1, 1, false);
 
                 Assert.Equal(new[] { "queued\t习得剑术", "queued\t剑术提升至2级" }, world.QueuedTexts());
+            }
+        }
+
+        [Fact]
+        public void OpenRecallLogStartsAtTheNewestLineAndStepsThroughTheOthersSkippingBlankAndCloseLabels()
+        {
+            using (var world = new ModWorld())
+            {
+                world.PassGate();
+                Ticker();
+                NarrativeLogMenu menu = Add<NarrativeLogMenu>(null, "NarrativeLog", false);
+                CanvasGroup log = Add<CanvasGroup>(menu.transform, "LogGroup");
+                log.alpha = 0;
+                Set(menu, "narrativeLogMenuGroup", log);
+                foreach (string line in new[] { "白兰：你来了。", " ", "风声渐起。", "×", "白兰：走吧。" })
+                    Label(log.transform, line);
+                menu.gameObject.SetActive(true);
+                HostLoop.Step();
+                Assert.Equal("", world.Event());
+
+                log.alpha = 1;
+                HostLoop.Step();
+                Assert.Equal("selection\t白兰：走吧。", world.Event());
+                Press(Key.UpArrow);
+                Assert.Equal("selection\t风声渐起。", world.Event());
+                Press(Key.Home);
+                Assert.Equal("selection\t白兰：你来了。", world.Event());
+                Press(Key.End);
+                Assert.Equal("selection\t白兰：走吧。", world.Event());
             }
         }
     }

@@ -1,0 +1,109 @@
+using System.Text.RegularExpressions;
+using Fungus;
+using Mortal.Core;
+using Mortal.Story;
+using MoonSharp.Interpreter;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using static Mortal.Tests.Story.StoryScene;
+
+namespace Mortal.Tests.Story
+{
+    /// <summary>The story's dice and position menus read and worked through the mod's choice navigators.</summary>
+    public class MenuDialogTests
+    {
+        /// <summary>A Lua callback that records the chosen option in the global "chosen".</summary>
+        static Closure Choose(Script lua, string option)
+            => lua.DoString("return function() chosen = '" + option + "' end").Function;
+
+        static T Dialog<T>(string name, int options) where T : MenuDialog
+        {
+            var root = new GameObject(name, typeof(RectTransform));
+            root.SetActive(false);
+            for (int i = 0; i < options; i++)
+            {
+                var option = Button("Option" + i, root.transform, "", 100f - 50f * i);
+                Label("Threshold", option.transform, "", 100f - 50f * i);
+            }
+            var dialog = root.AddComponent<T>();
+            if (dialog is CustomMenuDialog)
+            {
+                var input = ScriptableObject.CreateInstance<InputActionAsset>();
+                input.AddActionMap("UI").AddAction("Navigate");
+                Set(dialog, "_inputActionAsset", input);
+            }
+            return dialog;
+        }
+
+        [Fact]
+        public void DiceChoicesWithThresholdsTheRollAndItsOutcomeAreSpoken()
+        {
+            using (var scene = new StoryScene())
+            {
+                scene.Stats.Set(GameStatType.命運, 1);
+                var dice = Dialog<DiceMenuDialog>("DiceMenuDialog", 2);
+                var root = dice.transform;
+                var stat = Set(new DiceStatItem(), "_dice", 2);
+                Set(dice, "_dice", stat);
+                Label("Title", root, "比武定勝負", 200f);
+                Set(dice, "_diceText", Label("DiceInfo", root, "", 150f));
+                var result = Label("Result", root, "", 150f);
+                result.fontSize = 40;
+                Set(dice, "_resultText", result);
+                Set(dice, "_startButton", Button("Start", root, "開始", -50f));
+                Set(dice, "_continueButton", Button("Continue", root, "繼續", -50f));
+                Set(dice, "_restartButton", Button("Restart", root, "逆天", -100f));
+                root.gameObject.SetActive(true);
+                var lua = new Script();
+                dice.AddOption("失手", 2, null, Choose(lua, "lose"));
+                dice.AddOption("得手", 8, null, Choose(lua, "win"));
+                HostLoop.Step();
+                Assert.Equal("比武定勝負", scene.Spoken());
+
+                scene.Press(Key.DownArrow);
+                Assert.Equal("骰子 2D6 + 0", scene.Spoken());
+                scene.Press(Key.DownArrow);
+                Assert.Equal("【>=2】 失手", scene.Spoken());
+                scene.Press(Key.DownArrow);
+                Assert.Equal("【>=8】 得手", scene.Spoken());
+                scene.Press(Key.DownArrow);
+                Assert.Equal("開始", scene.Spoken());
+                scene.Press(Key.Enter);
+
+                scene.Settle();
+                int roll = int.Parse(result.text);
+                Assert.Equal("骰子结果：" + roll, scene.Spoken());
+                scene.Press(Key.DownArrow);
+                Assert.Equal("繼續", scene.Spoken());
+                scene.Press(Key.Enter);
+                Assert.Equal(roll >= 8 ? "win" : "lose", lua.Globals.Get("chosen").String);
+                Assert.False(dice.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void PositionChoicesAreSpokenAndAnUnusableOneIsNotSubmitted()
+        {
+            using (var scene = new StoryScene())
+            {
+                var menu = Dialog<PositionMenuDialog>("PositionMenuDialog", 3);
+                menu.gameObject.SetActive(true);
+                var lua = new Script();
+                menu.AddOption("前往後山", true, null, Choose(lua, "mountain"));
+                menu.AddOption("前往大門", false, null, Choose(lua, "gate"));
+                scene.Settle();
+                Assert.Equal("前往後山", scene.Spoken());
+
+                scene.Press(Key.DownArrow);
+                Assert.Equal("前往大門，不可用", scene.Spoken());
+                scene.Press(Key.Enter);
+                Assert.Null(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+                Assert.True(lua.Globals.Get("chosen").IsNil());
+                scene.Press(Key.DownArrow);
+                Assert.Equal("前往大門，不可用", scene.Spoken());
+            }
+        }
+    }
+}
