@@ -45,11 +45,11 @@ namespace Mortal.Tests.Battle
             Press(Key.Space);
             Assert.IsType<PlayerDashState>(State(machine));
             Assert.Equal(100 - player.CostDodge, player.Mana.CurrentMana);
-            player.ActionProcessing = false;
+            player.GetComponentInChildren<PlayerAnimationEvent>().CharacterAnimationEnd();
             StepUntil(() => State(machine) is PlayerNormalState);
             Press(Key.Z);
             Assert.IsType<PlayerMeleeAttackState>(State(machine));
-            player.ActionProcessing = false;
+            player.GetComponentInChildren<PlayerAnimationEvent>().CharacterAnimationEnd();
             StepUntil(() => State(machine) is PlayerNormalState);
 
             // skill slot 1 holds the shield skill

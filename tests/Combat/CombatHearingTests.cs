@@ -19,6 +19,8 @@ namespace Mortal.Tests.Combat
             banner.AddComponent<Text>().text = "決鬥開始";
             using var mod = scene.StartMod();
             Assert.True(scene.RunUntil(() => scene.Manager.EnableHotKey && scene.AwaitingChoice));
+            System.Threading.Thread.Sleep(300);   // the mod reads the combat log at most every 250 ms of real time
+            scene.Step();
             Assert.Equal(new[] { "决斗，普通模式", "決鬥開始", "回合數: 1" }, scene.Queued.Take(3).Select(q => q.Split('\t')[1]));
 
             scene.Press(Key.H);

@@ -23,6 +23,7 @@ namespace Mortal.Tests.Combat
         public CombatScene(Action<CombatStat> player = null, Action<CombatStat> enemy = null)
         {
             CombatWorld.Reset();
+            SystemSettings.SetBraveMode(false);
             LeanLocalization.CurrentLanguage = "English";
             foreach (var phrase in Phrases) LeanLocalization.AddTranslation("English", phrase.Key, phrase.Value);
 

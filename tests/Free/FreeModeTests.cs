@@ -41,21 +41,25 @@ namespace Mortal.Tests.Free
         }
 
         static string SaidLine(FreeManager free)
-            => ((Text)((GameObject)Get(Get(Get(free, "_playerSayFlowchart"), "_sayDialog"), "storyTextGO")).GetComponent<Text>()).text;
+            => ((GameObject)Get(Get(Get(free, "_playerSayFlowchart"), "_sayDialog"), "storyTextGO")).GetComponent<Text>().text;
 
         [Fact]
-        public void FreeModeStartsReadyForInputWithTheTitleAndDayMap()
+        public void FreeModeStartsReadyForInputAndItsSelectKeyPicksTheDefaultPlace()
         {
             using (var scene = new FreeScene())
             {
                 scene.Player.Stats.Set(GameStatType.行動次數, 1);
-                var free = OpenMap(scene, out _);
+                var free = OpenMap(scene, out var yard);
 
                 Assert.False(free.IsProcessing);
                 Assert.True(free.EnableHotKey);
                 Assert.Equal("無名小卒", ((Text)Get(free, "_titleText")).text);
                 Assert.True(((GameObject)Get(free, "_dayEnv")).activeSelf);
                 Assert.Equal(0f, ((CanvasGroup)Get(free, "_startTransitionPanel")).alpha);
+
+                ((InputActionAsset)Get(free, "_inputActionAsset")).FindAction("Player/ToggleSelected").Perform();
+                Assert.Same(yard.gameObject, EventSystem.current.currentSelectedGameObject);
+                Assert.Equal("校場，行動 1", scene.Spoken());
             }
         }
 

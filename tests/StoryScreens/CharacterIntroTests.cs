@@ -13,7 +13,7 @@ namespace Mortal.Tests.StoryScreens
     /// <summary>The character intro card, read when the game's panel shows it, and read again in a new language.</summary>
     public class CharacterIntroTests
     {
-        /// <summary>The intro card of the story scene, with the player's relationships and the language manager.</summary>
+        /// <summary>The intro card of the story scene, with the player's relationships.</summary>
         static CharacterIntroPanel IntroPanel()
         {
             var junior = ScriptableObject.CreateInstance<RelationshipStat>();
@@ -21,14 +21,10 @@ namespace Mortal.Tests.StoryScreens
             var relationships = ScriptableObject.CreateInstance<RelationshipData>();
             Set(relationships, "_list", new List<RelationshipStat> { junior });
             Set(ScriptableObject.CreateInstance<PlayerStatManagerData>(), "_relationships", relationships);
-            Add<LocalizationManager>(null);
 
             CharacterIntroPanel panel = Add<CharacterIntroPanel>(null, "CharacterIntro", false);
             Transform t = panel.transform;
-            CommonPanel card = Add<CommonPanel>(t, "Card", false);
-            Set(card, "_openEvent", new OBB.Framework.ScriptableEvent.GameEvent[0]);
-            Set(card, "_closeEvent", new OBB.Framework.ScriptableEvent.GameEvent[0]);
-            Set(card, "_hideWhenStart", false);
+            CommonPanel card = Card(t, "Card", false);
             Image avatar = Add<Image>(card.transform);
             avatar.material = new Material(Shader.Find("UI/Avatar"));
             Set(panel, "_commonPanel", card);
@@ -51,11 +47,7 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                LeanLocalization.AddTranslation("zh", "Character/sister1", "小师妹");
-                LeanLocalization.AddTranslation("zh", "CharacterIntro0/sister1", "自幼长于山门。");
-                LeanLocalization.CurrentLanguage = "zh";
-                Ticker();
+                Scene(world, "Character/sister1", "小师妹", "CharacterIntro0/sister1", "自幼长于山门。");
                 CharacterIntroPanel panel = IntroPanel();
 
                 panel.StartCoroutine(panel.Show("sister1", 1));
@@ -70,14 +62,9 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                foreach (var (lang, title, name) in new[] { ("zh", "师妹", "小师妹"), ("en", "Junior", "Little Sister") })
-                {
-                    LeanLocalization.AddTranslation(lang, "CharacterTitle/sister1", title);
-                    LeanLocalization.AddTranslation(lang, "Character/sister1", name);
-                }
-                LeanLocalization.CurrentLanguage = "zh";
-                Ticker();
+                Scene(world, "CharacterTitle/sister1", "师妹", "Character/sister1", "小师妹");
+                LeanLocalization.AddTranslation("en", "CharacterTitle/sister1", "Junior");
+                LeanLocalization.AddTranslation("en", "Character/sister1", "Little Sister");
                 CharacterIntroPanel panel = IntroPanel();
                 panel.StartCoroutine(panel.Show("sister1", 1));
                 HostLoop.Step();

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Threading;
-using Lean.Localization;
 using Mortal.Core;
 using Mortal.Tests.Mod;
 using OBB.Framework.ScriptableEvent;
@@ -36,7 +34,7 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
+                Scene(world, "Library/Title/E01", "归隐田园", "Library/Desc/E01", "从此不问江湖事。");
                 Application.persistentDataPath = world.Root;
                 Directory.CreateDirectory(Path.Combine(world.Root, "Save"));
                 using (Stream file = File.Create(Path.Combine(world.Root, "Save", "Legend_001.dat")))
@@ -48,11 +46,6 @@ namespace Mortal.Tests.StoryScreens
                     Set(library, books, Set(ScriptableObject.CreateInstance<LibraryItemCollection>(), "_list",
                         new List<LibraryItemData>(books == "_endgame" ? new[] { ending } : new LibraryItemData[0])));
                 Set(Set(ScriptableObject.CreateInstance<SaveSystem>(), "_librarySystem", library), "_readStorySystem", ScriptableObject.CreateInstance<ReadStorySystem>());
-                LeanLocalization.AddTranslation("zh", "Library/Title/E01", "归隐田园");
-                LeanLocalization.AddTranslation("zh", "Library/Desc/E01", "从此不问江湖事。");
-                LeanLocalization.CurrentLanguage = "zh";
-                Add<LocalizationManager>(null);
-                Ticker();
 
                 EndGamePanel panel = Add<EndGamePanel>(null, "EndGame", false);
                 Transform t = panel.transform;
@@ -79,14 +72,11 @@ namespace Mortal.Tests.StoryScreens
                 Set(panel, "_closeSaveLegendButton", close);
                 Set(panel, "_detailObj", Add<Transform>(t).gameObject);
                 Set(panel, "_detailImage", Add<Image>(t));
-                Set(panel, "_detailNameText", Label(t, ""));
-                Set(panel, "_detailTimeText", Label(t, ""));
+                Set(panel, "_detailNameText", Label(t, "", "DetailName"));
+                Set(panel, "_detailTimeText", Label(t, "", "DetailTime"));
                 var response = new IntegerUnityEvent();
                 response.AddListener(panel.OnConfirmSaveHandler);
-                IntegerGameEventListener listener = Add<IntegerGameEventListener>(t, "SlotClick", false);
-                Set(listener, "_event", click);
-                Set(listener, "_response", response);
-                listener.gameObject.SetActive(true);
+                Listen<IntegerGameEventListener>(click, response, "_event", "_response");
                 panel.gameObject.SetActive(true);
                 actions.FindAction("UI/Submit").AddBinding("<Keyboard>/enter");
                 actions.FindAction("UI/Submit").Enable();
@@ -111,8 +101,7 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                Ticker();
+                Scene(world);
                 GameOverController page = Add<GameOverController>(null, "GameOver", false);
                 Transform t = page.transform;
                 CanvasGroup buttons = Add<CanvasGroup>(t, "Buttons");
@@ -128,7 +117,7 @@ namespace Mortal.Tests.StoryScreens
                 Set(page, "_titleButton", Button(buttons.transform, "回到标题"));
                 page.gameObject.SetActive(true);
 
-                HostLoop.Step();
+                Settle();
                 Assert.Equal("", world.Event());
 
                 buttons.alpha = 1;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading;
-using Lean.Localization;
 using Mortal.Core;
 using Mortal.Tests.Mod;
 using UnityEngine;
@@ -38,11 +37,7 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                LeanLocalization.AddTranslation("zh", "System/Month_3", "三月");
-                LeanLocalization.AddTranslation("zh", "System/Stage_2", "中旬");
-                LeanLocalization.CurrentLanguage = "zh";
-                Add<LocalizationManager>(null);
+                Scene(world, "System/Month_3", "三月", "System/Stage_2", "中旬");
                 var stats = new List<GameStat>();
                 foreach (var (type, value) in new[] { (GameStatType.體力, 80), (GameStatType.內力, 40), (GameStatType.銀兩, 25), (GameStatType.行動次數, 2), (GameStatType.額外行動次數_1, 0) })
                     stats.Add(Set(Set(ScriptableObject.CreateInstance<GameStat>(), "_type", type), "_value", value));
@@ -59,7 +54,6 @@ namespace Mortal.Tests.StoryScreens
                 status.SetActive(false);
                 StatusButton("StatusButtonOld", false, stale);
                 StatusButton("StatusButton", true, status);
-                Ticker();
 
                 HudKey(Key.T);
                 Assert.Equal("selection\t三月‧中旬", world.Event());

@@ -1,10 +1,8 @@
 using Fungus;
-using Lean.Localization;
 using Mortal.Core;
 using Mortal.Tests.Mod;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 using Xunit;
 using static Mortal.Tests.StoryScreens.StoryKit;
 
@@ -45,23 +43,37 @@ namespace Mortal.Tests.StoryScreens
             }
         }
 
+        /// <summary>A choice button of the menu (its Button comes with it): the id AddOption writes, and the story text
+        /// the game shows for it.</summary>
+        static void Option(Transform menu, string name)
+        {
+            NormalOptionButton option = Add<NormalOptionButton>(menu, name, false);
+            Set(option, "_source", Label(option.transform, "", "Id"));
+            option.transform.GetChild(0).gameObject.SetActive(false);
+            Set(option, "_text", new[] { Label(option.transform, "", "Shown") });
+            MenuToggleButton look = option.gameObject.AddComponent<MenuToggleButton>();
+            Set(look, "_normal", Add<RectTransform>(option.transform, "Normal").gameObject);
+            Set(look, "_enable", Add<RectTransform>(option.transform, "Enable").gameObject);
+            Set(option, "_menuToggleButton", look);
+            option.gameObject.SetActive(true);
+        }
+
         [Fact]
         public void ChoiceMenuSpeaksItsPromptThenEachChoiceAndAnUnusableOneIsNotSubmitted()
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                Ticker();
+                Scene(world, "Story/C_North", "北上", "Story/C_South", "南下", "Story/C_East", "东行");
                 CustomMenuDialog menu = Add<CustomMenuDialog>(null, "MenuDialog", false);
                 Set(menu, "_inputActionAsset", Actions("UI/Navigate"));
                 Label(menu.transform, "何去何从？", "Prompt");
-                for (int i = 0; i < 3; i++) Button(menu.transform, "", "Option" + i);
+                for (int i = 0; i < 3; i++) Option(menu.transform, "Option" + i);
                 menu.gameObject.SetActive(true);
                 Assert.Equal("selection\t何去何从？", world.Event());
 
-                menu.AddOption("北上", true, null, null);
-                menu.AddOption("南下", false, null, null);
-                menu.AddOption("东行", true, null, null);
+                menu.AddOption("C_North", true, null, null);
+                menu.AddOption("C_South", false, null, null);
+                menu.AddOption("C_East", true, null, null);
                 Settle();
                 Assert.Equal("selection\t北上", world.Event());
 
@@ -80,12 +92,7 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                LeanLocalization.AddTranslation("zh", "PlayerTalent/Sword", "剑术");
-                LeanLocalization.AddTranslation("zh", "PlayerTalent/Format/New", "习得{0}");
-                LeanLocalization.AddTranslation("zh", "PlayerTalent/Format/LevelUp", "{0}提升至{1}级");
-                LeanLocalization.CurrentLanguage = "zh";
-                Add<LocalizationManager>(null);
+                Scene(world, "PlayerTalent/Sword", "剑术", "PlayerTalent/Format/New", "习得{0}", "PlayerTalent/Format/LevelUp", "{0}提升至{1}级");
                 FloatingText prefab = Add<FloatingText>(null, "Message", false);
                 Set(prefab, "_text", Label(prefab.transform, ""));
                 Set(prefab, "_canvasGroup", prefab.gameObject.AddComponent<CanvasGroup>());
@@ -106,8 +113,7 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                Ticker();
+                Scene(world);
                 NarrativeLogMenu menu = Add<NarrativeLogMenu>(null, "NarrativeLog", false);
                 CanvasGroup log = Add<CanvasGroup>(menu.transform, "LogGroup");
                 log.alpha = 0;

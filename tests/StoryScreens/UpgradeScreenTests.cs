@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-using Lean.Localization;
 using Mortal.Core;
 using Mortal.Tests.Mod;
 using OBB.Framework.ScriptableEvent;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
@@ -19,6 +16,22 @@ namespace Mortal.Tests.StoryScreens
         static GameStat Stat(GameStatType type, int value) =>
             Set(Set(ScriptableObject.CreateInstance<GameStat>(), "_type", type), "_value", value);
 
+        static StatConvertCollectionData NoCount() =>
+            Set(ScriptableObject.CreateInstance<StatConvertCollectionData>(), "_list", new List<StatConvertData>());
+
+        /// <summary>A prefab: active itself, under an inactive holder, so only its copies wake.</summary>
+        static T Prefab<T>(string name) where T : Component => Add<T>(Add<RectTransform>(null, "Prefabs", false).transform, name);
+
+        static void Texts(Component owner, Transform parent, params string[] fields)
+        {
+            foreach (string field in fields) Set(owner, field, Label(parent, "", field));
+        }
+
+        static void Images(Component owner, Transform parent, params string[] fields)
+        {
+            foreach (string field in fields) Set(owner, field, Add<Image>(parent, field));
+        }
+
         static void CtrlPress(Key key)
         {
             Keyboard.current.SetKey(Key.LeftCtrl, true);
@@ -31,45 +44,28 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                LeanLocalization.AddTranslation("zh", "PlayerStat/life", "体力");
-                LeanLocalization.AddTranslation("zh", "PlayerStat/stamina", "内力");
-                LeanLocalization.CurrentLanguage = "zh";
-                Add<LocalizationManager>(null);
-                Add<EventSystem>(null);
-                Ticker();
+                Scene(world, "PlayerStat/life", "体力", "PlayerStat/stamina", "内力");
                 GameStat fate = Stat(GameStatType.命運, 1);
-
                 FateBonusPanel panel = Add<FateBonusPanel>(null, "FateBonus", false);
-                Transform t = panel.transform;
-                InputActionAsset actions = Actions("UI/Plus", "UI/Minus", "UI/Submit");
+                Transform w = Window(panel, panel.OnPanelOpen);
+                Label(w, "二周目继承", "Title");
+                InputActionAsset actions = Actions("UI/Plus", "UI/Minus");
                 Set(panel, "_inputActionAsset", actions);
                 Set(panel, "_plusAction", InputActionReference.Create(actions.FindAction("UI/Plus")));
                 Set(panel, "_minusAction", InputActionReference.Create(actions.FindAction("UI/Minus")));
                 Set(panel, "_canvasGroup", panel.gameObject.AddComponent<CanvasGroup>());
-                CommonPanel window = Card(t, "Window", false);
-                Label(window.transform, "二周目继承", "Title");
-                var opened = new UnityEvent();
-                opened.AddListener(panel.OnPanelOpen);
-                Set(window, "_openResponse", opened);
-                Set(panel, "_commonPanel", window);
-                Set(panel, "_scrollWindow", Add<ScrollWindowBackground>(window.transform));
                 Set(panel, "_interactableButtons", new Selectable[0]);
-                Set(panel, "_menuToggleButtons", new[] { Tab(window.transform, "属性"), Tab(window.transform, "人际"), Tab(window.transform, "事迹") });
-                CommonPanel[] pages = { Card(window.transform, "Property", true), Card(window.transform, "Social", true), Card(window.transform, "Flag", true) };
+                Set(panel, "_menuToggleButtons", new[] { Tab(w, "属性"), Tab(w, "人际"), Tab(w, "事迹") });
+                CommonPanel[] pages = { Card(w, "Property", true), Card(w, "Social", true), Card(w, "Flag", true) };
                 Set(panel, "_panels", pages);
                 Set(panel, "_propertyContainer", pages[0].transform);
-                Set(panel, "_confirmBonusPanel", Add<RectTransform>(window.transform, "Confirm").gameObject);
-
-                Transform prefabs = Add<RectTransform>(null, "Prefabs", false).transform;
-                FateBonusProperty row = Add<FateBonusProperty>(prefabs, "Row");
+                Set(panel, "_confirmBonusPanel", Add<RectTransform>(w, "Confirm").gameObject);
+                FateBonusProperty row = Prefab<FateBonusProperty>("Row");
                 row.gameObject.AddComponent<Button>();
                 Set(row, "_selectObject", Add<RectTransform>(row.transform, "Select").gameObject);
                 Set(row, "_fateStat", fate);
-                Set(row, "_nameText", Label(row.transform, "", "Name"));
-                Set(row, "_valueText", Label(row.transform, "", "Value"));
-                Set(row, "_addValueText", Label(row.transform, "", "Step"));
-                Set(row, "_barImage", Add<Image>(row.transform));
+                Texts(row, row.transform, "_nameText", "_valueText", "_addValueText");
+                Images(row, row.transform, "_barImage");
                 Set(row, "_addPoint", 5);
                 Set(row, "_addButton", Add<Button>(row.transform, "Add"));
                 Set(row, "_minusButton", Add<Button>(row.transform, "Minus"));
@@ -112,67 +108,51 @@ namespace Mortal.Tests.StoryScreens
             return item;
         }
 
+        static PlayerStatManagerData Player(params UpgradeItemData[] weapons)
+        {
+            var player = ScriptableObject.CreateInstance<PlayerStatManagerData>();
+            Set(player, "_weaponUpgradeItems", Set(ScriptableObject.CreateInstance<UpgradeItemCollectionData>(), "_list", new List<UpgradeItemData>(weapons)));
+            for (int i = 0; i < weapons.Length; i++) Set(player, "_defaultUpgradeWeapon" + (i + 1), weapons[i]);
+            return player;
+        }
+
         [Fact]
         public void ForgeItemsAreReadWhenChosenAndAnUpgradeWithNoCountLeftIsRefused()
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                LeanLocalization.AddTranslation("zh", "Equip/Name/Dart", "袖箭");
-                LeanLocalization.AddTranslation("zh", "Equip/Name/Stone", "飞蝗石");
-                LeanLocalization.CurrentLanguage = "zh";
-                Add<LocalizationManager>(null);
-                Add<EventSystem>(null);
-                Ticker();
+                Scene(world, "Equip/Name/Dart", "袖箭", "Equip/Name/Stone", "飞蝗石");
                 UpgradeItemData dart = UpgradeItem("Dart", UpgradeItemType.平射, 1, 3, 5, 8), stone = UpgradeItem("Stone", UpgradeItemType.拋射, 0, 2, 4);
-                var player = ScriptableObject.CreateInstance<PlayerStatManagerData>();
-                Set(player, "_weaponUpgradeItems", Set(ScriptableObject.CreateInstance<UpgradeItemCollectionData>(), "_list", new List<UpgradeItemData> { dart, stone }));
-                Set(player, "_defaultUpgradeWeapon1", dart);
-                Set(player, "_defaultUpgradeWeapon2", stone);
-
+                Player(dart, stone);
                 UpgradePanel panel = Add<UpgradePanel>(null, "Forge", false);
-                Transform t = panel.transform;
-                CommonPanel window = Card(t, "Window", false);
-                var opened = new UnityEvent();
-                opened.AddListener(panel.OnPanelOpen);
-                Set(window, "_openResponse", opened);
-                Set(panel, "_commonPanel", window);
-                Set(panel, "_scrollWindow", Add<ScrollWindowBackground>(window.transform));
-                CommonPanel page = Card(window.transform, "Weapons", true);
+                Transform w = Window(panel, panel.OnPanelOpen);
+                CommonPanel page = Card(w, "Weapons", true);
                 Set(panel, "_panels", new[] { page });
-                Toggle weapons = Add<Toggle>(window.transform, "WeaponsTab");
+                Toggle weapons = Add<Toggle>(w, "WeaponsTab");
                 Label(weapons.transform, "暗器");
                 Set(panel, "_defaultToggle", weapons);
                 Set(panel, "_toggleButtons", new[] { weapons });
-                Set(panel, "_detailPanel", Card(window.transform, "Detail", true));
-                Set(panel, "_maxDataConvert", Set(ScriptableObject.CreateInstance<StatConvertCollectionData>(), "_list", new List<StatConvertData>()));
+                Set(panel, "_detailPanel", Card(w, "Detail", true));
+                Set(panel, "_maxDataConvert", NoCount());
                 Set(panel, "_pointData", Stat(GameStatType.鍛造, 5));
                 Set(panel, "_moneyData", Stat(GameStatType.銀兩, 100));
                 foreach (string button in new[] { "_upgradeButton", "_nextLevelButton", "_developButton", "_closeButton" })
-                    Set(panel, button, Button(window.transform, button == "_developButton" ? "开发" : "", button));
-                Set(panel, "_upgradeMenuToggleButton", Tab(window.transform, "锻造"));
-                Set(panel, "_nextLevelMenuToggleButton", Tab(window.transform, "下一级"));
-                foreach (string text in new[] { "_nameText", "_levelText", "_pointText", "_moneyText", "_nextLevelText", "_combatDescText", "_battleDescText", "_descText", "_maxCountText" })
-                    Set(panel, text, Label(window.transform, "", text));
-                foreach (string image in new[] { "_levelProgress", "_pointProgress", "_iconImage" })
-                    Set(panel, image, Add<Image>(window.transform, image));
-
+                    Set(panel, button, Button(w, "", button));
+                Set(panel, "_upgradeMenuToggleButton", Tab(w, "锻造"));
+                Set(panel, "_nextLevelMenuToggleButton", Tab(w, "下一级"));
+                Texts(panel, w, "_nameText", "_levelText", "_pointText", "_moneyText", "_nextLevelText", "_combatDescText", "_battleDescText", "_descText", "_maxCountText");
+                Images(panel, w, "_levelProgress", "_pointProgress", "_iconImage");
                 var chosen = ScriptableObject.CreateInstance<UpgradeItemButtonEvent>();
                 var response = new UpgradeItemButtonUnityEvent();
                 response.AddListener(panel.UpdateCurrentSelectedItem);
-                UpgradeItemButtonEventListener listener = Add<UpgradeItemButtonEventListener>(t, "Chosen", false);
-                Set(listener, "_itemEvent", chosen);
-                Set(listener, "_itemResponse", response);
-                listener.gameObject.SetActive(true);
+                Listen<UpgradeItemButtonEventListener>(chosen, response);
                 foreach (var type in new[] { UpgradeItemType.平射, UpgradeItemType.拋射 })
                 {
                     UpgradeItemButton item = Add<UpgradeItemButton>(page.transform, type.ToString(), false);
                     Set(item, "_itemType", type);
                     Set(item, "_onSelectedEvent", chosen);
-                    Set(item, "_nameText", Label(item.transform, "", "Name"));
-                    Set(item, "_levelText", Label(item.transform, "", "Level"));
-                    foreach (string image in new[] { "_levelProgress", "_pointProgress", "_iconImage" })
-                        Set(item, image, Add<Image>(item.transform, image));
+                    Texts(item, item.transform, "_nameText", "_levelText");
+                    Images(item, item.transform, "_levelProgress", "_pointProgress", "_iconImage");
                     item.gameObject.AddComponent<Toggle>().onValueChanged.AddListener(item.OnItemSelecteed);
                     item.gameObject.SetActive(true);
                 }
@@ -196,24 +176,16 @@ namespace Mortal.Tests.StoryScreens
             Set(Set(Set(new UpgradeDevelopItem(), "_nextItem", next), "_requiredLevel", level), "_conditions", new ConditionResultItem[0]);
 
         [Fact]
-        public void DevelopPathsAreReadWithTheirDetailAndALockedPathIsNotDeveloped()
+        public void DevelopPathsAreReadWithTheirDetailAndAPathAboveTheItemsLevelIsNotDeveloped()
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                foreach (var (key, text) in new[] { ("Equip/Name/Dart", "袖箭"), ("Equip/Name/Needle", "梅花针"), ("Equip/Name/Bolt", "连弩"),
-                    ("Equip/Desc/Needle", "细如牛毛。"), ("Develop/RequireLevel", "需要等级 {0}"), ("DevelopCondition/ItemLevel", "袖箭达到 {0} 级"),
-                    ("DevelopCondition/FactionLevel", "门派规模 {0}"), ("DevelopRefund/ForgePoint", "返还锻造点数 {0}"), ("DevelopRefund/Money", "返还银两 {0}") })
-                    LeanLocalization.AddTranslation("zh", key, text);
-                LeanLocalization.CurrentLanguage = "zh";
-                Add<LocalizationManager>(null);
-                Add<EventSystem>(null);
-                Ticker();
+                Scene(world, "Equip/Name/Dart", "袖箭", "Equip/Name/Needle", "梅花针", "Equip/Name/Bolt", "连弩",
+                    "Equip/Desc/Needle", "细如牛毛。", "Develop/RequireLevel", "需要等级 {0}", "DevelopCondition/ItemLevel", "袖箭达到 {0} 级",
+                    "DevelopCondition/FactionLevel", "门派规模 {0}", "DevelopRefund/ForgePoint", "返还锻造点数 {0}", "DevelopRefund/Money", "返还银两 {0}");
                 UpgradeItemData dart = UpgradeItem("Dart", UpgradeItemType.平射, 1, 3, 5, 8);
                 Set(dart, "_evolutionItems", new[] { Evolution(UpgradeItem("Needle", UpgradeItemType.平射, 0, 4), 1), Evolution(UpgradeItem("Bolt", UpgradeItemType.平射, 0, 6), 3) });
-                var player = ScriptableObject.CreateInstance<PlayerStatManagerData>();
-                Set(player, "_weaponUpgradeItems", Set(ScriptableObject.CreateInstance<UpgradeItemCollectionData>(), "_list", new List<UpgradeItemData> { dart }));
-                Set(player, "_defaultUpgradeWeapon1", dart);
+                PlayerStatManagerData player = Player(dart);
                 Set(player, "_stats", Set(ScriptableObject.CreateInstance<PlayerStatData>(), "_list", new List<GameStat> { Stat(GameStatType.門派規模, 1) }));
 
                 DevelopPanel panel = Add<DevelopPanel>(null, "Develop", false);
@@ -226,9 +198,9 @@ namespace Mortal.Tests.StoryScreens
                 Set(panel, "_closeButton", Button(w, "关闭"));
                 Set(panel, "_moneyStat", Stat(GameStatType.銀兩, 100));
                 Set(panel, "_upgradePointStat", Stat(GameStatType.鍛造, 0));
-                Set(panel, "_currentName", Label(w, "", "Current"));
-                Set(panel, "_currentLevel", Label(w, "", "CurrentLevel"));
-                Set(panel, "_currentIcon", Add<Image>(w));
+                Texts(panel, w, "_currentName", "_currentLevel");
+                Texts(panel, d, "_detailNameText", "_refundPointText", "_refundMoneyText");
+                Images(panel, w, "_currentIcon", "_detailIcon");
                 Set(panel, "_developButton", Button(d, "开发"));
                 LongClickButton hold = Add<LongClickButton>(d, "Hold", false);
                 Set(hold, "_playerInput", Add<PlayerInput>(null));
@@ -239,34 +211,25 @@ namespace Mortal.Tests.StoryScreens
                 Set(panel, "_devButton", hold);
                 Set(panel, "_disableText", Label(d, "条件不足", "Disabled").gameObject);
                 Set(panel, "_developMenuButton", Tab(d, "开发"));
-                Set(panel, "_detailNameText", Label(d, "", "DetailName"));
-                Set(panel, "_detailIcon", Add<Image>(d));
                 Set(panel, "_descContainer", Add<RectTransform>(d, "Desc").transform);
                 Set(panel, "_conditionContainer", Add<RectTransform>(d, "Conditions").transform);
-                Set(panel, "_refundPointText", Label(d, "", "RefundPoint"));
-                Set(panel, "_refundMoneyText", Label(d, "", "RefundMoney"));
-                Transform prefabs = Add<RectTransform>(null, "Prefabs", false).transform;
-                Set(panel, "_descTextPrefab", Label(prefabs, "", "DescText").gameObject);
-                DevelopItemConditionText condition = Add<DevelopItemConditionText>(prefabs, "ConditionText");
+                Set(panel, "_descTextPrefab", Prefab<Text>("DescText").gameObject);
+                DevelopItemConditionText condition = Prefab<DevelopItemConditionText>("ConditionText");
                 Set(condition, "_text", Label(condition.transform, ""));
                 Set(condition, "_tickObj", Add<RectTransform>(condition.transform, "Tick").gameObject);
                 Set(panel, "_conditionTextPrefab", condition.gameObject);
                 var toggled = ScriptableObject.CreateInstance<UpgradeDevelopItemEvent>();
-                DevelopItemPanel row = Add<DevelopItemPanel>(prefabs, "Path");
+                DevelopItemPanel row = Prefab<DevelopItemPanel>("Path");
                 row.gameObject.AddComponent<Toggle>();
                 Set(row, "_toggleEvent", toggled);
                 Set(row, "_iconImage", new Image[0]);
-                Set(row, "_nameText", Label(row.transform, "", "Name"));
-                Set(row, "_levelText", Label(row.transform, "", "Level"));
+                Texts(row, row.transform, "_nameText", "_levelText");
                 foreach (string obj in new[] { "_publicObj", "_alreadyDev", "_lockObj" })
                     Set(row, obj, Add<RectTransform>(row.transform, obj).gameObject);
                 Set(panel, "_itemPrefab", row.gameObject);
                 var response = new UpgradeDevelopItemUnityEvent();
                 response.AddListener(panel.SetDetailItem);
-                UpgradeDevelopItemEventListener listener = Add<UpgradeDevelopItemEventListener>(null, "Toggled", false);
-                Set(listener, "_itemEvent", toggled);
-                Set(listener, "_itemResponse", response);
-                listener.gameObject.SetActive(true);
+                Listen<UpgradeDevelopItemEventListener>(toggled, response);
                 panel.gameObject.SetActive(true);
 
                 // The forge's develop button: the chosen item, the panel shown, its paths listed (each row's toggle
@@ -310,57 +273,40 @@ namespace Mortal.Tests.StoryScreens
         {
             using (var world = new ModWorld())
             {
-                world.PassGate();
-                LeanLocalization.AddTranslation("zh", "Book/Name/B1", "太极剑");
-                LeanLocalization.AddTranslation("zh", "Book/Name/B2", "独孤九剑");
-                LeanLocalization.CurrentLanguage = "zh";
-                Add<LocalizationManager>(null);
-                Add<EventSystem>(null);
-                Ticker();
+                Scene(world, "Book/Name/B1", "太极剑", "Book/Name/B2", "独孤九剑");
                 Book taiji = SwordBook("B1", 1);
-                var books = ScriptableObject.CreateInstance<ItemDataCollection>();
-                Set(books, "_list", new List<ItemData> { taiji, SwordBook("B2", 0) });
-                Set(ScriptableObject.CreateInstance<ItemDatabase>(), "_books", books);
-
+                Set(ScriptableObject.CreateInstance<ItemDatabase>(), "_books",
+                    Set(ScriptableObject.CreateInstance<ItemDataCollection>(), "_list", new List<ItemData> { taiji, SwordBook("B2", 0) }));
                 MartialPanel panel = Add<MartialPanel>(null, "Martial", false);
-                CommonPanel window = Card(panel.transform, "Window", false);
-                Transform w = window.transform;
-                var opened = new UnityEvent();
-                opened.AddListener(panel.OnPanelOpen);
-                Set(window, "_openResponse", opened);
-                Set(panel, "_commonPanel", window);
-                Set(panel, "_scrollWindow", Add<ScrollWindowBackground>(w));
-                Set(panel, "_maxDataConvert", Set(ScriptableObject.CreateInstance<StatConvertCollectionData>(), "_list", new List<StatConvertData>()));
+                Transform w = Window(panel, panel.OnPanelOpen);
+                Set(panel, "_maxDataConvert", NoCount());
                 Set(panel, "_martialPoint", Stat(GameStatType.武學點數, 6));
-                Toggle swords = Add<Toggle>(w, "SwordTab");
-                Set(panel, "_defaultButton", swords);
+                Set(panel, "_defaultButton", Add<Toggle>(w, "SwordTab"));
                 var pages = new CommonPanel[5];
-                foreach (var (field, i) in new[] { ("_panelSword", 0), ("_panelFist", 1), ("_panelInternal", 2), ("_panelWeapon", 3), ("_panelEtc", 4) })
+                string[] lists = { "_panelSword", "_panelFist", "_panelInternal", "_panelWeapon", "_panelEtc" };
+                for (int i = 0; i < lists.Length; i++)
                 {
-                    pages[i] = Card(w, field, true);
+                    pages[i] = Card(w, lists[i], true);
                     MartialListPanel list = Add<MartialListPanel>(pages[i].transform, "List");
                     Set(list, "_content", list.transform);
                     Set(list, "_toggleGroup", list.gameObject.AddComponent<ToggleGroup>());
                     Set(list, "_martialPanel", panel);
                     Set(list, "_emptyText", Label(pages[i].transform, "", "Empty").gameObject);
-                    Set(panel, field, list);
+                    Set(panel, lists[i], list);
                 }
                 Set(panel, "_panels", pages);
                 Set(panel, "_detailPanel", Card(w, "Detail", true));
-                Set(panel, "_iconImage", Add<Image>(w));
-                foreach (string text in new[] { "_currentPointText", "_nameText", "_levelText", "_pointText", "_nextLevelText", "_conditionText", "_descText", "_maxCountText" })
-                    Set(panel, text, Label(w, "", text));
+                Texts(panel, w, "_currentPointText", "_nameText", "_levelText", "_pointText", "_nextLevelText", "_conditionText", "_descText", "_maxCountText");
+                Images(panel, w, "_iconImage", "_levelBar", "_pointBar");
                 foreach (string button in new[] { "_learnButton", "_learnNextButton", "_closeButton" })
-                    Set(panel, button, Button(w, button == "_learnButton" ? "修炼" : "", button));
+                    Set(panel, button, Button(w, "", button));
                 Set(panel, "_learnMenuButton", Tab(w, "修炼"));
                 Set(panel, "_learnNextMenuButton", Tab(w, "修炼至下一级"));
-                Set(panel, "_levelBar", Add<Image>(w));
-                Set(panel, "_pointBar", Add<Image>(w));
                 Set(panel, "_statRelation", new TextPanel[0]);
                 Set(panel, "_nextLevelPanel", Add<RectTransform>(w).gameObject);
                 Set(panel, "_conditionPanel", Add<RectTransform>(w).gameObject);
                 var chosen = ScriptableObject.CreateInstance<MartialItemEvent>();
-                MartialItemPanel row = Add<MartialItemPanel>(Add<RectTransform>(null, "Prefabs", false).transform, "Book");
+                MartialItemPanel row = Prefab<MartialItemPanel>("Book");
                 row.gameObject.AddComponent<Toggle>();
                 Set(row, "_event", chosen);
                 Set(row, "_nameText", new[] { Label(row.transform, "", "Name") });
@@ -369,10 +315,7 @@ namespace Mortal.Tests.StoryScreens
                 Set(panel, "_itemPrefab", row.gameObject);
                 var response = new MartialItemUnityEvent();
                 response.AddListener(panel.OnItemSelected);
-                MartialItemEventListener listener = Add<MartialItemEventListener>(null, "Chosen", false);
-                Set(listener, "_itemEvent", chosen);
-                Set(listener, "_itemResponse", response);
-                listener.gameObject.SetActive(true);
+                Listen<MartialItemEventListener>(chosen, response);
                 panel.gameObject.SetActive(true);
 
                 panel.StartCoroutine(panel.Open());
