@@ -265,8 +265,8 @@ namespace LegendOfMortalAccessibilityMod
 
             rows.Sort(delegate(string left, string right)
             {
-                string leftThreshold = ExtractThreshold(left);
-                string rightThreshold = ExtractThreshold(right);
+                string leftThreshold = ExtractThreshold(left.Split(' ')[0]);
+                string rightThreshold = ExtractThreshold(right.Split(' ')[0]);
                 int leftValue = GetThresholdValue(leftThreshold);
                 int rightValue = GetThresholdValue(rightThreshold);
                 if (leftValue != rightValue)
@@ -353,7 +353,7 @@ namespace LegendOfMortalAccessibilityMod
         /// </summary>
         private static int GetThresholdValue(string threshold)
         {
-            Match match = ThresholdPattern.Match(threshold);
+            Match match = ThresholdPattern.Match(threshold.Trim('【', '】'));
             int value;
             return match.Success &&
                    int.TryParse(

@@ -1,8 +1,9 @@
 // Stands in for UnityEngine.Events (UnityEvent, UnityEvent<T0>, UnityEventBase, UnityAction delegates): runtime
-// listeners added, removed and invoked in order. Persistent (inspector-set) listeners don't exist without an editor,
-// so the persistent-listener queries report none.
+// listeners added, removed and invoked in order. Persistent (inspector-set) listeners are wired by the host with
+// AddPersistentListener, as the editor would; they are reported by the persistent-listener queries and invoked first.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -14,10 +15,12 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [NonSerialized] internal readonly List<Delegate> listeners = new List<Delegate>();
+        [NonSerialized] readonly List<KeyValuePair<Object, string>> persistent = new List<KeyValuePair<Object, string>>();
 
-        public int GetPersistentEventCount() => 0;
-        public Object GetPersistentTarget(int index) => throw new ArgumentOutOfRangeException(nameof(index));
-        public string GetPersistentMethodName(int index) => throw new ArgumentOutOfRangeException(nameof(index));
+        public void AddPersistentListener(Object target, string methodName) => persistent.Add(new KeyValuePair<Object, string>(target, methodName));
+        public int GetPersistentEventCount() => persistent.Count;
+        public Object GetPersistentTarget(int index) => persistent[index].Key;
+        public string GetPersistentMethodName(int index) => persistent[index].Value;
         public void RemoveAllListeners() => listeners.Clear();
 
         internal void Add(Delegate d) => listeners.Add(d);
@@ -27,6 +30,17 @@ namespace UnityEngine.Events
             if (i >= 0) listeners.RemoveAt(i);
         }
         internal Delegate[] Snapshot() => listeners.ToArray();
+
+        // Each persistent call whose target lives: the named method taking the event's argument, else taking none.
+        internal void InvokePersistent(object arg, bool hasArg)
+        {
+            foreach (var call in persistent.ToArray())
+            {
+                if (call.Key == null) continue;
+                MethodInfo m = (hasArg ? Messages.Find(call.Key.GetType(), call.Value, 1) : null) ?? Messages.Find(call.Key.GetType(), call.Value, 0);
+                m?.Invoke(call.Key, m.GetParameters().Length == 1 ? new[] { arg } : null);
+            }
+        }
     }
 
     [Serializable]
@@ -35,6 +49,7 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) => Add(call);
         public void Invoke()
         {
+            InvokePersistent(null, false);
             foreach (Delegate d in Snapshot()) ((UnityAction)d)();
         }
     }
@@ -46,6 +61,7 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0, true);
             foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0);
         }
     }

@@ -25,8 +25,17 @@ namespace Mortal.Tests.Pinball
 
                 scene.Drop(scene.Marbles[0], scene.Triggers[2]);
                 scene.RollOntoSpring(scene.Marbles[1]);
-                scene.Spring.StartCharge();
-                scene.Spring.Release();
+                scene.Press(Key.DownArrow);
+                Assert.Equal("发射，长按空格蓄力，松开发射", scene.Spoken());
+                scene.Press(Key.DownArrow);
+                Assert.Equal("下回合", scene.Spoken());
+                scene.Press(Key.UpArrow);
+                Keyboard.current.SetKey(Key.Enter, true);
+                HostLoop.Run(10, 0.05f);
+                Assert.True((bool)Get(scene.Spring, "isCharging"));
+                Keyboard.current.SetKey(Key.Enter, false);
+                HostLoop.Step();
+                Assert.InRange(scene.Marbles[1].Rigidbody.velocity.y, scene.Spring.minLaunchSpeed + 1, scene.Spring.maxLaunchSpeed - 1);
                 Thread.Sleep(260);
                 HostLoop.Step();
                 Assert.Equal(new[] { "已发射", "得分 3，总分 3 分" }, scene.Queued());

@@ -84,6 +84,11 @@ namespace Mortal.Tests.Pinball
             Set(Manager, "_brokenFlag", BrokenFlag = ScriptableObject.CreateInstance<FlagData>());
             Set(Manager, "_brokenCountFlag", BrokenCountFlag = ScriptableObject.CreateInstance<FlagData>());
             ((GameObject)Get(Manager, "_brokenPanel")).SetActive(false);
+            // The machine's buttons, wired as the editor does: launch charges the spring, restart calls the manager.
+            var launch = new GameObject("LaunchButton", typeof(Button)).AddComponent<EventTrigger>();
+            launch.triggers.Add(new EventTrigger.Entry());
+            launch.triggers[0].callback.AddPersistentListener(Spring, "StartCharge");
+            ((Button)Get(Manager, "_restartButton")).onClick.AddPersistentListener(Manager, "RestartGame");
             Manager.gameObject.SetActive(true);
             HostLoop.Run(5);
         }
@@ -134,7 +139,7 @@ namespace Mortal.Tests.Pinball
 
         static GameObject Child(string name, Transform parent)
         {
-            var child = new GameObject(name, typeof(RectTransform));
+            var child = new GameObject(name);
             child.transform.SetParent(parent, false);
             return child;
         }

@@ -1,6 +1,7 @@
 using System.Linq;
 using Mortal.Pinball;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using static Mortal.Tests.Pinball.PinballScene;
@@ -36,9 +37,9 @@ namespace Mortal.Tests.Pinball
                 {
                     var marble = scene.Marbles[0];
                     scene.RollOntoSpring(marble);
-                    scene.Spring.StartCharge();
+                    Keyboard.current.SetKey(Key.Space, true);
                     HostLoop.Run(frames, 0.05f);
-                    scene.Spring.Release();
+                    Keyboard.current.SetKey(Key.Space, false);
                     return marble.Rigidbody.velocity.y;
                 }
 

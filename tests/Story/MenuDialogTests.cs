@@ -57,8 +57,8 @@ namespace Mortal.Tests.Story
                 Set(dice, "_restartButton", Button("Restart", root, "逆天", -100f));
                 root.gameObject.SetActive(true);
                 var lua = new Script();
+                dice.AddOption("得手", 10, null, Choose(lua, "win"));
                 dice.AddOption("失手", 2, null, Choose(lua, "lose"));
-                dice.AddOption("得手", 8, null, Choose(lua, "win"));
                 HostLoop.Step();
                 Assert.Equal("比武定勝負", scene.Spoken());
 
@@ -67,7 +67,7 @@ namespace Mortal.Tests.Story
                 scene.Press(Key.DownArrow);
                 Assert.Equal("【>=2】 失手", scene.Spoken());
                 scene.Press(Key.DownArrow);
-                Assert.Equal("【>=8】 得手", scene.Spoken());
+                Assert.Equal("【>=10】 得手", scene.Spoken());
                 scene.Press(Key.DownArrow);
                 Assert.Equal("開始", scene.Spoken());
                 scene.Press(Key.Enter);
@@ -78,7 +78,7 @@ namespace Mortal.Tests.Story
                 scene.Press(Key.DownArrow);
                 Assert.Equal("繼續", scene.Spoken());
                 scene.Press(Key.Enter);
-                Assert.Equal(roll >= 8 ? "win" : "lose", lua.Globals.Get("chosen").String);
+                Assert.Equal(roll >= 10 ? "win" : "lose", lua.Globals.Get("chosen").String);
                 Assert.False(dice.gameObject.activeSelf);
             }
         }

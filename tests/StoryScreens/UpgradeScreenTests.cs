@@ -53,8 +53,11 @@ namespace Mortal.Tests.StoryScreens
                 Set(panel, "_inputActionAsset", actions);
                 Set(panel, "_plusAction", InputActionReference.Create(actions.FindAction("UI/Plus")));
                 Set(panel, "_minusAction", InputActionReference.Create(actions.FindAction("UI/Minus")));
-                Set(panel, "_canvasGroup", panel.gameObject.AddComponent<CanvasGroup>());
-                Set(panel, "_interactableButtons", new Selectable[0]);
+                Set(panel, "_canvasGroup", Add<CanvasGroup>(panel.transform, "Blocker"));
+                Button start = Add<Button>(w, "Start"), reset = Add<Button>(w, "Reset");
+                start.onClick.AddPersistentListener(panel, "OpenStartConfirm");
+                reset.onClick.AddPersistentListener(panel, "ResetAll");
+                Set(panel, "_interactableButtons", new Selectable[] { start, reset });
                 Set(panel, "_menuToggleButtons", new[] { Tab(w, "属性"), Tab(w, "人际"), Tab(w, "事迹") });
                 CommonPanel[] pages = { Card(w, "Property", true), Card(w, "Social", true), Card(w, "Flag", true) };
                 Set(panel, "_panels", pages);
@@ -90,6 +93,10 @@ namespace Mortal.Tests.StoryScreens
                 CtrlPress(Key.RightArrow);
                 Assert.Equal("selection\t内力 30，不可增加，剩余命运点 0", world.Event());
                 Assert.Equal(0, fate.FinalValue);
+                Press(Key.RightArrow);
+                Assert.Equal("selection\t开始游戏，可用", world.Event());
+                Press(Key.Enter);
+                Assert.True(w.Find("Confirm").gameObject.activeSelf);
             }
         }
 
