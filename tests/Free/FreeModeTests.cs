@@ -1,3 +1,4 @@
+using System.Threading;
 using Fungus;
 using Lean.Localization;
 using Mortal.Core;
@@ -134,6 +135,7 @@ namespace Mortal.Tests.Free
             {
                 scene.Player.Stats.Set(GameStatType.行動次數, 1);
                 OpenMap(scene, out _);
+                Thread.Sleep(310); // the navigator looks for a new screen at most every 300 ms of real time
                 HostLoop.Step();
                 Assert.Equal("校場，行動 1", scene.Spoken());
 
