@@ -15,7 +15,7 @@ namespace Mortal.Core
         private int _index = 1;
 
         [SerializeField]
-        private BattleSkillDataCollection _collection;
+        private BattleSkillDataCollection _skillData;
 
         [SerializeField]
         private Image _icon;
@@ -32,20 +32,20 @@ namespace Mortal.Core
         [SerializeField]
         private Text _keyText;
 
-        private BattleSkillData _data;
+        private BattleSkillData _currentData;
 
-        public BattleSkillData Data => _data;
+        public BattleSkillData Data => _currentData;
         public int Index => _index;
 
         private void OnEnable()
         {
             // Shows the skill the player has in this slot.
-            Setup(_collection.GetByKey(GetPlayerSkillKey()));
+            Setup(_skillData.GetByKey(GetPlayerSkillKey()));
         }
 
         public void Setup(BattleSkillData data)
         {
-            _data = data;
+            _currentData = data;
             _icon.sprite = data != null ? data.Icon : null;
             _icon.enabled = data != null;
         }
@@ -58,7 +58,7 @@ namespace Mortal.Core
 
         public void UpdatePlayerSkill()
         {
-            PlayerStatManagerData.Instance.SetPlayerBattleSkill(_index, _data != null ? _data.Key : "");
+            PlayerStatManagerData.Instance.SetPlayerBattleSkill(_index, _currentData != null ? _currentData.Key : "");
         }
 
         /// <summary>

@@ -837,7 +837,7 @@ namespace Mortal.Combat
             if (!Stat.CanAction)
                 return true;
 
-            if (Stat.CrazyMode != CombatCrazyMode.No)
+            if (Stat.CrazyMode != CombatCrazyMode.None)
                 return true;
 
             return false;
@@ -1382,7 +1382,7 @@ namespace Mortal.Combat
 
         public bool CanUseTalkAction()
         {
-            if (Stat.CrazyMode != CombatCrazyMode.No && Stat.CrazyMode != CombatCrazyMode.Talk)
+            if (Stat.CrazyMode != CombatCrazyMode.None && Stat.CrazyMode != CombatCrazyMode.Talk)
                 return false;
 
             if (Stat.BlockTalk)
@@ -1400,7 +1400,7 @@ namespace Mortal.Combat
 
         public bool CanUseAttackAction()
         {
-            if (Stat.CrazyMode != CombatCrazyMode.No && Stat.CrazyMode != CombatCrazyMode.Attack && Stat.CrazyMode != CombatCrazyMode.AttackWeapon)
+            if (Stat.CrazyMode != CombatCrazyMode.None && Stat.CrazyMode != CombatCrazyMode.Attack && Stat.CrazyMode != CombatCrazyMode.AttackWeapon)
                 return false;
 
             if (Stat.BlockAttack)
@@ -1415,7 +1415,7 @@ namespace Mortal.Combat
 
         public bool CanUseWeaponAction()
         {
-            if (Stat.CrazyMode != CombatCrazyMode.No && Stat.CrazyMode != CombatCrazyMode.Weapon && Stat.CrazyMode != CombatCrazyMode.AttackWeapon)
+            if (Stat.CrazyMode != CombatCrazyMode.None && Stat.CrazyMode != CombatCrazyMode.Weapon && Stat.CrazyMode != CombatCrazyMode.AttackWeapon)
                 return false;
 
             if (Stat.BlockWeapon)
@@ -1430,7 +1430,7 @@ namespace Mortal.Combat
 
         public bool CanUseBlockAction()
         {
-            if (Stat.CrazyMode != CombatCrazyMode.No && Stat.CrazyMode != CombatCrazyMode.Block)
+            if (Stat.CrazyMode != CombatCrazyMode.None && Stat.CrazyMode != CombatCrazyMode.Block)
                 return false;
 
             if (Stat.BlockDefence)
@@ -1445,7 +1445,7 @@ namespace Mortal.Combat
 
         public bool CanUseUltimateAction()
         {
-            if (Stat.CrazyMode != CombatCrazyMode.No && Stat.CrazyMode != CombatCrazyMode.Ultimate)
+            if (Stat.CrazyMode != CombatCrazyMode.None && Stat.CrazyMode != CombatCrazyMode.Ultimate)
                 return false;
 
             if (Stat.BlockUltimate)

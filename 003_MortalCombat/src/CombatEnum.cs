@@ -211,7 +211,6 @@ namespace Mortal.Combat
         /// None is 0, the default value.
         /// </summary>
         None,
-        No = None,
         Attack,
         AttackWeapon,
         Weapon,

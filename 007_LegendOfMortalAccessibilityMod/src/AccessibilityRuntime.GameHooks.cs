@@ -10,9 +10,6 @@ namespace LegendOfMortalAccessibilityMod
     /// </summary>
     public static partial class AccessibilityRuntime
     {
-        private static readonly PinballNavigator PinballNavigator = new PinballNavigator();
-        private static TitleMenuNavigator _titleMenuNavigator;
-
         public static void CancelPinballCharge(object instance)
         {
             if (!IsRuntimeVerified()) {

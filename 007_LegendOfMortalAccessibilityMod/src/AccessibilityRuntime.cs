@@ -41,6 +41,7 @@ namespace LegendOfMortalAccessibilityMod
         private static readonly RealtimeBattleNavigator RealtimeBattleNavigator = new RealtimeBattleNavigator();
         private static readonly CombatStatusNavigator CombatStatusNavigator = new CombatStatusNavigator();
         private static readonly CombatNavigator CombatNavigator = new CombatNavigator();
+        private static readonly PinballNavigator PinballNavigator = new PinballNavigator();
         private static readonly CombatAssistEffectTracker CombatAssistEffectTracker = new CombatAssistEffectTracker();
         private static readonly RuntimeTickGate TickGate = new RuntimeTickGate();
         /// <summary>
@@ -75,6 +76,7 @@ namespace LegendOfMortalAccessibilityMod
         private static string _eventPath;
         private static string _queuePath;
         private static AccessibilityPanelNavigator _panelNavigator;
+        private static TitleMenuNavigator _titleMenuNavigator;
         private static bool _realtimeDamageAnnouncementEnabled;
         /// <summary>
         /// Source marks expire after 300,000,000 ticks, which is 30 s.

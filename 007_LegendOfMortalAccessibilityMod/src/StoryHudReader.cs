@@ -61,14 +61,7 @@ namespace LegendOfMortalAccessibilityMod
         /// </summary>
         public static string GetSpeakerName(object sayDialog)
         {
-            object name = GetPropertyValue(sayDialog, "NameText");
-            string text = name as string;
-            if (text == null)
-            {
-                text = ReadText(GetFieldValue(sayDialog, "nameText"));
-            }
-
-            return AccessibleText.Clean(text);
+            return AccessibleText.Clean(GetPropertyValue(sayDialog, "NameText") as string);
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace OBB.Framework.ScriptableEvent
     public class StringUnityEvent : UnityEvent<string> { }
 
     /// <summary>
-    /// The scene side of an StringGameEvent: hands each raised value to the response set in the inspector.
+    /// The scene side of a StringGameEvent: hands each raised value to the response set in the inspector.
     /// </summary>
     public class StringGameEventListener : GenericGameEventListener<string>
     {

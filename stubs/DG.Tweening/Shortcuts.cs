@@ -139,15 +139,19 @@ namespace DG.Tweening
         }
 
         public static Tweener DOFade(this Graphic target, float endValue, float duration)
+            => Fade(target, endValue, duration, () => target.color, c => target.color = c);
+
+        // Tweens the alpha of the colour that get reads and set writes.
+        internal static Tweener Fade(object target, float endValue, float duration, System.Func<Color> get, System.Action<Color> set)
         {
             return new Tweener(target, duration, () =>
             {
-                float start = target.color.a;
+                float start = get().a;
                 return e =>
                 {
-                    Color c = target.color;
+                    Color c = get();
                     c.a = Mathf.LerpUnclamped(start, endValue, e);
-                    target.color = c;
+                    set(c);
                 };
             });
         }
@@ -193,18 +197,7 @@ namespace DG.Tweening
     public static class DOTweenModuleSprite
     {
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration)
-        {
-            return new Tweener(target, duration, () =>
-            {
-                float start = target.color.a;
-                return e =>
-                {
-                    Color c = target.color;
-                    c.a = Mathf.LerpUnclamped(start, endValue, e);
-                    target.color = c;
-                };
-            });
-        }
+            => DOTweenModuleUI.Fade(target, endValue, duration, () => target.color, c => target.color = c);
     }
 
     // The paths of shakes and punches, as offsets from the start position.

@@ -33,7 +33,7 @@ namespace DG.Tweening
         internal int loops = 1;
         internal Ease ease = Ease.Unset;
         internal float overshoot = 1.70158f;
-        internal bool isIndependentUpdate, isSequenced, started, completed;
+        internal bool isIndependentUpdate, started, completed;
         internal object target;
         internal GameObject link;
         internal TweenCallback onComplete;
@@ -141,7 +141,6 @@ namespace DG.Tweening
         {
             if (tween == null) return;
             TweenManager.Remove(tween);
-            tween.isSequenced = true;
             children.Add(new KeyValuePair<float, Tween>(time, tween));
             lastInsertTime = time;
             duration = Mathf.Max(duration, time + tween.FullDuration);

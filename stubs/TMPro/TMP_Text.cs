@@ -32,20 +32,10 @@ namespace TMPro
     {
         public class OptionData
         {
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-
             public string text { get; set; }
         }
 
-        int selected;
-
-        public List<OptionData> options { get; set; } = new List<OptionData>();
-
-        public int value
-        {
-            get { return selected; }
-            set { selected = Mathf.Clamp(value, 0, Mathf.Max(0, options.Count - 1)); }
-        }
+        public List<OptionData> options { get; } = new List<OptionData>();
+        public int value { get; set; }
     }
 }

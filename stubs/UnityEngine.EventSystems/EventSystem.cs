@@ -18,16 +18,8 @@ namespace UnityEngine.EventSystems
 
         static EventSystem() { HostLoop.Resetting += systems.Clear; }
 
-        // The first enabled event system is the current one; assigning one moves it to the front.
-        public static EventSystem current
-        {
-            get { return systems.Count > 0 ? systems[0] : null; }
-            set
-            {
-                systems.Remove(value);
-                if (value != null) systems.Insert(0, value);
-            }
-        }
+        // The first enabled event system is the current one.
+        public static EventSystem current => systems.Count > 0 ? systems[0] : null;
 
         public GameObject currentSelectedGameObject => selected;
         public bool alreadySelecting => selecting;

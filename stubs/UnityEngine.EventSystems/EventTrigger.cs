@@ -16,6 +16,6 @@ namespace UnityEngine.EventSystems
             public TriggerEvent callback = new TriggerEvent();
         }
 
-        public List<Entry> triggers { get; set; } = new List<Entry>();
+        public List<Entry> triggers { get; } = new List<Entry>();
     }
 }

@@ -335,8 +335,6 @@ namespace UnityEngine.InputSystem
         public InputActionMap(string name = null) { this.name = name; }
 
         public string name { get; }
-        public InputActionAsset asset { get; internal set; }
-        public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(actionList.ToArray());
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(bindingList.ToArray());
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
@@ -393,7 +391,7 @@ namespace UnityEngine.InputSystem
         // Host-facing: adds an action map.
         public InputActionMap AddActionMap(string name)
         {
-            var map = new InputActionMap(name) { asset = this };
+            var map = new InputActionMap(name);
             maps.Add(map);
             return map;
         }

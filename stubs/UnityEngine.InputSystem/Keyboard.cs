@@ -130,20 +130,14 @@ namespace UnityEngine.InputSystem
     {
         public Gamepad() : base("Gamepad") { }
 
-        // No pad is connected until the host makes one current.
-        public static Gamepad current
-        {
-            get { return InputRuntime.gamepad; }
-        }
-
-        public void MakeCurrent() => InputRuntime.gamepad = this;
+        // No pad is connected.
+        public static Gamepad current => null;
     }
 
     // The shared state of the stand-in: the devices, the enabled actions that keys drive and a running rebinding.
     internal static class InputRuntime
     {
         internal static Keyboard keyboard;
-        internal static Gamepad gamepad;
         internal static readonly List<InputAction> enabledActions = new List<InputAction>();
         internal static InputActionRebindingExtensions.RebindingOperation rebinding;
         static readonly Dictionary<KeyCode, Key> legacyKeys = new Dictionary<KeyCode, Key>();
@@ -154,7 +148,6 @@ namespace UnityEngine.InputSystem
             HostLoop.Resetting += () =>
             {
                 keyboard = null;
-                gamepad = null;
                 enabledActions.Clear();
                 rebinding = null;
                 Keyboard.Create();
@@ -210,9 +203,7 @@ namespace UnityEngine.InputSystem.Controls
 
     public class KeyControl : ButtonControl
     {
-        internal KeyControl(Key key, InputDevice device) : base(ControlName(key), device) { keyCode = key; }
-
-        public Key keyCode { get; }
+        internal KeyControl(Key key, InputDevice device) : base(ControlName(key), device) { }
 
         // Control names are the key names with a lower-case first letter: "space", "leftArrow", "digit1".
         static string ControlName(Key key)

@@ -1,5 +1,6 @@
 // Stands in for the render pipeline components the code names: UnityEngine.Rendering.Volume (a post-processing volume,
-// held by reference only) and UnityEngine.Experimental.Rendering.Universal.Light2D (its color and intensity). Nothing is drawn.
+// held by reference only) and UnityEngine.Experimental.Rendering.Universal.Light2D (its color and intensity). Nothing is
+// drawn.
 namespace UnityEngine.Rendering
 {
     public class Volume : Behaviour { }

@@ -1,7 +1,7 @@
 // Stands in for UnityEngine.SceneManagement (SceneManager, Scene, LoadSceneMode, UnloadSceneOptions). There are no
 // scene files: loading a scene by name opens an empty scene that new GameObjects join while it is active; the load
-// finishes at the start of the next HostLoop.Step (LoadScene at once) and raises sceneLoaded. Loading in Single mode
-// and unloading destroy the scene's root objects (those marked DontDestroyOnLoad stay).
+// finishes at the start of the next HostLoop.Step and raises sceneLoaded. Loading in Single mode and unloading destroy
+// the scene's root objects (those marked DontDestroyOnLoad stay).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
@@ -23,10 +23,6 @@ namespace UnityEngine.SceneManagement
             int h = handle;
             return GameObject.all.Where(g => g.transform.parent == null && g.sceneOf.handle == h).ToArray();
         }
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
-        public override bool Equals(object o) => o is Scene s && s.handle == handle;
-        public override int GetHashCode() => handle;
     }
 
     public static class SceneManager
@@ -61,8 +57,6 @@ namespace UnityEngine.SceneManagement
         }
         public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(p => p.Value == name).Key);
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Load(sceneName, mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             AsyncOperation op = new AsyncOperation();

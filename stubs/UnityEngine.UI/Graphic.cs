@@ -30,10 +30,7 @@ namespace UnityEngine.UI
         public bool preserveAspect { get; set; }
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
-    }
+    public class RawImage : MaskableGraphic { }
 
     public class Text : MaskableGraphic
     {

@@ -1,8 +1,8 @@
 // Stands in for Unity's animation types (Animator, RuntimeAnimatorController, AnimationClip, AnimationEvent,
-// AnimatorStateInfo, AnimatorClipInfo, AnimationCurve). The Animator records the state played and its parameters; its
-// states are the clips of its controller, named as the clips are. AnimationCurve evaluates its keys (linear/cubic).
+// AnimatorStateInfo, AnimatorClipInfo, AnimationCurve). Nothing is animated: the Animator's states are the clips of its
+// controller, named as the clips are, and playing a state or setting a parameter changes nothing the callers read back.
+// AnimationCurve evaluates its keys (cubic).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -21,26 +21,22 @@ namespace UnityEngine
     {
         public float time { get; set; }
         public string functionName { get; set; } = "";
-        public AnimatorStateInfo animatorStateInfo { get; internal set; }
-        public AnimatorClipInfo animatorClipInfo { get; internal set; }
+        public AnimatorStateInfo animatorStateInfo { get; }
+        public AnimatorClipInfo animatorClipInfo { get; }
     }
 
     public struct AnimatorStateInfo
     {
-        public float speed { get; internal set; }
-        public float speedMultiplier { get; internal set; }
+        public float speed { get; }
+        public float speedMultiplier { get; }
     }
     public struct AnimatorClipInfo
     {
-        public AnimationClip clip { get; internal set; }
+        public AnimationClip clip { get; }
     }
 
     public sealed class Animator : Behaviour
     {
-        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
-        int stateHash;
-        float stateTime;
-
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
 
@@ -56,17 +52,13 @@ namespace UnityEngine
         }
         public bool HasState(int layerIndex, int stateID)
             => runtimeAnimatorController != null && runtimeAnimatorController.animationClips.Any(c => c != null && StringToHash(c.name) == stateID);
-        public void Play(string stateName) => Play(StringToHash(stateName), -1, 0f);
-        public void Play(int stateNameHash) => Play(stateNameHash, -1, 0f);
-        public void Play(int stateNameHash, int layer, float normalizedTime)
-        {
-            stateHash = stateNameHash;
-            stateTime = normalizedTime;
-        }
+        public void Play(string stateName) { }
+        public void Play(int stateNameHash) { }
+        public void Play(int stateNameHash, int layer, float normalizedTime) { }
 
-        public void SetFloat(int id, float value) => parameters[id] = value;
-        public void SetInteger(int id, int value) => parameters[id] = value;
-        public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
+        public void SetFloat(int id, float value) { }
+        public void SetInteger(int id, int value) { }
+        public void SetTrigger(string name) { }
     }
 
     public struct Keyframe

@@ -1,6 +1,7 @@
 // Stands in for UnityEngine.Debug, Application, Screen, Cursor, PlayerPrefs (in memory), Resources, Gizmos and GUILayout.
-// Debug writes to the console (warnings and errors to stderr); nothing is drawn; OpenURL opens nothing; Application's paths are settable by the host (persistentDataPath defaults to a temp
-// folder); Quit sends OnApplicationQuit to the live behaviours.
+// Debug writes to the console (warnings and errors to stderr); nothing is drawn; OpenURL opens nothing; Application's
+// paths are settable by the host (persistentDataPath defaults to a temp folder); Quit sends OnApplicationQuit to the
+// live behaviours.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -100,7 +101,6 @@ namespace UnityEngine
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteAll() => values.Clear();
-        public static void Save() { }
         public static void SetInt(string key, int value) => values[key] = value;
         public static void SetString(string key, string value) => values[key] = value ?? "";
         public static int GetInt(string key) => values.TryGetValue(key, out object v) && v is int i ? i : 0;

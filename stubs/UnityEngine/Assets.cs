@@ -1,12 +1,11 @@
-// Stands in for Unity's asset objects (Sprite, Texture, Material, Shader, MaterialPropertyBlock, AudioClip,
-// TextAsset, Font) and ColorUtility: plain holders of the values the code sets and reads; nothing is drawn or played.
+// Stands in for Unity's asset objects (Sprite, Material, Shader, MaterialPropertyBlock, AudioClip, TextAsset) and
+// ColorUtility: plain holders of the values the code sets and reads; nothing is drawn or played.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
 {
-    public class Texture : Object { }
     public sealed class Sprite : Object { }
 
     public sealed class Shader : Object
@@ -30,7 +29,6 @@ namespace UnityEngine
             foreach (KeyValuePair<int, Color> c in source.colors) colors[c.Key] = c.Value;
         }
         public Shader shader { get; set; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => colors[nameID] = value;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
@@ -42,20 +40,15 @@ namespace UnityEngine
         internal readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
         public void SetColor(int nameID, Color value) => colors[nameID] = value;
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public Color GetColor(int nameID) => colors.TryGetValue(nameID, out Color c) ? c : default(Color);
         public void Clear() => colors.Clear();
     }
 
-    public sealed class AudioClip : Object
-    {
-        public float length { get; set; }
-    }
+    public sealed class AudioClip : Object { }
     public class TextAsset : Object
     {
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
     }
-    public sealed class Font : Object { }
 
     public static class ColorUtility
     {

@@ -125,13 +125,10 @@ namespace UnityEngine
             return found;
         }
 
-
         // Calls the message; an exception is logged and the caller goes on, as the engine does. Returns the result.
         internal static object Send(object target, string name, object arg = null)
         {
-            MethodInfo m = arg == null ? Find(target.GetType(), name, 0) : null;
-            if (m == null && arg != null) m = Find(target.GetType(), name, 1);
-            if (m == null) m = Find(target.GetType(), name, 0);
+            MethodInfo m = (arg != null ? Find(target.GetType(), name, 1) : null) ?? Find(target.GetType(), name, 0);
             if (m == null) return null;
             try
             {

@@ -1,5 +1,5 @@
 // Stands in for the engine's coroutine scheduler and yield instructions (YieldInstruction, Coroutine, WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, CustomYieldInstruction, WaitUntil, WaitWhile, AsyncOperation). A coroutine
+// WaitForSecondsRealtime, WaitForEndOfFrame, CustomYieldInstruction, WaitUntil, AsyncOperation). A coroutine
 // runs to its first yield when started and then advances in HostLoop.Step; a yielded IEnumerator runs nested.
 using System;
 using System.Collections;
@@ -39,12 +39,6 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         float until = -1f;
@@ -65,18 +59,8 @@ namespace UnityEngine
     // A piece of work that finishes later (scene loads, unloads); the stand-in that starts it calls Complete.
     public class AsyncOperation : YieldInstruction
     {
-        Action<AsyncOperation> completedHandlers;
         public bool isDone { get; private set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else completedHandlers += value; }
-            remove => completedHandlers -= value;
-        }
-        internal void Complete()
-        {
-            isDone = true;
-            completedHandlers?.Invoke(this);
-        }
+        internal void Complete() => isDone = true;
     }
 
     internal static class Coroutines

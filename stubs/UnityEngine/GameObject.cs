@@ -88,8 +88,7 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(componentType, true);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
-            c.Attach(this);
-            components.Add(c);
+            AddComponentSilently(c);
             if (c is Behaviour b && activeInHierarchy) b.Activated();
             return c;
         }
@@ -132,7 +131,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-
         public static GameObject Find(string name)
         {
             if (name.Contains("/"))
@@ -173,5 +171,4 @@ namespace UnityEngine
             }
         }
     }
-
 }

@@ -85,7 +85,6 @@ namespace UnityEngine
             Random.Reset();
             Screen.Reset();
             Cursor.Reset();
-            Physics.Reset();
             SceneManagement.SceneManager.Reset();
             Resetting?.Invoke();
         }

@@ -1,5 +1,5 @@
-// Stands in for UnityEngine.Mathf and UnityEngine.Random (a seeded xorshift generator whose state is saved and
-// restored through Random.State).
+// Stands in for UnityEngine.Mathf and UnityEngine.Random (a seeded xorshift generator whose state is saved through
+// Random.state).
 using System;
 
 namespace UnityEngine
@@ -56,7 +56,7 @@ namespace UnityEngine
         {
             [SerializeField] internal int s0, s1, s2, s3;
         }
-        public static State state { get => current; set => current = value; }
+        public static State state => current;
 
         public static void InitState(int seed)
         {

@@ -56,8 +56,7 @@ namespace UnityEngine
 
         public struct MinMaxCurve
         {
-            public MinMaxCurve(float constant) { constantMin = constantMax = constant; }
-            internal float constantMin { get; set; }
+            public MinMaxCurve(float constant) { constantMax = constant; }
             public float constantMax { get; set; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
@@ -71,10 +70,10 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
-            public float duration { get => ps.duration; set => ps.duration = value; }
-            public int maxParticles { get => ps.maxParticles; set => ps.maxParticles = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => ps.simulationSpace; set => ps.simulationSpace = value; }
-            public MinMaxCurve startLifetime { get => ps.startLifetime; set => ps.startLifetime = value; }
+            public float duration => ps.duration;
+            public int maxParticles => ps.maxParticles;
+            public ParticleSystemSimulationSpace simulationSpace => ps.simulationSpace;
+            public MinMaxCurve startLifetime => ps.startLifetime;
             public MinMaxCurve startSize { get => ps.startSize; set => ps.startSize = value; }
         }
         public struct ShapeModule

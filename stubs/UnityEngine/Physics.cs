@@ -24,19 +24,12 @@ namespace UnityEngine
                 return 0.5f * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
             }
         }
-        internal Vector3 ClosestPoint(Vector3 position)
-        {
-            Vector3 d = position - center;
-            return d.magnitude <= radius ? position : center + d.normalized * radius;
-        }
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; set; }
     }
 
@@ -44,7 +37,6 @@ namespace UnityEngine
     {
         const int DefaultRaycastLayers = -5;
         internal const int AllLayers = -1;
-        static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
 
         static IEnumerable<Collider> Candidates(int layerMask)
             => Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
@@ -95,8 +87,7 @@ namespace UnityEngine
                 float t = -b - (float)Math.Sqrt(disc);
                 if (t < 0f) t = 0f;
                 if (t > maxDistance || (q > 0f && b > 0f)) continue;
-                Vector3 point = origin + dir * t;
-                yield return new RaycastHit { collider = c, distance = t, point = c.ClosestPoint(point), normal = (point - c.center).normalized };
+                yield return new RaycastHit { collider = c, distance = t };
             }
         }
         static Vector3 ClosestOnSegment(Vector3 a, Vector3 b, Vector3 p)
@@ -106,18 +97,14 @@ namespace UnityEngine
             return len == 0f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len);
         }
 
-                internal static void Reset() => ignored.Clear();
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
-        {
-            if (ignore) { ignored.Add((collider1, collider2)); ignored.Add((collider2, collider1)); }
-            else { ignored.Remove((collider1, collider2)); ignored.Remove((collider2, collider1)); }
-        }
+        // No simulation runs, so no collision between the two is left to skip; the queries test every collider.
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore) { }
     }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-            }
+    }
 
     // Moves its transform by the motion given; it is grounded when a collider lies under it after the move.
     public sealed class CharacterController : Collider
@@ -135,7 +122,6 @@ namespace UnityEngine
     public class Collider2D : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
     }
 
     public sealed class Rigidbody2D : Component
@@ -143,7 +129,7 @@ namespace UnityEngine
         public RigidbodyType2D bodyType { get; set; }
         public Vector2 velocity { get; set; }
         public float angularVelocity { get; set; }
-        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
+        public Vector2 position => transform.position;
     }
 
     public struct ContactPoint2D

@@ -63,10 +63,7 @@ namespace UnityEngine
     {
         Material mat;
         MaterialPropertyBlock block;
-        public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public Material material { get => mat ?? (mat = new Material((Shader)null)); set => mat = value; }
+        public Material material => mat ?? (mat = new Material((Shader)null));
         public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
             properties.Clear();

@@ -30,7 +30,7 @@ namespace UnityEngine
             foreach (Transform c in children) c.parentTr = this;
         }
 
-        public Transform parent { get => parentTr; set => SetParent(value, true); }
+        public Transform parent => parentTr;
         public Transform root => parentTr == null ? this : parentTr.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
@@ -97,7 +97,7 @@ namespace UnityEngine
             get => parentTr == null ? localPosition : parentTr.TransformPoint(localPosition);
             set => localPosition = parentTr == null ? value : parentTr.InverseTransformPoint(value);
         }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 localEulerAngles => localRotation.eulerAngles;
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 

@@ -17,14 +17,6 @@ namespace Mortal.Tests.Battle
     {
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        public static T Set<T>(T target, string field, object value)
-        {
-            FieldFor(target.GetType(), field).SetValue(target, value);
-            return target;
-        }
-
-        public static object Get(object target, string field) => FieldFor(target.GetType(), field).GetValue(target);
-
         public static T Asset<T>(params (string field, object value)[] set) where T : ScriptableObject
         {
             var asset = ScriptableObject.CreateInstance<T>();
@@ -272,42 +264,6 @@ namespace Mortal.Tests.Battle
             return manager;
         }
 
-        // The mod's output as a run past its gate leaves it (test code only: the gate's state is set by reflection, as a
-        // passed check leaves it): the game root is a fresh folder, whose event file holds the last thing said and whose
-        // queue file the lines queued.
-        public static string Root;
-
-        public static void PassModGate()
-        {
-            Root = Path.Combine(Path.GetTempPath(), "mortal-battle-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(Root, "Mortal_Data"));
-            Application.dataPath = Path.Combine(Root, "Mortal_Data");
-            foreach (var (field, value) in new (string, object)[] { ("_eventPath", null), ("_queuePath", null), ("_verificationChecked", true), ("_verificationVerified", true) })
-                typeof(AccessibilityRuntime).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-            AccessibilityRuntime.Reset();
-        }
-
-        // Puts the gate back as a run starts (unchecked) and drops the folder.
-        public static void CloseModGate()
-        {
-            foreach (var (field, value) in new (string, object)[] { ("_eventPath", null), ("_queuePath", null), ("_verificationChecked", false), ("_verificationVerified", false) })
-                typeof(AccessibilityRuntime).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-            HostLoop.Reset();
-            try { Directory.Delete(Root, true); } catch (IOException) { }
-        }
-
-        public static string Heard()
-        {
-            var path = Path.Combine(Root, "LegendOfMortalAccessibilityRuntime.event");
-            return File.Exists(path) ? File.ReadAllText(path).Split(new[] { '\t' }, 3)[2] : "";
-        }
-
-        public static string[] Queued()
-        {
-            var path = Path.Combine(Root, "LegendOfMortalAccessibilityRuntime.queue");
-            return File.Exists(path) ? Array.ConvertAll(File.ReadAllLines(path), l => l.Substring(l.IndexOf('\t') + 1)) : new string[0];
-        }
-
         // Skill slot 1 (key Q) holding the shield skill: its data, the skill prefab, and the slot's button, set up by the
         // live SkillManager for the live player.
         public static SkillButton ShieldSkill(InputActionAsset input)
@@ -333,22 +289,20 @@ namespace Mortal.Tests.Battle
             return button;
         }
 
+        public static IState State(CharacterStateMachine machine) => ((StateMachine)Get(machine, "_stateMachine")).CurrentState;
+
+        public static void StepUntil(Func<bool> done, int frames = 600)
+        {
+            for (int i = 0; i < frames && !done(); i++) HostLoop.Step();
+            Xunit.Assert.True(done());
+        }
+
         // The player's fighter, reading the battle's input.
         public static GameObject Player(InputActionAsset input)
         {
             var go = Fighter("Player", EntityType.Player, 100, typeof(PlayerCharacter), typeof(PlayerController), typeof(PlayerStateMachine));
             Set(go.GetComponent<PlayerController>(), "_inputActionAsset", input);
             return go;
-        }
-
-        static FieldInfo FieldFor(Type type, string field)
-        {
-            for (var t = type; t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, All);
-                if (f != null) return f;
-            }
-            throw new MissingFieldException(type.Name, field);
         }
     }
 }

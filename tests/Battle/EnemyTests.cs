@@ -8,14 +8,6 @@ namespace Mortal.Tests.Battle
 {
     public class EnemyTests
     {
-        static IState State(CharacterStateMachine machine) => ((StateMachine)Get(machine, "_stateMachine")).CurrentState;
-
-        static void StepUntil(Func<bool> done, int frames = 600)
-        {
-            for (int i = 0; i < frames && !done(); i++) HostLoop.Step();
-            Assert.True(done());
-        }
-
         [Fact]
         public void BossSearchesAttacksWithScaledDamageFleesAndDies()
         {

@@ -1,6 +1,7 @@
 using System.Threading;
 using Mortal.Battle;
 using Mortal.Core;
+using Mortal.Tests.Mod;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -12,7 +13,9 @@ namespace Mortal.Tests.Battle
     // What the player hears in a real-time battle: the mod's navigator reading the battle's own objects.
     public class NavigatorTests : System.IDisposable
     {
-        public void Dispose() => CloseModGate();
+        static ModWorld mod;   // the mod behind its gate, writing what it speaks under a fresh game root
+
+        public void Dispose() => mod.Dispose();
 
         static string Press(Key key, Key? modifier = null)
         {
@@ -22,24 +25,14 @@ namespace Mortal.Tests.Battle
             Keyboard.current.SetKey(key, false);
             if (modifier.HasValue) Keyboard.current.SetKey(modifier.Value, false);
             HostLoop.Step();
-            return Heard();
-        }
-
-        static Button Labelled(string name, string label, Transform parent)
-        {
-            var button = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button));
-            button.transform.SetParent(parent, false);
-            var text = new GameObject("Text", typeof(RectTransform), typeof(Text));
-            text.transform.SetParent(button.transform, false);
-            text.GetComponent<Text>().text = label;
-            return button.GetComponent<Button>();
+            return mod.Spoken();
         }
 
         // A timed level against one bandit, behind the mod's gate; the ready panel is up.
         static GameLevelManager Open(out InputActionAsset input, System.Action<ReadyPanel> dress = null)
         {
-            HostLoop.Reset();
-            PassModGate();
+            mod = new ModWorld();
+            mod.PassGate();
             input = Input();
             var playerGo = Player(input);
             playerGo.GetComponent<Character>().SetReadyPoint(playerGo.transform);
@@ -72,7 +65,7 @@ namespace Mortal.Tests.Battle
             Assert.StartsWith("战场摘要，剩余兵力，友军 1，敌人 1，中立 0，当前在场，友军 0，敌人 1", Press(Key.H, Key.LeftCtrl));
             Assert.Equal("当前位置，X 0.0，Y 0.0", Press(Key.V));
             Assert.StartsWith("剩余时间 ", Press(Key.T));
-            Assert.Contains("本场已拾取银两 0", Heard());
+            Assert.Contains("本场已拾取银两 0", mod.Spoken());
             Assert.Equal("技能槽 Q，护体气罩，冷却 就绪", Press(Key.Q, Key.LeftShift));
             Assert.Null(Object.FindObjectOfType<PlayerShield_001>());        // Shift+Q reads the slot without casting
             Assert.Equal("敌方 Bandit，左方，距离 100.0", Press(Key.G));
@@ -98,17 +91,17 @@ namespace Mortal.Tests.Battle
             var swing = player.GetComponentInChildren<PlayerAnimationEvent>();
 
             swing.CharacterSpecialAttack1();
-            Assert.Equal("", Heard());                           // off by default
+            Assert.Equal("", mod.Spoken());                      // off by default
             Assert.Equal("伤害朗读已开启", Press(Key.U));
             swing.CharacterSpecialAttack1();
-            Assert.Equal("10", Heard());
+            Assert.Equal("10", mod.Spoken());
             bandit.TakeDamage(7);                                 // no player-damage scope open
             player.Character.TakeDamage(9, false, false, bandit); // the player's own wounds
-            Assert.Equal("10", Heard());
+            Assert.Equal("10", mod.Spoken());
             Assert.Equal(50 - 10 - 10 - 7, bandit.CurrentHealth);
             Assert.Equal("伤害朗读已关闭", Press(Key.U));
             swing.CharacterSpecialAttack1();
-            Assert.Equal("伤害朗读已关闭", Heard());
+            Assert.Equal("伤害朗读已关闭", mod.Spoken());
         }
 
         [Fact]
@@ -132,14 +125,14 @@ namespace Mortal.Tests.Battle
                 Set(binding, "_bindText", bind.GetComponent<Text>());
                 Wire(binding, 2);
                 item.SetActive(true);
-                Labelled("KeyboardSetting", "键盘设定", ready.transform).onClick.AddListener(() => keyboard.SetActive(true));
+                Button(ready.transform, "键盘设定", "KeyboardSetting").onClick.AddListener(() => keyboard.SetActive(true));
             });
 
-            Assert.Equal(new[] { "queued\tEnemyTeam/，胜利条件 限时 60，己方 1，敌方 1" }, Queued());
+            Assert.Equal(new[] { "queued\tEnemyTeam/，胜利条件 限时 60，己方 1，敌方 1" }, mod.QueuedTexts());
             Assert.Equal("键盘设定，键盘设定", Press(Key.RightArrow));
             Press(Key.Space);
             HostLoop.Run(20);
-            Assert.Equal("攻击，当前按键 Z", Heard());
+            Assert.Equal("攻击，当前按键 Z", mod.Spoken());
             keyboard.SetActive(false);
             HostLoop.Run(20);
             Assert.Equal("键盘设定，键盘设定", Press(Key.RightArrow));   // the panel is read afresh once the bindings close
@@ -156,7 +149,7 @@ namespace Mortal.Tests.Battle
             HostLoop.Run(2);
             manager.ShowGameOver(GameOverType.FriendWin);
             HostLoop.Run(120);
-            var queued = Queued();
+            var queued = mod.QueuedTexts();
             Assert.Contains("queued\t拾取银两 5，本场已拾取 5", queued);
             Assert.Contains("queued\t连杀 2", queued);
             Assert.Contains(queued, q => q.StartsWith("queued\t战斗结束"));

@@ -10,22 +10,6 @@ namespace Mortal.Tests.Battle
 {
     public class PlayerTests
     {
-        static IState State(CharacterStateMachine machine) => ((StateMachine)Get(machine, "_stateMachine")).CurrentState;
-
-        static void StepUntil(Func<bool> done, int frames = 600)
-        {
-            for (int i = 0; i < frames && !done(); i++) HostLoop.Step();
-            Assert.True(done());
-        }
-
-        static void Press(Key key)
-        {
-            Keyboard.current.SetKey(key, true);
-            HostLoop.Step();
-            Keyboard.current.SetKey(key, false);
-            HostLoop.Step();
-        }
-
         [Fact]
         public void InputDrivesThePlayerStatesAndASkillButtonCastsItsSkillAfterItsCooldown()
         {

@@ -48,7 +48,7 @@ namespace Mortal.Tests.Combat
             Assert.True(scene.RunUntil(() => scene.Flag("C00000").State != 0));
             Assert.True(scene.Enemy.IsDead);
             Assert.Equal(1, scene.Flag("C00000").State);
-            Assert.Contains("決鬥結束，你贏了", scene.GameLog);
+            Assert.Contains("決鬥結束，你贏了", ((UnityEngine.UI.Text)Get(CombatUIManager.Instance, "_logText")).text);
         }
 
         [Fact]

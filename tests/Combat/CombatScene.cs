@@ -123,61 +123,6 @@ namespace Mortal.Tests.Combat
             ["CombatInfo/dodgeSuccess"] = "Dodged", ["CombatSkill/Name/S800"] = "Old Master", ["CombatInfo/noDamage"] = "No damage",
         };
 
-        // The accessibility mod behind its gate (set the way a passed check leaves it; test code only), writing
-        // what it speaks under a fresh game root.
-        public string ModRoot;
-
-        public IDisposable StartMod()
-        {
-            ModRoot = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mortal-combat-" + Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ModRoot, "Mortal_Data"));
-            var dataPath = Application.dataPath;
-            Application.dataPath = System.IO.Path.Combine(ModRoot, "Mortal_Data");
-            Gate(true);
-            return new Done(() =>
-            {
-                Gate(false);
-                Application.dataPath = dataPath;
-                try { System.IO.Directory.Delete(ModRoot, true); } catch (System.IO.IOException) { }
-            });
-        }
-
-        static void Gate(bool passed)
-        {
-            foreach (var (field, value) in new (string, object)[] { ("_eventPath", null), ("_queuePath", null), ("_verificationChecked", passed), ("_verificationVerified", passed) })
-                typeof(AccessibilityRuntime).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-            AccessibilityRuntime.Reset();
-        }
-
-        sealed class Done : IDisposable
-        {
-            readonly Action _action;
-            public Done(Action action) { _action = action; }
-            public void Dispose() => _action();
-        }
-
-        // The last announcement (kind and text) and the queued lines.
-        public string Spoken
-        {
-            get
-            {
-                var path = System.IO.Path.Combine(ModRoot, "LegendOfMortalAccessibilityRuntime.event");
-                if (!System.IO.File.Exists(path)) return "";
-                var parts = System.IO.File.ReadAllText(path).Split(new[] { '\t' }, 3);
-                return parts[1] + "\t" + parts[2];
-            }
-        }
-
-        public string[] Queued
-        {
-            get
-            {
-                var path = System.IO.Path.Combine(ModRoot, "LegendOfMortalAccessibilityRuntime.queue");
-                if (!System.IO.File.Exists(path)) return new string[0];
-                return Array.ConvertAll(System.IO.File.ReadAllLines(path), line => line.Substring(line.IndexOf('\t') + 1));
-            }
-        }
-
         // One key press: down for a frame, then up.
         public void Press(params Key[] keys)
         {
@@ -190,8 +135,6 @@ namespace Mortal.Tests.Combat
         public void SetPlayerStat(GameStatType type, int value) => Set(PlayerStats.Stats.Get(type), "_value", value);
 
         public FlagData Flag(string name) => MissionManagerData.Instance.GetFlag(name);
-
-        public string GameLog => ((UnityEngine.UI.Text)Get(CombatUIManager.Instance, "_logText")).text;
 
         // The action buttons are up, waiting for the player.
         public bool AwaitingChoice =>

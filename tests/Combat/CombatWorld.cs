@@ -76,26 +76,6 @@ namespace Mortal.Tests.Combat
             typeof(CombatActionController).GetProperty("TargetAction").SetValue(b, a);
         }
 
-        public static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, All);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        public static object Get(object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, All);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
         public static void Wire(object o) => Wire(o, new HashSet<Type> { o.GetType() });
 
         // Fills the object's empty serialized fields; a type already being built further up is left empty.

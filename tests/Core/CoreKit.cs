@@ -15,34 +15,12 @@ namespace Mortal.Tests.Core
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, Fields | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return target;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
         /// <summary>
         /// A component on a new inactive object with its fields set; activating the object runs
         /// Awake and OnEnable as a scene load does.
         /// </summary>
-        public static T Component<T>(Transform parent, params object[] fieldValues) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            if (parent != null) go.transform.SetParent(parent, false);
-            T component = go.AddComponent<T>();
-            for (int i = 0; i < fieldValues.Length; i += 2)
-                Set(component, (string)fieldValues[i], fieldValues[i + 1]);
-            return component;
-        }
+        public static T Component<T>(Transform parent, params object[] fieldValues) where T : Component =>
+            Set(Add<T>(parent, null, false), fieldValues);
 
         public static GameObject Child(Transform parent) => Component<Transform>(parent).gameObject;
 

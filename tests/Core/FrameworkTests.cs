@@ -21,8 +21,8 @@ namespace Mortal.Tests.Core
             var go = new GameObject("listener");
             go.SetActive(false);
             var listener = go.AddComponent<RelationshipStatEventListener>();
-            CoreKit.Set(listener, "_event", evt);
-            CoreKit.Set(listener, "_response", response);
+            Set(listener, "_event", evt);
+            Set(listener, "_response", response);
             go.SetActive(true);
 
             evt.Raise(stat);

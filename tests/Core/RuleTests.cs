@@ -15,9 +15,9 @@ namespace Mortal.Tests.Core
             bool Check(StatCompareType op, int value)
             {
                 var item = new GameFlagCheckItem();
-                CoreKit.Set(item, "_flag", flag);
-                CoreKit.Set(item, "_compare", op);
-                CoreKit.Set(item, "_value", value);
+                Set(item, "_flag", flag);
+                Set(item, "_compare", op);
+                Set(item, "_value", value);
                 return item.Check();
             }
 
@@ -67,14 +67,14 @@ namespace Mortal.Tests.Core
             var missions = CoreKit.Asset<MissionManagerData>(world);
             var main = CoreKit.Asset<MissionData>(world);
             var first = ScriptableObject.CreateInstance<MissionCheckData>();
-            CoreKit.Set(first, "_key", "m1");
-            CoreKit.Set(first, "_conditions", new ConditionResultItem[0]);
-            CoreKit.Set(first, "_startScript", "ch2_1");
-            CoreKit.Set(first, "_nextStateName", "m2");
+            Set(first, "_key", "m1");
+            Set(first, "_conditions", new ConditionResultItem[0]);
+            Set(first, "_startScript", "ch2_1");
+            Set(first, "_nextStateName", "m2");
             var second = ScriptableObject.CreateInstance<MissionCheckData>();
-            CoreKit.Set(second, "_key", "m2");
-            CoreKit.Set(second, "_active", false);
-            CoreKit.Set(main, "_missions", new[] { first, second });
+            Set(second, "_key", "m2");
+            Set(second, "_active", false);
+            Set(main, "_missions", new[] { first, second });
             main.SetCurrentKey("m1");
             player.Stats.Set(GameStatType.行動次數, 1);
 

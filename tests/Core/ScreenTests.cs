@@ -15,14 +15,14 @@ namespace Mortal.Tests.Core
             var player = CoreKit.Asset<PlayerStatManagerData>(world);
             var skills = CoreKit.Asset<BattleSkillDataCollection>(world);
             foreach (string key in new[] { "Fire", "Ice" })
-                skills.List.Add(CoreKit.Set(ScriptableObject.CreateInstance<BattleSkillData>(), "_key", key));
+                skills.List.Add(Set(ScriptableObject.CreateInstance<BattleSkillData>(), "_key", key));
             player.SetPlayerBattleSkill(1, "Fire");
 
             // The scene: two slots and the skill list, joined by their event assets and listeners.
             var slotEvent = ScriptableObject.CreateInstance<SetSkillButtonEvent>();
             var skillEvent = ScriptableObject.CreateInstance<BattleSkillInfoButtonEvent>();
             var root = new GameObject("loadout").transform;
-            SetSkillButton Slot(int index) => CoreKit.Component<SetSkillButton>(root, "_index", index, "_collection", skills,
+            SetSkillButton Slot(int index) => CoreKit.Component<SetSkillButton>(root, "_index", index, "_skillData", skills,
                 "_icon", CoreKit.Component<Image>(root), "_clickEvent", slotEvent);
             var slots = new[] { Slot(1), Slot(2) };
             var prefab = CoreKit.Component<BattleSkillInfoButton>(null, "_normal", CoreKit.Child(null), "_selected", CoreKit.Child(null),

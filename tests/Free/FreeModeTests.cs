@@ -18,7 +18,13 @@ namespace Mortal.Tests.Free
         static FreeManager OpenMap(FreeScene scene, out PositionController yard)
         {
             var free = scene.Build<FreeManager>("FreeManager");
-            Set(free, "_inputActionAsset", Input("Player/Menu", "Player/Status", "Player/Save", "Player/ToggleSelected", "UI/Click", "UI/Submit"));
+            var input = ScriptableObject.CreateInstance<InputActionAsset>();
+            foreach (var (map, actions) in new[] { ("Player", "Menu,Status,Save,ToggleSelected"), ("UI", "Click,Submit") })
+            {
+                var actionMap = input.AddActionMap(map);
+                foreach (var action in actions.Split(',')) actionMap.AddAction(action).Enable();
+            }
+            Set(free, "_inputActionAsset", input);
             Set(free, "_navigateInputAction", InputActionReference.Create(new InputAction("Navigate")));
             ((Component)Get(free, "_transitionPanel")).gameObject.AddComponent<Image>();
             foreach (var button in new[] { "_saveConfirmButton", "_saveCancelButton" })
@@ -40,9 +46,6 @@ namespace Mortal.Tests.Free
             HostLoop.Run(120);
             return free;
         }
-
-        static string SaidLine(FreeManager free)
-            => ((GameObject)Get(Get(Get(free, "_playerSayFlowchart"), "_sayDialog"), "storyTextGO")).GetComponent<Text>().text;
 
         [Fact]
         public void FreeModeStartsReadyForInputAndItsSelectKeyPicksTheDefaultPlace()
@@ -92,7 +95,8 @@ namespace Mortal.Tests.Free
 
                 yard.OnPositionClick();
                 HostLoop.Run(60);
-                Assert.Equal("這會兒有些晚了，改日再說吧。", SaidLine(free));
+                var said = (GameObject)Get(Get(Get(free, "_playerSayFlowchart"), "_sayDialog"), "storyTextGO");
+                Assert.Equal("這會兒有些晚了，改日再說吧。", said.GetComponent<Text>().text);
                 Assert.False(free.IsProcessing);
 
                 Set(scene.Missions, "<MainMissionStart>k__BackingField", true);
@@ -135,8 +139,7 @@ namespace Mortal.Tests.Free
             {
                 scene.Player.Stats.Set(GameStatType.行動次數, 1);
                 OpenMap(scene, out _);
-                Thread.Sleep(310); // the navigator looks for a new screen at most every 300 ms of real time
-                HostLoop.Step();
+                Settle();
                 Assert.Equal("校場，行動 1", scene.Spoken());
 
                 Keyboard.current.SetKey(Key.DownArrow, true);

@@ -19,10 +19,7 @@ namespace Mortal.Tests.Mod
             HostLoop.Reset();
             Directory.CreateDirectory(Path.Combine(Root, "Mortal_Data"));
             Application.dataPath = Path.Combine(Root, "Mortal_Data");
-            SetRuntime("_eventPath", null);
-            SetRuntime("_queuePath", null);
-            SetRuntime("_verificationChecked", false);
-            SetRuntime("_verificationVerified", false);
+            CloseGate();
             AccessibilityRuntime.Reset();
         }
 
@@ -46,10 +43,26 @@ namespace Mortal.Tests.Mod
             return parts[1] + "\t" + parts[2];
         }
 
+        /// <summary>The text of the one record in the event file ("" when there is none).</summary>
+        public string Spoken()
+        {
+            string record = Event();
+            return record.Substring(record.IndexOf('\t') + 1);
+        }
+
         public string[] QueuedTexts()
         {
             if (!File.Exists(QueuePath)) return new string[0];
             return Array.ConvertAll(File.ReadAllLines(QueuePath), line => line.Substring(line.IndexOf('\t') + 1));
+        }
+
+        /// <summary>The gate as a run starts (unchecked), with the hub's cached paths forgotten.</summary>
+        static void CloseGate()
+        {
+            SetRuntime("_eventPath", null);
+            SetRuntime("_queuePath", null);
+            SetRuntime("_verificationChecked", false);
+            SetRuntime("_verificationVerified", false);
         }
 
         public static void SetRuntime(string field, object value)
@@ -57,8 +70,10 @@ namespace Mortal.Tests.Mod
             typeof(AccessibilityRuntime).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
         }
 
+        /// <summary>Puts the gate back as a run starts (unchecked) and drops the folder.</summary>
         public void Dispose()
         {
+            CloseGate();
             HostLoop.Reset();
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }

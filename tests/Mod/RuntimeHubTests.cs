@@ -9,24 +9,14 @@ namespace Mortal.Tests.Mod
     /// <summary>The hub's own jobs, behind the gate.</summary>
     public class RuntimeHubTests
     {
-        private static Button LabelledButton(string label)
-        {
-            GameObject button = new GameObject("StartButton", typeof(RectTransform));
-            button.AddComponent<Button>();
-            GameObject text = new GameObject("Text", typeof(RectTransform));
-            text.transform.SetParent(button.transform, false);
-            text.AddComponent<Text>().text = label;
-            return button.GetComponent<Button>();
-        }
-
         [Fact]
         public void SelectionOverwritesTheEventAndDropsARepeat()
         {
             using (ModWorld world = new ModWorld())
             {
                 world.PassGate();
-                Button start = LabelledButton("启程");
-                Button exit = LabelledButton("归隐山林");
+                Button start = Button(null, "启程");
+                Button exit = Button(null, "归隐山林");
 
                 AccessibilityRuntime.NotifySelection(start);
                 Assert.Equal("selection\t启程", world.Event());
@@ -90,7 +80,7 @@ namespace Mortal.Tests.Mod
             using (ModWorld world = new ModWorld())
             {
                 world.PassGate();
-                Button start = LabelledButton("启程");
+                Button start = Button(null, "启程");
                 AccessibilityRuntime.NotifySelection(start);
                 Assert.True(AccessibilityRuntime.ToggleRealtimeDamageAnnouncement());
 

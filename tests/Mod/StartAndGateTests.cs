@@ -10,13 +10,6 @@ namespace Mortal.Tests.Mod
 {
     public class StartAndGateTests
     {
-        private static string RepoRoot()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "Mortal.sln"))) dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            return dir;
-        }
-
         /// <summary>
         /// The plug-in's start as the host example plays it: no verify file, so the start ends in its unverified
         /// branch and the companion is started in unverified mode.
@@ -25,7 +18,9 @@ namespace Mortal.Tests.Mod
         public void PluginStartWithoutVerifyFileEndsUnverified()
         {
             string root = Path.Combine(Path.GetTempPath(), "mortal-start-" + Guid.NewGuid().ToString("N"));
-            string exe = Path.Combine(RepoRoot(), "examples", "Mortal", "bin", "Debug", "net48", "Mortal.exe");
+            string repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(repo, "Mortal.sln"))) repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
+            string exe = Path.Combine(repo, "examples", "Mortal", "bin", "Debug", "net48", "Mortal.exe");
             try
             {
                 Process host = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" \"" + root + "\" 60") { UseShellExecute = false });

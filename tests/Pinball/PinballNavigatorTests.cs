@@ -14,30 +14,27 @@ namespace Mortal.Tests.Pinball
         {
             using (var scene = new PinballScene())
             {
-                // The navigator looks for the machine at most every 250 ms.
-                Thread.Sleep(260);
-                HostLoop.Step();
+                Settle();
                 Assert.Equal("弹珠台。第 1/3 回合，本回合 0 分，总分 0 分，已计分 0/2 颗弹珠，等待弹珠就绪。长按空格蓄力，松开发射。上下光标浏览按钮，H 朗读状态，F1 朗读帮助。", scene.Spoken());
-                scene.Press(Key.H);
+                Press(Key.H);
                 Assert.Equal("第 1/3 回合，本回合 0 分，总分 0 分，已计分 0/2 颗弹珠，等待弹珠就绪，已摇动 0 次，剩余钉子 6 个，支柱 2 个", scene.Spoken());
-                scene.Press(Key.F1);
+                Press(Key.F1);
                 Assert.StartsWith("每回合发射弹珠进入计分槽，累计总分。长按空格蓄力，松开发射。", scene.Spoken());
 
                 scene.Drop(scene.Marbles[0], scene.Triggers[2]);
                 scene.RollOntoSpring(scene.Marbles[1]);
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("发射，长按空格蓄力，松开发射", scene.Spoken());
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("下回合", scene.Spoken());
-                scene.Press(Key.UpArrow);
+                Press(Key.UpArrow);
                 Keyboard.current.SetKey(Key.Enter, true);
                 HostLoop.Run(10, 0.05f);
                 Assert.True((bool)Get(scene.Spring, "isCharging"));
                 Keyboard.current.SetKey(Key.Enter, false);
                 HostLoop.Step();
                 Assert.InRange(scene.Marbles[1].Rigidbody.velocity.y, scene.Spring.minLaunchSpeed + 1, scene.Spring.maxLaunchSpeed - 1);
-                Thread.Sleep(260);
-                HostLoop.Step();
+                Settle();
                 Assert.Equal(new[] { "已发射", "得分 3，总分 3 分" }, scene.Queued());
 
                 scene.RollOntoSpring(scene.Marbles[1]);

@@ -7,6 +7,7 @@ using LegendOfMortalAccessibilityMod;
 using Lean.Localization;
 using Mortal.Core;
 using Mortal.Pinball;
+using Mortal.Tests.Mod;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -17,14 +18,11 @@ namespace Mortal.Tests.Pinball
     /// <summary>
     /// Plays the pinball scene's part for one test: the game's systems with the scene controller having loaded the
     /// Pinball scene, the accessibility hub past its gate (test code only), and a machine of three score triggers, two
-    /// marbles, six pins and two pillars. Empty serialized references are wired as the inspector would (a child object
-    /// holding a component of the field's type, one asset per type).
+    /// marbles, six pins and two pillars, wired as the inspector would.
     /// </summary>
-    internal sealed class PinballScene : IDisposable
+    internal sealed class PinballScene : Inspector, IDisposable
     {
-        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        readonly string root = Path.Combine(Path.GetTempPath(), "mortal-pinball-" + Guid.NewGuid().ToString("N"));
-        readonly Dictionary<Type, ScriptableObject> assets = new Dictionary<Type, ScriptableObject>();
+        readonly ModWorld mod = new ModWorld();
         public readonly PinballManager Manager;
         public readonly SpringLauncher2D Spring;
         public readonly ScoreTrigger[] Triggers = new ScoreTrigger[3];
@@ -35,13 +33,7 @@ namespace Mortal.Tests.Pinball
 
         public PinballScene()
         {
-            HostLoop.Reset();
-            Directory.CreateDirectory(Path.Combine(root, "Mortal_Data"));
-            Application.dataPath = Path.Combine(root, "Mortal_Data");
-            foreach (var field in new[] { "_eventPath", "_queuePath" }) SetHub(field, null);
-            SetHub("_verificationChecked", true);
-            SetHub("_verificationVerified", true);
-            AccessibilityRuntime.Reset();
+            mod.PassGate();
             LeanLocalization.CurrentLanguage = "zh";
             LeanLocalization.AddTranslation("zh", "Pinball/Score", "分數 {0}");
             LeanLocalization.AddTranslation("zh", "Pinball/Round", "回合 {0}/{1}");
@@ -93,82 +85,6 @@ namespace Mortal.Tests.Pinball
             HostLoop.Run(5);
         }
 
-        public T Asset<T>() where T : ScriptableObject => (T)Asset(typeof(T), 0);
-
-        ScriptableObject Asset(Type type, int depth)
-        {
-            if (assets.TryGetValue(type, out ScriptableObject found)) return found;
-            var asset = ScriptableObject.CreateInstance(type);
-            assets[type] = asset;
-            Wire(asset, null, depth);
-            return asset;
-        }
-
-        /// <summary>An object holding T with its references wired, inactive unless asked.</summary>
-        public T Build<T>(string name, bool active = false) where T : Component
-        {
-            var holder = new GameObject(name);
-            holder.SetActive(false);
-            var component = holder.AddComponent<T>();
-            Wire(component, holder.transform, 0);
-            holder.SetActive(active);
-            return component;
-        }
-
-        void Wire(object target, Transform parent, int depth)
-        {
-            if (depth > 3) return;
-            for (Type t = target.GetType(); t != null && t.Assembly.GetName().Name.StartsWith("Mortal"); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(Fields))
-                {
-                    Type ft = f.FieldType;
-                    if (f.GetValue(target) != null || ft == t || (!f.IsPublic && !f.IsDefined(typeof(SerializeField)))) continue;
-                    if (ft == typeof(GameObject)) f.SetValue(target, Child(f.Name, parent));
-                    else if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && parent != null)
-                    {
-                        var child = Child(f.Name, parent);
-                        var component = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
-                        f.SetValue(target, component);
-                        Wire(component, child.transform, depth + 1);
-                    }
-                    else if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract) f.SetValue(target, Asset(ft, depth + 1));
-                    else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
-                }
-        }
-
-        static GameObject Child(string name, Transform parent)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent, false);
-            return child;
-        }
-
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, Fields);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return target;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        public static object Get(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, Fields);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        static void SetHub(string field, object value)
-            => typeof(AccessibilityRuntime).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
-
         /// <summary>The physics engine's part: the marble rolls onto the spring from above.</summary>
         public void RollOntoSpring(Marble marble)
         {
@@ -189,31 +105,11 @@ namespace Mortal.Tests.Pinball
         static void Send(object target, string message, object argument)
             => target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new[] { argument });
 
-        public void Press(Key key)
-        {
-            Keyboard.current.SetKey(key, true);
-            HostLoop.Step();
-            Keyboard.current.SetKey(key, false);
-            HostLoop.Step();
-        }
-
         /// <summary>Interrupting announcement ("" when none) and the queued lines, as the companion would speak them.</summary>
-        public string Spoken()
-        {
-            string path = Path.Combine(root, "LegendOfMortalAccessibilityRuntime.event");
-            return File.Exists(path) ? File.ReadAllText(path).Split(new[] { '\t' }, 3)[2] : "";
-        }
+        public string Spoken() => mod.Spoken();
 
-        public string[] Queued()
-        {
-            string path = Path.Combine(root, "LegendOfMortalAccessibilityRuntime.queue");
-            return File.Exists(path) ? Array.ConvertAll(File.ReadAllLines(path), l => l.Split(new[] { '\t' }, 3)[2]) : new string[0];
-        }
+        public string[] Queued() => Array.ConvertAll(mod.QueuedTexts(), line => line.Substring(line.IndexOf('\t') + 1));
 
-        public void Dispose()
-        {
-            HostLoop.Reset();
-            try { Directory.Delete(root, true); } catch (IOException) { }
-        }
+        public void Dispose() => mod.Dispose();
     }
 }

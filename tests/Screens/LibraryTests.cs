@@ -113,8 +113,7 @@ namespace Mortal.Tests.Screens
 
                 library.OpenLegendPanel();
                 library.OnLegendSlotClickHandler(1);
-                System.Threading.Thread.Sleep(320); // the hub looks for the library at most every 300 ms
-                HostLoop.Step();
+                Settle();
                 Assert.Equal("selection\t活侠传，侠客行，2026/01/02 03:04", world.Event());
                 Press(Key.RightArrow);
                 Assert.Equal("selection\t阅读", world.Event());

@@ -36,8 +36,7 @@ namespace Mortal.Tests.Screens
                 screen.gameObject.SetActive(true);
 
                 confirm.Show(true);
-                System.Threading.Thread.Sleep(320); // the hub looks for a new popup at most every 300 ms
-                HostLoop.Step();
+                Settle();
                 Assert.Equal("selection\t覆盖此存档？，否", world.Event());
                 Press(Key.RightArrow);
                 Assert.Equal("selection\t删除", world.Event());

@@ -62,22 +62,22 @@ namespace Mortal.Tests.Story
                 HostLoop.Step();
                 Assert.Equal("比武定勝負", scene.Spoken());
 
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("骰子 2D6 + 0", scene.Spoken());
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("【>=2】 失手", scene.Spoken());
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("【>=10】 得手", scene.Spoken());
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("開始", scene.Spoken());
-                scene.Press(Key.Enter);
+                Press(Key.Enter);
 
-                scene.Settle();
+                Settle();
                 int roll = int.Parse(result.text);
                 Assert.Equal("骰子结果：" + roll, scene.Spoken());
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("繼續", scene.Spoken());
-                scene.Press(Key.Enter);
+                Press(Key.Enter);
                 Assert.Equal(roll >= 10 ? "win" : "lose", lua.Globals.Get("chosen").String);
                 Assert.False(dice.gameObject.activeSelf);
             }
@@ -93,15 +93,15 @@ namespace Mortal.Tests.Story
                 var lua = new Script();
                 menu.AddOption("前往後山", true, null, Choose(lua, "mountain"));
                 menu.AddOption("前往大門", false, null, Choose(lua, "gate"));
-                scene.Settle();
+                Settle();
                 Assert.Equal("前往後山", scene.Spoken());
 
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("前往大門，不可用", scene.Spoken());
-                scene.Press(Key.Enter);
+                Press(Key.Enter);
                 Assert.Null(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
                 Assert.True(lua.Globals.Get("chosen").IsNil());
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("前往大門，不可用", scene.Spoken());
             }
         }

@@ -75,25 +75,25 @@ namespace Mortal.Tests.Story
                 OpenShop();
                 Assert.Equal("木劍，单价 30，已选数量 0，库存 2", scene.Spoken());
 
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("回春丹，单价 20，已选数量 0，库存 1", scene.Spoken());
-                scene.Press(Key.RightArrow, Key.LeftCtrl);
+                Press(Key.RightArrow, Key.LeftCtrl);
                 Assert.Equal("回春丹，已选数量 1，合计 20", scene.Spoken());
-                scene.Press(Key.RightArrow, Key.LeftCtrl);
-                scene.Press(Key.UpArrow);
-                scene.Press(Key.RightArrow, Key.LeftCtrl);
-                scene.Press(Key.RightArrow, Key.LeftCtrl);
-                scene.Press(Key.LeftArrow, Key.LeftCtrl);
+                Press(Key.RightArrow, Key.LeftCtrl);
+                Press(Key.UpArrow);
+                Press(Key.RightArrow, Key.LeftCtrl);
+                Press(Key.RightArrow, Key.LeftCtrl);
+                Press(Key.LeftArrow, Key.LeftCtrl);
                 Assert.Equal("木劍，已选数量 1，合计 50", scene.Spoken());
 
-                scene.Press(Key.RightArrow);
+                Press(Key.RightArrow);
                 Assert.Equal("購買，合计 50，可用", scene.Spoken());
-                scene.Press(Key.Enter);
+                Press(Key.Enter);
                 Assert.Equal("購買完成，50 兩", scene.Spoken());
                 Assert.Equal(50, scene.Stats.Get(GameStatType.銀兩).FinalValue);
-                scene.Press(Key.LeftArrow);
+                Press(Key.LeftArrow);
                 Assert.Equal("木劍，单价 30，已选数量 0，库存 1", scene.Spoken());
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("回春丹，单价 20，已选数量 0，售罄", scene.Spoken());
             }
         }
@@ -104,18 +104,18 @@ namespace Mortal.Tests.Story
             using (var scene = new StoryScene())
             {
                 OpenShop();
-                scene.Press(Key.LeftArrow);
+                Press(Key.LeftArrow);
                 Assert.Equal("買入，已选择", scene.Spoken());
-                scene.Press(Key.DownArrow);
+                Press(Key.DownArrow);
                 Assert.Equal("賣出", scene.Spoken());
-                scene.Press(Key.Enter);
+                Press(Key.Enter);
                 Assert.Equal("賣出，已选择", scene.Spoken());
 
-                scene.Press(Key.RightArrow);
+                Press(Key.RightArrow);
                 Assert.Equal("舊刀，单价 10，已选数量 0，库存 1", scene.Spoken());
-                scene.Press(Key.RightArrow, Key.LeftCtrl);
-                scene.Press(Key.RightArrow);
-                scene.Press(Key.Enter);
+                Press(Key.RightArrow, Key.LeftCtrl);
+                Press(Key.RightArrow);
+                Press(Key.Enter);
                 Assert.Equal("賣出完成，10 兩", scene.Spoken());
                 Assert.Equal(10, scene.Stats.Get(GameStatType.銀兩).FinalValue);
             }

@@ -14,25 +14,11 @@ using UnityEngine.UI;
 namespace Mortal.Tests.StoryScreens
 {
     /// <summary>
-    /// Plays the scene's part for the story screens: serialized fields set as the inspector would, labelled UI
-    /// objects, key presses through the Keyboard stand-in, and the game's SceneController whose Update ticks the hub.
+    /// Plays the scene's part for the story screens: the game's panels and tabs, input actions, and the game's
+    /// SceneController whose Update ticks the hub.
     /// </summary>
     internal static class StoryKit
     {
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return target;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
         /// <summary>
         /// The run behind the gate with the story scene's systems: Chinese text (key, text, key, text...), the language
         /// manager, an event system and the ticking scene controller.
@@ -44,7 +30,10 @@ namespace Mortal.Tests.StoryScreens
             LeanLocalization.CurrentLanguage = "zh";
             Add<LocalizationManager>(null);
             Add<EventSystem>(null);
-            Ticker();
+            // the game's scene switcher, whose Update is the hub's tick once a frame; its first frame (Start loads the
+            // title scene and kills every tween) is run here, before the screen is built
+            Add<SceneController>(null);
+            HostLoop.Step();
         }
 
         /// <summary>
@@ -70,29 +59,6 @@ namespace Mortal.Tests.StoryScreens
             Set(listener, eventField, gameEvent);
             Set(listener, responseField, response);
             listener.gameObject.SetActive(true);
-        }
-
-        /// <summary>A component on a new object under parent; an inactive object waits for SetActive to wake.</summary>
-        public static T Add<T>(Transform parent, string name = null, bool active = true) where T : Component
-        {
-            var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
-            go.SetActive(active);
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
-
-        public static Text Label(Transform parent, string text, string name = "Text")
-        {
-            Text label = Add<Text>(parent, name);
-            label.text = text;
-            return label;
-        }
-
-        public static Button Button(Transform parent, string label, string name = "Button")
-        {
-            Button button = Add<Button>(parent, name);
-            Label(button.transform, label);
-            return button;
         }
 
         /// <summary>A fading panel that raises no events and stays as it is at start.</summary>
@@ -131,32 +97,6 @@ namespace Mortal.Tests.StoryScreens
         {
             foreach (InputActionMap map in asset.actionMaps) if (map.name == name) return map;
             return asset.AddActionMap(name);
-        }
-
-        /// <summary>
-        /// The game's scene switcher; its Update is the hub's tick once a frame. Its first frame (Start loads the
-        /// title scene and kills every tween) is run here, before the screen is built.
-        /// </summary>
-        public static void Ticker()
-        {
-            Add<SceneController>(null);
-            HostLoop.Step();
-        }
-
-        /// <summary>A frame after the navigators' 300 ms scene probes have come round again.</summary>
-        public static void Settle()
-        {
-            Thread.Sleep(310);
-            HostLoop.Step();
-        }
-
-        /// <summary>One frame with the key down, then one with it up.</summary>
-        public static void Press(Key key)
-        {
-            Keyboard.current.SetKey(key, true);
-            HostLoop.Step();
-            Keyboard.current.SetKey(key, false);
-            HostLoop.Step();
         }
     }
 }

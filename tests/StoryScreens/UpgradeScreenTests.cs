@@ -32,13 +32,6 @@ namespace Mortal.Tests.StoryScreens
             foreach (string field in fields) Set(owner, field, Add<Image>(parent, field));
         }
 
-        static void CtrlPress(Key key)
-        {
-            Keyboard.current.SetKey(Key.LeftCtrl, true);
-            Press(key);
-            Keyboard.current.SetKey(Key.LeftCtrl, false);
-        }
-
         [Fact]
         public void FateBonusRowsAreReadAndARaiseWithNoFateLeftIsRefused()
         {
@@ -87,10 +80,10 @@ namespace Mortal.Tests.StoryScreens
                 Press(Key.DownArrow);
                 Assert.Equal("selection\t内力 30", world.Event());
                 Press(Key.UpArrow);
-                CtrlPress(Key.RightArrow);
+                Press(Key.RightArrow, Key.LeftCtrl);
                 Assert.Equal("selection\t体力 55，消耗命运点 1，剩余命运点 0", world.Event());
                 Press(Key.DownArrow);
-                CtrlPress(Key.RightArrow);
+                Press(Key.RightArrow, Key.LeftCtrl);
                 Assert.Equal("selection\t内力 30，不可增加，剩余命运点 0", world.Event());
                 Assert.Equal(0, fate.FinalValue);
                 Press(Key.RightArrow);
