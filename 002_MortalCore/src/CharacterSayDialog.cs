@@ -59,6 +59,7 @@ namespace Mortal.Core
         {
             // The notification fires when DoSay is called, before the returned coroutine runs.
             LegendOfMortalAccessibilityMod.AccessibilityRuntime.NotifyCharacterSayDialog(this, text);
+            LegendOfMortalAccessibilityMod.AccessibilityRuntime.NotifyStoryText(text);
             return DoSayWithLineSpacing(text, clearPrevious, waitForInput, fadeWhenDone, stopVoiceover, waitForVO, voiceOverClip, onComplete);
         }
 

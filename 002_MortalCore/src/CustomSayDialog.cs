@@ -18,6 +18,7 @@ namespace Mortal.Core
         {
             // Spacing is set before base.DoSay, so the text is laid out with it.
             _textLineSpacingPanel.UpdateLineSpacing(text);
+            AccessibilityRuntime.NotifyStoryText(text);
             yield return base.DoSay(text, clearPrevious, waitForInput, fadeWhenDone, stopVoiceover, waitForVO, voiceOverClip, onComplete);
         }
 

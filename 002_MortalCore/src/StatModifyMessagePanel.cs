@@ -1,3 +1,4 @@
+using LegendOfMortalAccessibilityMod;
 using UnityEngine;
 
 namespace Mortal.Core
@@ -14,6 +15,7 @@ namespace Mortal.Core
 
         public void DisplayStatModification(GameStat stat, int value)
         {
+            AccessibilityRuntime.NotifyStatModification(stat, value);
             bool twoForms = stat.PropertyType == GameStatPropertyType.陰陽 || stat.PropertyType == GameStatPropertyType.善惡;
             var obj = Instantiate(twoForms ? _twoFormsPrefab : _normalPrefab, _container);
             obj.GetComponent<IStatModification>().Setup(stat, value);

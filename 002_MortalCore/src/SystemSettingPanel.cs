@@ -149,6 +149,8 @@ namespace Mortal.Core
             _autoSaveHome.isOn = SystemSettings.AutoSaveHome;
             _skipUnreadStory.isOn = SystemSettings.SkipUnreadStory;
             _readStoryColor.isOn = SystemSettings.ReadStoryColor;
+            _braveMode.isOn = SystemSettings.BraveMode;
+            _dialogUISizeToggle[SystemSettings.DialogUISize].isOn = true;
             _lang.value = SystemSettings.Language;
         }
         private void UpdateSound()

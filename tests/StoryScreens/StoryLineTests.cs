@@ -28,7 +28,7 @@ namespace Mortal.Tests.StoryScreens
         }
 
         [Fact]
-        public void DialogueLineIsSpokenAsSpeakerAndLineAndANamelessLineIsNot()
+        public void DialogueLineIsSpokenOnceAsSpeakerAndLineAndNarrationAsStory()
         {
             using (var world = new ModWorld())
             {
@@ -38,8 +38,17 @@ namespace Mortal.Tests.StoryScreens
                 Say(dialog, "白兰,掌门", "你来了。");
                 Assert.Equal("story\t白兰：你来了。", world.Event());
 
-                Say(dialog, "", "风声渐起。");
-                Assert.Equal("story\t白兰：你来了。", world.Event());
+                Say(dialog, "", "远处传来一阵马蹄声。");
+                Assert.Equal("story\t远处传来一阵马蹄声。", world.Event());
+
+                CustomSayDialog narrator = Add<CustomSayDialog>(null, "NarratorDialog", false);
+                Set(narrator, "storyTextGO", Label(narrator.transform, "", "Story").gameObject);
+                TextLineSpacingPanel spacing = Add<TextLineSpacingPanel>(narrator.transform);
+                Set(spacing, "_text", Label(spacing.transform, ""), "_config", new TextLineSpacingConfig[0], "_config_kr", new TextLineSpacingConfig[0]);
+                Set(narrator, "_textLineSpacingPanel", spacing);
+                narrator.gameObject.SetActive(true);
+                narrator.StartCoroutine(narrator.DoSay("风声渐起。", true, false, false, false, false, null, null));
+                Assert.Equal("story\t风声渐起。", world.Event());
             }
         }
 

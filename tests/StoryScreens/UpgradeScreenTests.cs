@@ -334,5 +334,85 @@ namespace Mortal.Tests.StoryScreens
                 Assert.Equal(0, taiji.CurrentLevelPoints);
             }
         }
+
+        [Fact]
+        public void MartialTrainingThatRaisesAStatQueuesItsChange()
+        {
+            using (var world = new ModWorld())
+            {
+                Scene(world, "Book/Name/B1", "太极剑", "PlayerStat/dexterity", "轻功");
+                GameStat dexterity = Stat(GameStatType.輕功, 10);
+                Book taiji = SwordBook("B1", 0);
+                Set(taiji.LevelData[0], "_points", 1);
+                taiji.LevelData[0].LevelUpStat.Add(Set(new MartialModifyStat(), "_stat", Set(new MartialStatReference(), "_stat", dexterity), "_value", 2));
+                var raised = ScriptableObject.CreateInstance<MartialModifyStatEvent>();
+                Set(taiji, "_martialStataModifyEvent", raised);
+                Set(ScriptableObject.CreateInstance<ItemDatabase>(), "_books",
+                    Set(ScriptableObject.CreateInstance<ItemDataCollection>(), "_list", new List<ItemData> { taiji }));
+                MartialPanel panel = Add<MartialPanel>(null, "Martial", false);
+                Transform w = Window(panel, panel.OnPanelOpen);
+                Set(panel, "_maxDataConvert", Set(ScriptableObject.CreateInstance<StatConvertCollectionData>(), "_list",
+                    new List<StatConvertData> { Set(ScriptableObject.CreateInstance<GameStatRateConvertData>(), "_statData", Stat(GameStatType.武學點數, 1)) }));
+                Set(panel, "_martialPoint", Stat(GameStatType.武學點數, 6));
+                Set(panel, "_defaultButton", Add<Toggle>(w, "SwordTab"));
+                var pages = new CommonPanel[5];
+                string[] lists = { "_panelSword", "_panelFist", "_panelInternal", "_panelWeapon", "_panelEtc" };
+                for (int i = 0; i < lists.Length; i++)
+                {
+                    pages[i] = Card(w, lists[i], true);
+                    MartialListPanel list = Add<MartialListPanel>(pages[i].transform, "List");
+                    Set(list, "_content", list.transform);
+                    Set(list, "_toggleGroup", list.gameObject.AddComponent<ToggleGroup>());
+                    Set(list, "_martialPanel", panel);
+                    Set(list, "_emptyText", Label(pages[i].transform, "", "Empty").gameObject);
+                    Set(panel, lists[i], list);
+                }
+                Set(panel, "_panels", pages);
+                Set(panel, "_detailPanel", Card(w, "Detail", true));
+                Texts(panel, w, "_currentPointText", "_nameText", "_levelText", "_pointText", "_nextLevelText", "_conditionText", "_descText", "_maxCountText");
+                Images(panel, w, "_iconImage", "_levelBar", "_pointBar");
+                foreach (string button in new[] { "_learnButton", "_learnNextButton", "_closeButton" })
+                    Set(panel, button, Button(w, "", button));
+                Set(panel, "_learnMenuButton", Tab(w, "修炼"));
+                Set(panel, "_learnNextMenuButton", Tab(w, "修炼至下一级"));
+                Set(panel, "_statRelation", new[] { Set(Add<TextPanel>(w), "_text", Label(w, "")) });
+                Set(panel, "_nextLevelPanel", Add<RectTransform>(w).gameObject);
+                Set(panel, "_conditionPanel", Add<RectTransform>(w).gameObject);
+                Set(panel, "_lightStart", Add<RectTransform>(w), "_lightEnd", Add<RectTransform>(w), "_lightPointTrailPrefab", Prefab<RectTransform>("Trail").gameObject);
+                var chosen = ScriptableObject.CreateInstance<MartialItemEvent>();
+                MartialItemPanel row = Prefab<MartialItemPanel>("Book");
+                row.gameObject.AddComponent<Toggle>();
+                Set(row, "_event", chosen);
+                Set(row, "_nameText", new[] { Label(row.transform, "", "Name") });
+                Set(row, "_levelText", new[] { Label(row.transform, "", "Level") });
+                Set(row, "_icon", new Image[0]);
+                Set(panel, "_itemPrefab", row.gameObject);
+                var response = new MartialItemUnityEvent();
+                response.AddListener(panel.OnItemSelected);
+                Listen<MartialItemEventListener>(chosen, response);
+                // the stat pop-up the panel shows for a raised game stat, and the scene listener handing the book's
+                // raise to the panel
+                StatModifyMessagePanel popups = Add<StatModifyMessagePanel>(null, "StatMessages");
+                NormalStatModification popup = Prefab<NormalStatModification>("StatPopup");
+                popup.gameObject.AddComponent<CanvasGroup>();
+                Texts(popup, popup.transform, "_titleText", "_signText", "_valueText");
+                Images(popup, popup.transform, "_barImage");
+                Set(popup, "_iconController", Set(Add<StatModifyIconController>(popup.transform), "_upIcons", new GameObject[0], "_downIcons", new GameObject[0]));
+                Set(popups, "_normalPrefab", popup.gameObject, "_container", popups.transform);
+                Set(panel, "_statMessagePanel", popups);
+                var statResponse = new MartialModifyStatUnityEvent();
+                statResponse.AddListener(panel.ShowMartialStatModifyMessage);
+                Listen<MartialModifyStatEventListener>(raised, statResponse);
+                panel.gameObject.SetActive(true);
+
+                panel.StartCoroutine(panel.Open());
+                foreach (MartialItemPanel book in panel.GetComponentsInChildren<MartialItemPanel>())
+                    book.GetComponent<Toggle>().onValueChanged.AddListener(book.OnBookSelected);
+                Settle();
+                Press(Key.RightArrow);
+                Press(Key.Enter);
+                Assert.Equal(new[] { "queued\t轻功 上升 2" }, world.QueuedTexts());
+            }
+        }
     }
 }
