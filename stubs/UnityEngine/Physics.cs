@@ -74,7 +74,8 @@ namespace UnityEngine
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask)
             => Cast(origin, radius, direction, maxDistance, layerMask).ToArray();
 
-        // Colliders met by a sphere of the radius swept from origin along direction, with the distance of first contact.
+        // Colliders met by a sphere of the radius swept from origin along direction, with the distance of first contact;
+        // a ray (radius 0) skips a collider it starts inside, as Unity's does, where a sphere reports it at distance 0.
         static IEnumerable<RaycastHit> Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask)
         {
             Vector3 dir = direction.normalized;
@@ -86,7 +87,7 @@ namespace UnityEngine
                 if (disc < 0f) continue;
                 float t = -b - (float)Math.Sqrt(disc);
                 if (t < 0f) t = 0f;
-                if (t > maxDistance || (q > 0f && b > 0f)) continue;
+                if (t > maxDistance || (q > 0f && b > 0f) || (radius == 0f && q <= 0f)) continue;
                 yield return new RaycastHit { collider = c, distance = t };
             }
         }

@@ -53,5 +53,33 @@ namespace Mortal.Tests.Battle
             Assert.IsType<NpcDeathState>(State(machine));
             Assert.True(character.IsDead);
         }
+
+        [Fact]
+        public void WarriorLeftToItselfClosesInOnAPlayerOutOfReachAndStrikes()
+        {
+            HostLoop.Reset();
+            Manager().IsReady = true;
+            var point = new GameObject("SpawnPoint").AddComponent<CharacterSpawnPoint>();
+            var go = Fighter("warrior", EntityType.Enemy, 100, typeof(NpcCharacter), typeof(WarriorSearchTarget), typeof(WarriorNpc), typeof(WarriorNpcStateMachine));
+            go.transform.SetParent(point.transform, false);
+            var warrior = go.GetComponent<WarriorNpc>();
+            Set(warrior, "_weaponReferenceData", null, "_trapReferenceData", null);   // the prefab's own sword
+            Set(go.GetComponent<NpcCharacter>(), "_nearestDistance", 0.5f);            // it stops inside its reach (1)
+            var weapon = (MeleeWeapon)Get(warrior, "_weapon");
+            Set(weapon, "_laymask", (LayerMask)(-1), "_attackEffectPrefab", Vfx());
+            Set(weapon.gameObject.AddComponent<WeaponDamageStatController>(), "_defaultDamage", 10);
+            // the stand-in's controller does not stop on a floor, so the warrior is kept level (gravity off)
+            Set(go.GetComponent<CharacterMovement>(), "_originSpeed", 4f, "_gravity", 0f);
+            var playerGo = Fighter("player", EntityType.Player, 100);
+            playerGo.transform.position = new Vector3(4f, 0f, 0f);
+            playerGo.SetActive(true);
+            go.SetActive(true);
+            var player = playerGo.GetComponent<Character>();
+            player.Entity.CanTargeted = true;
+
+            StepUntil(() => State(go.GetComponent<WarriorNpcStateMachine>()) is AttackState, 600);
+            go.GetComponentInChildren<CharacterAnimationEvent>().CharacterAttack();   // the swing's frame of the attack clip
+            Assert.True(player.CurrentHealth < 100);
+        }
     }
 }
