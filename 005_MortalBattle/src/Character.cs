@@ -242,10 +242,10 @@ namespace Mortal.Battle
         /// </summary>
         public bool TakeDamage(int damage, bool isCriticalHit = false, bool canDodge = false, Character attacker = null)
         {
-            // Ignored hits still return true, because only a dodge returns false.
+            // Ignored hits still return true. A dodge, or a body already at 0 HP, returns false.
             if (Ignore) return true;
 
-            if (_characterHealth.CurrentHealth < 0) return true;
+            if (_characterHealth.CurrentHealth <= 0) return false;
 
             // Dodging is opt-in per call, so callers that leave canDodge false can never be
             // dodged.

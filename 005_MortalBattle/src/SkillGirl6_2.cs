@@ -131,7 +131,9 @@ namespace Mortal.Battle
 			Vector3 start = new Vector3(startX, y, targetZ);
 			Vector3 target = new Vector3(targetX, y, targetZ);
 			// Passing -side makes the unit face toward the arena centre.
-			Object.Instantiate(_summonPrefab, start, Quaternion.identity).Setup(target, -side, _layerMask);
+			BattleSkillSummon summon = Object.Instantiate(_summonPrefab, start, Quaternion.identity);
+			AccessibilityRuntime.MarkRealtimePlayerDamageSource(summon);
+			summon.Setup(target, -side, _layerMask);
 		}
 
 		private float GetSide(int index)

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using NaughtyAttributes;
 using Mortal.Core;
+using LegendOfMortalAccessibilityMod;
 using UnityEngine;
 
 namespace Mortal.Battle
@@ -100,7 +101,9 @@ namespace Mortal.Battle
 			}
 
 			WeaponDamageResult damageResult = WeaponUtils.GetDamage(_damage, _criticalRate, 0f);
+			AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
 			character.TakeDamage(damageResult.Damage, damageResult.IsCriticalHit, false, null);
+			AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
 			character.StateEffect.AddStiffEffect(0.15f);
 			// Knockback pushes away from the tank in the horizontal plane.
 			Vector3 direction = (character.transform.position).DirectionIgnoreUpAxis(transform.position);

@@ -126,7 +126,9 @@ namespace Mortal.Battle
                         vfx.SetActive(true);
                         vfx.GetComponent<ParticleSystem>().Play();
                         WeaponDamageResult result = WeaponUtils.GetDamage(_damage, _criticalRate);
+                        AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
                         character.TakeDamage(result.Damage, result.IsCriticalHit);
+                        AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
                         //銀兩
                         for (int i = 0; i < _enemyDropCount; i++)
                         {

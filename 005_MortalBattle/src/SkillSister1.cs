@@ -131,7 +131,9 @@ namespace Mortal.Battle
                         vfx.GetComponent<ParticleSystem>().Play();
                         // Each character hit is stiffened for 0.15 before taking damage.
                         character.StateEffect.AddStiffEffect(0.15f);
+                        AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
                         character.TakeDamage(_damage);
+                        AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
                         // One frame per character hit, so the hits land in sequence.
                         yield return null;
                     }
@@ -161,7 +163,9 @@ namespace Mortal.Battle
                         vfx.SetActive(true);
                         vfx.GetComponent<ParticleSystem>().Play();
                         character.StateEffect.AddStiffEffect(0.15f);
+                        AccessibilityRuntime.BeginRealtimePlayerDamageIfOwned(this);
                         character.TakeDamage(_damage);
+                        AccessibilityRuntime.EndRealtimePlayerDamageIfOwned(this);
                         yield return null;
                     }
                 }

@@ -49,5 +49,34 @@ namespace Mortal.Tests.Battle
             var coins = Object.FindObjectsOfType<Money>();
             Assert.InRange(coins.Length, 5, 14);
         }
+
+        [Fact]
+        public void ABlowOnABodyAtZeroHealthCountsNoSecondKill()
+        {
+            HostLoop.Reset();
+            var input = Input();
+            var playerGo = Player(input);
+            playerGo.SetActive(true);
+            var manager = Manager(input, playerGo);
+            var enemyGo = Fighter("enemy", EntityType.Enemy, 20, typeof(NpcCharacter));
+            enemyGo.transform.position = Vector3.right;
+            enemyGo.SetActive(true);
+            HostLoop.Step();
+
+            // the player's sword, as WarriorWeapon sets it up
+            var sword = Build("Sword", typeof(WeaponDamageStatController), typeof(MeleeWeapon));
+            Set(sword.GetComponent<WeaponDamageStatController>(), "_damageData", null, "_defaultDamage", 30);
+            Set(sword.GetComponent<MeleeWeapon>(), "_laymask", (LayerMask)(-1), "_attackEffectPrefab", Vfx());
+            sword.SetActive(true);
+            var weapon = sword.GetComponent<MeleeWeapon>();
+            weapon.Character = playerGo.GetComponent<Character>();
+            weapon.MeleeCharacter = playerGo.GetComponent<PlayerCharacter>();
+
+            weapon.Attack(Vector3.right);
+            Assert.Equal(0, enemyGo.GetComponent<Character>().CurrentHealth);
+            Assert.Equal(1, Get(manager, "_currentMultiKills"));
+            weapon.Attack(Vector3.right);                    // the body still lies there, waiting for its die animation
+            Assert.Equal(1, Get(manager, "_currentMultiKills"));
+        }
     }
 }

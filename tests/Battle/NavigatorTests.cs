@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading;
 using Mortal.Battle;
 using Mortal.Core;
@@ -95,10 +96,24 @@ namespace Mortal.Tests.Battle
             Assert.Equal("伤害朗读已开启", Press(Key.U));
             swing.CharacterSpecialAttack1();
             Assert.Equal("10", mod.Spoken());
+
+            // a skill's blows are the player's too: sister1 cast, and its animation reaching the blow
+            player.gameObject.layer = LayersConfig.Player;
+            var sister = Prefab(typeof(SkillSister1), typeof(BattleSkillAnimation));
+            Set(sister.GetComponent<SkillSister1>(), "_cutIn", false, "_zoomOut", false, "_layerMask", (LayerMask)~(1 << LayersConfig.Player), "_hitVFX_1", Vfx());
+            Set(sister.GetComponent<BattleSkillAnimation>(), "_controller", sister.GetComponent<SkillSister1>());
+            var skills = SkillManager.Instance;
+            Set(skills, "_dataList", Asset<BattleSkillDataCollection>(("_list", new List<BattleSkillData> { Asset<BattleSkillData>(("_key", "sister1"), ("_prefab", sister)) })),
+                "_playerTransform", player.transform, "_playerController", player.Controller);
+            skills.CastSkill("sister1");
+            StepUntil(() => Object.FindObjectOfType<BattleSkillAnimation>() != null);
+            Object.FindObjectOfType<BattleSkillAnimation>().AttackEvent();
+            Assert.Equal("5", mod.Spoken());
+
             bandit.TakeDamage(7);                                 // no player-damage scope open
             player.Character.TakeDamage(9, false, false, bandit); // the player's own wounds
-            Assert.Equal("10", mod.Spoken());
-            Assert.Equal(50 - 10 - 10 - 7, bandit.CurrentHealth);
+            Assert.Equal("5", mod.Spoken());
+            Assert.Equal(50 - 10 - 10 - 5 - 7, bandit.CurrentHealth);
             Assert.Equal("伤害朗读已关闭", Press(Key.U));
             swing.CharacterSpecialAttack1();
             Assert.Equal("伤害朗读已关闭", mod.Spoken());
