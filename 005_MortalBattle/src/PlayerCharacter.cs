@@ -169,7 +169,7 @@ namespace Mortal.Battle {
                     // Base damage is scaled before rounding up. For example, 50 × 1.05 = 52.5,
                     // which becomes 53 before crits and defence are applied.
                     var result = WeaponUtils.GetDamage(Mathf.CeilToInt(_specialAttackDamage * _character.AttackMultiplier.Rate), _specialAttackCritical, character.DefenceRate);
-                    character.TakeDamage(result.Damage, result.IsCriticalHit, false, null);
+                    if (!character.TakeDamage(result.Damage, result.IsCriticalHit, false, null)) continue;
 
                     EffectManager.Instance.PlayVFX(_specialAttackHitVFX, character.EffectPoint.position, direction3);
 
@@ -212,7 +212,7 @@ namespace Mortal.Battle {
                     _character.Entity.CheckAttackableEntity(entity) && angle <= _specialAttackAngle) {
                     var character = entity.GetComponent<Character>();
                     var result = WeaponUtils.GetDamage(Mathf.CeilToInt(_specialAttackDamage * _character.AttackMultiplier.Rate), _specialAttackCritical, character.DefenceRate);
-                    character.TakeDamage(result.Damage, result.IsCriticalHit, false, null);
+                    if (!character.TakeDamage(result.Damage, result.IsCriticalHit, false, null)) continue;
 
                     EffectManager.Instance.PlayVFX(_specialAttackHitVFX, character.EffectPoint.position, direction3);
 

@@ -76,6 +76,8 @@ namespace Mortal.Tests.Battle
             Assert.Equal(0, enemyGo.GetComponent<Character>().CurrentHealth);
             Assert.Equal(1, Get(manager, "_currentMultiKills"));
             weapon.Attack(Vector3.right);                    // the body still lies there, waiting for its die animation
+            Set(playerGo.GetComponent<PlayerCharacter>(), "_specialAttackLayer", (LayerMask)(-1), "_specialAttackHitVFX", Vfx());
+            playerGo.GetComponentInChildren<PlayerAnimationEvent>().CharacterSpecialAttack1();
             Assert.Equal(1, Get(manager, "_currentMultiKills"));
         }
     }
