@@ -1,6 +1,7 @@
 // Stands in for UnityEngine.Events (UnityEvent, UnityEvent<T0>, UnityEventBase, UnityAction delegates): runtime
 // listeners added, removed and invoked in order. Persistent (inspector-set) listeners are wired by the host with
-// AddPersistentListener, as the editor would; they are reported by the persistent-listener queries and invoked first.
+// AddPersistentListener, as the editor would; they are serialized (Instantiate keeps them), reported by the
+// persistent-listener queries and invoked first.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -15,12 +16,15 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [NonSerialized] internal readonly List<Delegate> listeners = new List<Delegate>();
-        [NonSerialized] readonly List<KeyValuePair<Object, string>> persistent = new List<KeyValuePair<Object, string>>();
+        readonly List<PersistentCall> persistent = new List<PersistentCall>();
 
-        public void AddPersistentListener(Object target, string methodName) => persistent.Add(new KeyValuePair<Object, string>(target, methodName));
+        [Serializable]
+        struct PersistentCall { public Object target; public string methodName; }
+
+        public void AddPersistentListener(Object target, string methodName) => persistent.Add(new PersistentCall { target = target, methodName = methodName });
         public int GetPersistentEventCount() => persistent.Count;
-        public Object GetPersistentTarget(int index) => persistent[index].Key;
-        public string GetPersistentMethodName(int index) => persistent[index].Value;
+        public Object GetPersistentTarget(int index) => persistent[index].target;
+        public string GetPersistentMethodName(int index) => persistent[index].methodName;
         public void RemoveAllListeners() => listeners.Clear();
 
         internal void Add(Delegate d) => listeners.Add(d);
@@ -36,9 +40,9 @@ namespace UnityEngine.Events
         {
             foreach (var call in persistent.ToArray())
             {
-                if (call.Key == null) continue;
-                MethodInfo m = (hasArg ? Messages.Find(call.Key.GetType(), call.Value, 1) : null) ?? Messages.Find(call.Key.GetType(), call.Value, 0);
-                m?.Invoke(call.Key, m.GetParameters().Length == 1 ? new[] { arg } : null);
+                if (call.target == null) continue;
+                MethodInfo m = (hasArg ? Messages.Find(call.target.GetType(), call.methodName, 1) : null) ?? Messages.Find(call.target.GetType(), call.methodName, 0);
+                m?.Invoke(call.target, m.GetParameters().Length == 1 ? new[] { arg } : null);
             }
         }
     }

@@ -4,7 +4,9 @@ using Mortal.Core;
 using Mortal.Story;
 using MoonSharp.Interpreter;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using Xunit;
 using static Mortal.Tests.Story.StoryScene;
@@ -84,25 +86,30 @@ namespace Mortal.Tests.Story
         }
 
         [Fact]
-        public void PositionChoicesAreSpokenAndAnUnusableOneIsNotSubmitted()
+        public void PositionChoicesAreSpokenAndEnterChoosesOnlyAUsableOne()
         {
             using (var scene = new StoryScene())
             {
+                var submit = ScriptableObject.CreateInstance<InputActionAsset>().AddActionMap("UI").AddAction("Submit", "<Keyboard>/enter");
+                EventSystem.current.gameObject.AddComponent<InputSystemUIInputModule>().submit = InputActionReference.Create(submit);
                 var menu = Dialog<PositionMenuDialog>("PositionMenuDialog", 3);
                 menu.gameObject.SetActive(true);
                 var lua = new Script();
                 menu.AddOption("前往後山", true, null, Choose(lua, "mountain"));
                 menu.AddOption("前往大門", false, null, Choose(lua, "gate"));
+                menu.AddOption("前往山下", true, null, Choose(lua, "village"));
                 Settle();
                 Assert.Equal("前往後山", scene.Spoken());
 
                 Press(Key.DownArrow);
                 Assert.Equal("前往大門，不可用", scene.Spoken());
                 Press(Key.Enter);
-                Assert.Null(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+                Assert.Null(EventSystem.current.currentSelectedGameObject);
                 Assert.True(lua.Globals.Get("chosen").IsNil());
                 Press(Key.DownArrow);
-                Assert.Equal("前往大門，不可用", scene.Spoken());
+                Assert.Equal("前往山下", scene.Spoken());
+                Press(Key.Enter);
+                Assert.Equal("village", lua.Globals.Get("chosen").String);
             }
         }
     }

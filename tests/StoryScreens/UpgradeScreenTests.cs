@@ -220,7 +220,7 @@ namespace Mortal.Tests.StoryScreens
                 Set(panel, "_conditionTextPrefab", condition.gameObject);
                 var toggled = ScriptableObject.CreateInstance<UpgradeDevelopItemEvent>();
                 DevelopItemPanel row = Prefab<DevelopItemPanel>("Path");
-                row.gameObject.AddComponent<Toggle>();
+                row.gameObject.AddComponent<Toggle>().onValueChanged.AddPersistentListener(row, "OnToggleDevelopItem");
                 Set(row, "_toggleEvent", toggled);
                 Set(row, "_iconImage", new Image[0]);
                 Texts(row, row.transform, "_nameText", "_levelText");
@@ -232,13 +232,10 @@ namespace Mortal.Tests.StoryScreens
                 Listen<UpgradeDevelopItemEventListener>(toggled, response);
                 panel.gameObject.SetActive(true);
 
-                // The forge's develop button: the chosen item, the panel shown, its paths listed (each row's toggle
-                // tells the row, as the prefab's inspector wiring does).
+                // The forge's develop button: the chosen item, the panel shown, its paths listed.
                 panel.SetCurrentItem(dart);
                 panel.Show(true);
                 panel.UpdatePanel();
-                foreach (DevelopItemPanel path in panel.GetComponentsInChildren<DevelopItemPanel>())
-                    path.GetComponent<Toggle>().onValueChanged.AddListener(path.OnToggleDevelopItem);
                 Settle();
                 Assert.Equal("selection\t梅花针，需要等级 1", world.Event());
                 Press(Key.DownArrow);
@@ -307,7 +304,7 @@ namespace Mortal.Tests.StoryScreens
                 Set(panel, "_conditionPanel", Add<RectTransform>(w).gameObject);
                 var chosen = ScriptableObject.CreateInstance<MartialItemEvent>();
                 MartialItemPanel row = Prefab<MartialItemPanel>("Book");
-                row.gameObject.AddComponent<Toggle>();
+                row.gameObject.AddComponent<Toggle>().onValueChanged.AddPersistentListener(row, "OnBookSelected");
                 Set(row, "_event", chosen);
                 Set(row, "_nameText", new[] { Label(row.transform, "", "Name") });
                 Set(row, "_levelText", new[] { Label(row.transform, "", "Level") });
@@ -319,8 +316,6 @@ namespace Mortal.Tests.StoryScreens
                 panel.gameObject.SetActive(true);
 
                 panel.StartCoroutine(panel.Open());
-                foreach (MartialItemPanel book in panel.GetComponentsInChildren<MartialItemPanel>())
-                    book.GetComponent<Toggle>().onValueChanged.AddListener(book.OnBookSelected);
                 Settle();
                 Assert.Equal("selection\t分类，刀剑，太极剑，等级 1", world.Event());
                 Press(Key.DownArrow);
