@@ -108,6 +108,8 @@ namespace Mortal.Tests.Story
                 Assert.True(lua.Globals.Get("chosen").IsNil());
                 Press(Key.DownArrow);
                 Assert.Equal("前往山下", scene.Spoken());
+                Press(Key.DownArrow);
+                Assert.Equal("前往山下", scene.Spoken());
                 Press(Key.Enter);
                 Assert.Equal("village", lua.Globals.Get("chosen").String);
             }
