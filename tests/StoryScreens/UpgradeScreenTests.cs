@@ -265,6 +265,58 @@ namespace Mortal.Tests.StoryScreens
             return book;
         }
 
+        /// <summary>The martial panel over the given books, with its category pages, detail and training buttons, opened.</summary>
+        static MartialPanel OpenMartial(StatConvertCollectionData maxCount, params ItemData[] books)
+        {
+            Set(ScriptableObject.CreateInstance<ItemDatabase>(), "_books",
+                Set(ScriptableObject.CreateInstance<ItemDataCollection>(), "_list", new List<ItemData>(books)));
+            MartialPanel panel = Add<MartialPanel>(null, "Martial", false);
+            Transform w = Window(panel, panel.OnPanelOpen);
+            Set(panel, "_maxDataConvert", maxCount);
+            Set(panel, "_martialPoint", Stat(GameStatType.武學點數, 6));
+            Set(panel, "_defaultButton", Add<Toggle>(w, "SwordTab"));
+            var pages = new CommonPanel[5];
+            string[] lists = { "_panelSword", "_panelFist", "_panelInternal", "_panelWeapon", "_panelEtc" };
+            for (int i = 0; i < lists.Length; i++)
+            {
+                pages[i] = Card(w, lists[i], true);
+                MartialListPanel list = Add<MartialListPanel>(pages[i].transform, "List");
+                Set(list, "_content", list.transform);
+                Set(list, "_toggleGroup", list.gameObject.AddComponent<ToggleGroup>());
+                Set(list, "_martialPanel", panel);
+                Set(list, "_emptyText", Label(pages[i].transform, "", "Empty").gameObject);
+                Set(panel, lists[i], list);
+            }
+            Set(panel, "_panels", pages);
+            Set(panel, "_detailPanel", Card(w, "Detail", true));
+            Texts(panel, w, "_currentPointText", "_nameText", "_levelText", "_pointText", "_nextLevelText", "_conditionText", "_descText", "_maxCountText");
+            Images(panel, w, "_iconImage", "_levelBar", "_pointBar");
+            foreach (string button in new[] { "_learnButton", "_learnNextButton", "_closeButton" })
+                Set(panel, button, Button(w, "", button));
+            Set(panel, "_learnMenuButton", Tab(w, "修炼"));
+            Set(panel, "_learnNextMenuButton", Tab(w, "修炼至下一级"));
+            Set(panel, "_statRelation", new[] { Set(Add<TextPanel>(w), "_text", Label(w, "")) });
+            Set(panel, "_nextLevelPanel", Add<RectTransform>(w).gameObject);
+            Set(panel, "_conditionPanel", Add<RectTransform>(w).gameObject);
+            Set(panel, "_lightStart", Add<RectTransform>(w), "_lightEnd", Add<RectTransform>(w), "_lightPointTrailPrefab", Prefab<RectTransform>("Trail").gameObject);
+            var chosen = ScriptableObject.CreateInstance<MartialItemEvent>();
+            MartialItemPanel row = Prefab<MartialItemPanel>("Book");
+            row.gameObject.AddComponent<Toggle>().onValueChanged.AddPersistentListener(row, "OnBookSelected");
+            Set(row, "_event", chosen);
+            Set(row, "_nameText", new[] { Label(row.transform, "", "Name") });
+            Set(row, "_levelText", new[] { Label(row.transform, "", "Level") });
+            Set(row, "_icon", new Image[0]);
+            Set(panel, "_itemPrefab", row.gameObject);
+            var response = new MartialItemUnityEvent();
+            response.AddListener(panel.OnItemSelected);
+            Listen<MartialItemEventListener>(chosen, response);
+            panel.gameObject.SetActive(true);
+
+            panel.StartCoroutine(panel.Open());
+            Settle();
+            return panel;
+        }
+
         [Fact]
         public void MartialBooksAreReadInTheirCategoryAndTrainingWithNoCountLeftIsRefused()
         {
@@ -272,51 +324,7 @@ namespace Mortal.Tests.StoryScreens
             {
                 Scene(world, "Book/Name/B1", "太极剑", "Book/Name/B2", "独孤九剑");
                 Book taiji = SwordBook("B1", 1);
-                Set(ScriptableObject.CreateInstance<ItemDatabase>(), "_books",
-                    Set(ScriptableObject.CreateInstance<ItemDataCollection>(), "_list", new List<ItemData> { taiji, SwordBook("B2", 0) }));
-                MartialPanel panel = Add<MartialPanel>(null, "Martial", false);
-                Transform w = Window(panel, panel.OnPanelOpen);
-                Set(panel, "_maxDataConvert", NoCount());
-                Set(panel, "_martialPoint", Stat(GameStatType.武學點數, 6));
-                Set(panel, "_defaultButton", Add<Toggle>(w, "SwordTab"));
-                var pages = new CommonPanel[5];
-                string[] lists = { "_panelSword", "_panelFist", "_panelInternal", "_panelWeapon", "_panelEtc" };
-                for (int i = 0; i < lists.Length; i++)
-                {
-                    pages[i] = Card(w, lists[i], true);
-                    MartialListPanel list = Add<MartialListPanel>(pages[i].transform, "List");
-                    Set(list, "_content", list.transform);
-                    Set(list, "_toggleGroup", list.gameObject.AddComponent<ToggleGroup>());
-                    Set(list, "_martialPanel", panel);
-                    Set(list, "_emptyText", Label(pages[i].transform, "", "Empty").gameObject);
-                    Set(panel, lists[i], list);
-                }
-                Set(panel, "_panels", pages);
-                Set(panel, "_detailPanel", Card(w, "Detail", true));
-                Texts(panel, w, "_currentPointText", "_nameText", "_levelText", "_pointText", "_nextLevelText", "_conditionText", "_descText", "_maxCountText");
-                Images(panel, w, "_iconImage", "_levelBar", "_pointBar");
-                foreach (string button in new[] { "_learnButton", "_learnNextButton", "_closeButton" })
-                    Set(panel, button, Button(w, "", button));
-                Set(panel, "_learnMenuButton", Tab(w, "修炼"));
-                Set(panel, "_learnNextMenuButton", Tab(w, "修炼至下一级"));
-                Set(panel, "_statRelation", new TextPanel[0]);
-                Set(panel, "_nextLevelPanel", Add<RectTransform>(w).gameObject);
-                Set(panel, "_conditionPanel", Add<RectTransform>(w).gameObject);
-                var chosen = ScriptableObject.CreateInstance<MartialItemEvent>();
-                MartialItemPanel row = Prefab<MartialItemPanel>("Book");
-                row.gameObject.AddComponent<Toggle>().onValueChanged.AddPersistentListener(row, "OnBookSelected");
-                Set(row, "_event", chosen);
-                Set(row, "_nameText", new[] { Label(row.transform, "", "Name") });
-                Set(row, "_levelText", new[] { Label(row.transform, "", "Level") });
-                Set(row, "_icon", new Image[0]);
-                Set(panel, "_itemPrefab", row.gameObject);
-                var response = new MartialItemUnityEvent();
-                response.AddListener(panel.OnItemSelected);
-                Listen<MartialItemEventListener>(chosen, response);
-                panel.gameObject.SetActive(true);
-
-                panel.StartCoroutine(panel.Open());
-                Settle();
+                OpenMartial(NoCount(), taiji, SwordBook("B2", 0));
                 Assert.Equal("selection\t分类，刀剑，太极剑，等级 1", world.Event());
                 Press(Key.DownArrow);
                 Assert.Equal("selection\t独孤九剑，等级 0", world.Event());
@@ -342,49 +350,8 @@ namespace Mortal.Tests.StoryScreens
                 taiji.LevelData[0].LevelUpStat.Add(Set(new MartialModifyStat(), "_stat", Set(new MartialStatReference(), "_stat", dexterity), "_value", 2));
                 var raised = ScriptableObject.CreateInstance<MartialModifyStatEvent>();
                 Set(taiji, "_martialStataModifyEvent", raised);
-                Set(ScriptableObject.CreateInstance<ItemDatabase>(), "_books",
-                    Set(ScriptableObject.CreateInstance<ItemDataCollection>(), "_list", new List<ItemData> { taiji }));
-                MartialPanel panel = Add<MartialPanel>(null, "Martial", false);
-                Transform w = Window(panel, panel.OnPanelOpen);
-                Set(panel, "_maxDataConvert", Set(ScriptableObject.CreateInstance<StatConvertCollectionData>(), "_list",
-                    new List<StatConvertData> { Set(ScriptableObject.CreateInstance<GameStatRateConvertData>(), "_statData", Stat(GameStatType.武學點數, 1)) }));
-                Set(panel, "_martialPoint", Stat(GameStatType.武學點數, 6));
-                Set(panel, "_defaultButton", Add<Toggle>(w, "SwordTab"));
-                var pages = new CommonPanel[5];
-                string[] lists = { "_panelSword", "_panelFist", "_panelInternal", "_panelWeapon", "_panelEtc" };
-                for (int i = 0; i < lists.Length; i++)
-                {
-                    pages[i] = Card(w, lists[i], true);
-                    MartialListPanel list = Add<MartialListPanel>(pages[i].transform, "List");
-                    Set(list, "_content", list.transform);
-                    Set(list, "_toggleGroup", list.gameObject.AddComponent<ToggleGroup>());
-                    Set(list, "_martialPanel", panel);
-                    Set(list, "_emptyText", Label(pages[i].transform, "", "Empty").gameObject);
-                    Set(panel, lists[i], list);
-                }
-                Set(panel, "_panels", pages);
-                Set(panel, "_detailPanel", Card(w, "Detail", true));
-                Texts(panel, w, "_currentPointText", "_nameText", "_levelText", "_pointText", "_nextLevelText", "_conditionText", "_descText", "_maxCountText");
-                Images(panel, w, "_iconImage", "_levelBar", "_pointBar");
-                foreach (string button in new[] { "_learnButton", "_learnNextButton", "_closeButton" })
-                    Set(panel, button, Button(w, "", button));
-                Set(panel, "_learnMenuButton", Tab(w, "修炼"));
-                Set(panel, "_learnNextMenuButton", Tab(w, "修炼至下一级"));
-                Set(panel, "_statRelation", new[] { Set(Add<TextPanel>(w), "_text", Label(w, "")) });
-                Set(panel, "_nextLevelPanel", Add<RectTransform>(w).gameObject);
-                Set(panel, "_conditionPanel", Add<RectTransform>(w).gameObject);
-                Set(panel, "_lightStart", Add<RectTransform>(w), "_lightEnd", Add<RectTransform>(w), "_lightPointTrailPrefab", Prefab<RectTransform>("Trail").gameObject);
-                var chosen = ScriptableObject.CreateInstance<MartialItemEvent>();
-                MartialItemPanel row = Prefab<MartialItemPanel>("Book");
-                row.gameObject.AddComponent<Toggle>();
-                Set(row, "_event", chosen);
-                Set(row, "_nameText", new[] { Label(row.transform, "", "Name") });
-                Set(row, "_levelText", new[] { Label(row.transform, "", "Level") });
-                Set(row, "_icon", new Image[0]);
-                Set(panel, "_itemPrefab", row.gameObject);
-                var response = new MartialItemUnityEvent();
-                response.AddListener(panel.OnItemSelected);
-                Listen<MartialItemEventListener>(chosen, response);
+                MartialPanel panel = OpenMartial(Set(ScriptableObject.CreateInstance<StatConvertCollectionData>(), "_list",
+                    new List<StatConvertData> { Set(ScriptableObject.CreateInstance<GameStatRateConvertData>(), "_statData", Stat(GameStatType.武學點數, 1)) }), taiji);
                 // the stat pop-up the panel shows for a raised game stat, and the scene listener handing the book's
                 // raise to the panel
                 StatModifyMessagePanel popups = Add<StatModifyMessagePanel>(null, "StatMessages");
@@ -398,12 +365,7 @@ namespace Mortal.Tests.StoryScreens
                 var statResponse = new MartialModifyStatUnityEvent();
                 statResponse.AddListener(panel.ShowMartialStatModifyMessage);
                 Listen<MartialModifyStatEventListener>(raised, statResponse);
-                panel.gameObject.SetActive(true);
 
-                panel.StartCoroutine(panel.Open());
-                foreach (MartialItemPanel book in panel.GetComponentsInChildren<MartialItemPanel>())
-                    book.GetComponent<Toggle>().onValueChanged.AddListener(book.OnBookSelected);
-                Settle();
                 Press(Key.RightArrow);
                 Press(Key.Enter);
                 Assert.Equal(new[] { "queued\t轻功 上升 2" }, world.QueuedTexts());
