@@ -267,6 +267,18 @@ namespace LegendOfMortalAccessibilityMod
             _nextListRefreshTicks = now + DeferredRefreshIntervalMs * (long)TimeSpan.TicksPerMillisecond;
             Refresh(panel);
             DisableNativeNavigation(panel);
+            if (_index < 0 && _items.Count > 0)
+            {
+                _index = FindCurrentItemIndex(panel);
+                if (_index < 0)
+                {
+                    _index = 0;
+                }
+
+                SelectCurrentItem();
+                AnnounceSummary(panel, false);
+            }
+
             Log(
                 "Deferred list refresh items=" + _items.Count +
                 " alchemyScanned=" + _lastAlchemyScanned +
