@@ -46,8 +46,9 @@ namespace Mortal.Core
 
         public void Init()
         {
-            // Old buttons are destroyed, but _infoButtonList is not cleared, so calling Init again
-            // keeps stale entries and the empty text may stay hidden.
+            // Old buttons are destroyed and _infoButtonList is cleared, so calling Init again
+            // rebuilds the list from scratch.
+            _infoButtonList.Clear();
             foreach (Transform unit in _container.transform)
             {
                 Destroy(unit.gameObject);
