@@ -65,7 +65,15 @@ namespace Mortal.Core
 				_videoPlayer.clip = _operationHandle.Result;
 			}
 			else
+			{
 				Debug.LogWarning($"影片資源 {key} 未定義");
+				Addressables.Release(_operationHandle);
+				if (fadeDuration > 0)
+					yield return _canvasGroup.DOFade(0, fadeDuration).WaitForCompletion();
+				else
+					_canvasGroup.alpha = 0;
+				yield break;
+			}
 			// Reset just before Play so an end from an earlier clip cannot skip this one.
 			_videoEnd = false;
 			_videoPlayer.gameObject.SetActive(true);
