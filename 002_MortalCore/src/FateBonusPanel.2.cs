@@ -231,13 +231,17 @@ namespace Mortal.Core
 
         /// <summary>
         /// Each call instantiates a new row per model under the container and replaces the list.
-        /// Rows from an earlier call are not removed here.
+        /// Rows from an earlier call are destroyed first.
         /// </summary>
         private void InitProperty()
         {
             EnableMenuButton(_propertyResetButton, false);
             EnableMenuButton(_propertySaveButton, false);
 
+            foreach (FateBonusProperty oldProperty in _propertyList)
+            {
+                Destroy(oldProperty.gameObject);
+            }
             _propertyList = new List<FateBonusProperty>();
             foreach (FateBonusPropertyModel model in _propertyData.List)
             {
@@ -304,6 +308,10 @@ namespace Mortal.Core
             EnableMenuButton(_socialSaveButton, false);
             EnableMenuButton(_socialResetButton, false);
 
+            foreach (FateBonusSocial oldSocial in _socialList)
+            {
+                Destroy(oldSocial.gameObject);
+            }
             _socialList = new List<FateBonusSocial>();
             foreach (FateBonusSocialModel model in _socialData.List)
             {
@@ -358,6 +366,10 @@ namespace Mortal.Core
             EnableMenuButton(_flagSaveButton, false);
             EnableMenuButton(_flagResetButton, false);
 
+            foreach (FateBonusFlag oldFlag in _flagList)
+            {
+                Destroy(oldFlag.gameObject);
+            }
             _flagList = new List<FateBonusFlag>();
             foreach (FateBonusFlagModel model in _flagData.List)
             {
