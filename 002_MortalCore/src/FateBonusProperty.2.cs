@@ -186,7 +186,7 @@ namespace Mortal.Core
         }
 
         /// <summary>
-        /// Add is disabled at or above Max, and minus is disabled at exactly 0. When the fate pool
+        /// Add is disabled at or above Max, and minus is disabled when one more step would go below 0. When the fate pool
         /// is 0, both are disabled whatever the value is.
         /// </summary>
         public void UpdateButton()
@@ -200,7 +200,7 @@ namespace Mortal.Core
                     _minusButton.enabled = true;
                 }
             }
-            else if (tempValue == 0)
+            else if (tempValue - _addPoint < 0)
             {
                 _addButton.enabled = true;
                 if (!_disableMinus)
