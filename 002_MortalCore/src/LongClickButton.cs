@@ -143,6 +143,7 @@ namespace Mortal.Core
 
         public void OnPointerUp(PointerEventData eventData)
         {
+            _pointerDown = false;
             if (_active)
             {
                 ResetButton();
