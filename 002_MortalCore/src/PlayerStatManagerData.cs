@@ -706,7 +706,10 @@ namespace Mortal.Core
                 if (data.Condition && data.Check())
                 {
                     data.SetActive(true);
-                    PushPlayerBattleSkill(data.Key);
+                    if (data.Key != _battleSkill_1 && data.Key != _battleSkill_2 && data.Key != _battleSkill_3 && data.Key != _battleSkill_4)
+                    {
+                        PushPlayerBattleSkill(data.Key);
+                    }
                 }
             }
         }
