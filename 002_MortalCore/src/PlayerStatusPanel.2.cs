@@ -94,7 +94,14 @@ namespace Mortal.Core
                 return;
 
             _currentToggleIndex--;
-            _toggleButtons[_currentToggleIndex].isOn = true;
+            var button = _toggleButtons[_currentToggleIndex];
+            if (button.interactable)
+            {
+                button.isOn = true;
+                return;
+            }
+
+            _currentToggleIndex++;
         }
 
         private void NavRight_1_Started(InputAction.CallbackContext obj)
