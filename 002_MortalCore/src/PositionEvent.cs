@@ -32,7 +32,7 @@ namespace Mortal.Core
         }
 
         /// <summary>
-        /// Ranges start at 1 and follow each other with no gap. Rates 3 and 5 give 1–4 and 5–10.
+        /// Ranges start at 1 and follow each other with no gap. Rates 3 and 5 give 1–3 and 4–8.
         /// </summary>
         public void Update()
         {
@@ -41,7 +41,7 @@ namespace Mortal.Core
             {
                 PositionEventRate item = _list[i];
                 item.Min = curentValue;
-                item.Max = item.Min + item.Rate;
+                item.Max = item.Min + item.Rate - 1;
                 curentValue = item.Max + 1;
             }
         }
