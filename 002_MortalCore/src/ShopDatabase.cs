@@ -147,6 +147,11 @@ namespace Mortal.Core
                 Miscs.Add(new ShopItem(item.Data, item.DefaultCount));
             }
 
+            foreach (var item in itemData.Consumables)
+            {
+                Consumables.Add(new ShopItem(item.Data, item.DefaultCount));
+            }
+
             foreach (var item in itemData.Specials)
             {
                 var playerItem = GetPlayerItem(item.Id, itemDatabase.Special.List);
