@@ -380,7 +380,7 @@ namespace Mortal.Core
         public void OnPanelOpen()
         {
             InteractableButtons(false);
-            AccessibilityRuntime.NotifyRootMenuActive(this);
+            AccessibilityRuntime.NotifyRootMenuInactive();
         }
 
         /// <summary>
@@ -390,6 +390,7 @@ namespace Mortal.Core
         public void OnPanelClose()
         {
             InteractableButtons(true);
+            AccessibilityRuntime.NotifyRootMenuActive(this);
             OnSelectStart();
         }
 
