@@ -265,7 +265,7 @@ namespace Mortal.Core
         public int GetNextLevelRequirePoints()
         {
             // Returns the points still missing, e.g. 10 needed with 4 held gives 6.
-            var current = GetCurrentItemLevel();
+            var current = _currentLevel >= 0 && _currentLevel < LevelCounts ? GetCurrentItemLevel() : null;
 
             return current != null 
                 ? current.LevelPoints - _currentPoints 
