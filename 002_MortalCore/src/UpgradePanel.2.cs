@@ -194,10 +194,11 @@ namespace Mortal.Core
 
         private void UpgradeButtonClick()
         {
-            // Silver is not checked here; the button is only made interactable by UpdateButton,
-            // which also requires enough silver.
+            // Silver is checked here as well as in UpdateButton, which decides when the button is
+            // interactable.
             if(_currentSelectedItem != null
                 && _pointData.FinalValue > 0
+                && _moneyData.FinalValue >= _currentSelectedItem.Data.CostMoney
                 && _currentCount > 0 
                 && !_currentSelectedItem.Data.IsMaxLevel)
             {
