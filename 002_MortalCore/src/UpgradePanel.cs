@@ -253,6 +253,7 @@ namespace Mortal.Core
         {
             //扣點
             int money = _currentSelectedItem.Data.CostMoney;
+            UpgradeItemButton item = _currentSelectedItem;
 
             // The return value tells whether a level was gained. It triggers the unlock messages
             // now and the level sound after the animation.
@@ -298,10 +299,13 @@ namespace Mortal.Core
                 SoundManager.Instance.PlaySound(_levelSound.Key);
             }
             // The item data is refreshed first, before the item button and this panel read it.
-            _currentSelectedItem.Data.UpdateStatus();
-            _currentSelectedItem.UpdateStatus();
-            UpdateStatus();
-            UpdateButton();
+            item.Data.UpdateStatus();
+            item.UpdateStatus();
+            if (_currentSelectedItem != null)
+            {
+                UpdateStatus();
+                UpdateButton();
+            }
         }
 
         /// <summary>
