@@ -19,9 +19,12 @@ namespace Mortal.Combat
             var key = param.Effect.Key;
             var controller = param.Source;
 
-            // Any action that is not an ultimate adds nothing.
+            // Any action that is not an ultimate adds nothing and clears the bonus.
             if (!controller.CurrentActionResult.IsUltimateAction())
+            {
+                controller.Stat.AttackDamageAddition.RemoveModify(key);
                 yield break;
+            }
             
             // The rate is stored as a whole percent, so 0.3 becomes 30.
             var addPercent = Mathf.RoundToInt(_rate * 100);
@@ -33,7 +36,7 @@ namespace Mortal.Combat
         public override IEnumerator Remove(CombatStateEffectParameter param)
         {
             var key = param.Effect.Key;
-            // The bonus is cleared only here.
+            // The bonus is also cleared here.
             param.Source.Stat.AttackDamageAddition.RemoveModify(key);
             yield return null;
         }
