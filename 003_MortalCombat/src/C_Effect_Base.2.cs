@@ -128,7 +128,7 @@ namespace Mortal.Combat
                     }
                     
                     // 檢查是否成功發動
-                    if (!_success)
+                    if (!_success || !currentAction.IsSuccess)
                     {
                         return currentAction.IsSuccess == _success;
                     }
