@@ -169,7 +169,7 @@ namespace Mortal.Combat
 
                 // When _success is false, the effect fires only if the action failed, and hit is
                 // not checked.
-                if (!_success)
+                if (!_success || !sourceResult.IsSuccess)
                 {
                     return sourceResult.IsSuccess == _success;
                 }
