@@ -458,7 +458,9 @@ namespace Mortal.Combat
             // Clears selection so the next navigate input reselects the first active button.
             this._eventSystem.SetSelectedGameObject(null);
             this._activeNav = true;
-            this.InteractableActionButtons(true);
+            // While the panel is hidden its buttons stay inactive; Show sets them up again.
+            if (this._canvasGroup.interactable)
+                this.UpdateButtonState();
         }
 
         private void TalkingButtonClick()
