@@ -105,11 +105,11 @@ namespace Mortal.Combat
         {
             // 1.5 fill per second, so going from empty to full takes about 0.67 seconds.
             float speed = 1.5f;
-            while (_normalImage.fillAmount < newAmount)
+            while (_normalImage.fillAmount < Mathf.Min(newAmount, 1f))
             {
                 float newValue = _normalImage.fillAmount + Time.deltaTime * speed;
                 // The clamp stops the last frame from overshooting, so the loop ends exactly at
-                // newAmount.
+                // newAmount, or at full for a value above it.
                 newValue = Mathf.Clamp(newValue, 0f, newAmount);
                 _normalImage.fillAmount = newValue;
                 yield return null;
