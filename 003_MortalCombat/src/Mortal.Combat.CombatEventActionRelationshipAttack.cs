@@ -35,7 +35,7 @@ namespace Mortal.Combat
             var diceResult = DiceUtils.GetDiceResult(_dice, 6);
             var baseDamage = diceResult.Result;
             var rate = _relationshipData.Value * _relationshipRate;
-            int addDamage = Mathf.RoundToInt(baseDamage * (1 + rate));
+            int addDamage = Mathf.RoundToInt(baseDamage * rate);
             var damage = (diceResult.Result + addDamage) * -1;
             return damage;
         }
