@@ -48,6 +48,7 @@ namespace Mortal.Combat
                 {
                     return actionResult.IsSuccess == _success;
                 }
+                if (!actionResult.IsSuccess) return false;
                 // 沒有檢查 或 指令不是攻擊相關指令 都回傳 true
                 if (!_checkHit) return true;
                 // Non-attack actions pass whatever _hit is set to.
