@@ -37,8 +37,8 @@ fileName = "S_013")]
             yield return targetStaminaDisplay;
             source.Stat.ModifyStat(key, CombatStatType.輕功, _dex);
             source.Stat.ModifyStat(key, CombatStatType.防禦, _defence);
-            source.Stat.ModifyStat(key, CombatStatType.輕功, _dex * -1);
-            source.Stat.ModifyStat(key, CombatStatType.防禦, _defence * - 1);
+            target.Stat.ModifyStat(key, CombatStatType.輕功, _dex * -1);
+            target.Stat.ModifyStat(key, CombatStatType.防禦, _defence * - 1);
         }
 
         /// <summary>
@@ -48,10 +48,11 @@ fileName = "S_013")]
         {
             string key = param.Effect.Key;
             CombatActionController source = param.Source;
+            CombatActionController target = param.Target;
             source.Stat.RemoveStat(key, CombatStatType.輕功);
             source.Stat.RemoveStat(key, CombatStatType.防禦);
-            source.Stat.RemoveStat(key, CombatStatType.輕功);
-            source.Stat.RemoveStat(key, CombatStatType.防禦);
+            target.Stat.RemoveStat(key, CombatStatType.輕功);
+            target.Stat.RemoveStat(key, CombatStatType.防禦);
             yield return null;
         }
 
