@@ -23,6 +23,7 @@ namespace Mortal.Combat
             var xingyi = source.Stat.Data.Xingyi;
             if (!source.CurrentActionResult.IsUltimateAction())
             {
+                source.Stat.AttackDamageAddition.RemoveModify(key);
                 yield break;
             }
 
