@@ -93,7 +93,7 @@ namespace Mortal.Battle
             // The starting z is saved so that each burst begins from the same place.
             var originZ = _weaponLauncher.transform.position.z;
             
-            for (var count = 0; count <= _fireCount; count++)
+            for (var count = 0; count < _fireCount; count++)
             {
                 Fire();
                 yield return wait;
