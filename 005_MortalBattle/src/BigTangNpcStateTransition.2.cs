@@ -77,9 +77,10 @@ namespace Mortal.Battle
         /// <returns>啟動跳躍回傳true</returns>
         public bool CheckJump()
         {
-            // Jump takes the remaining rolls above the rate. It has no null check on the target,
-            // unlike ReachTarget.
-            if (Vector3.Distance(_npc.transform.position, _character.CurrentTarget.position) <= _npc.MaxJumpDistance &&
+            // Jump takes the remaining rolls above the rate. Like ReachTarget, it returns false
+            // when there is no target.
+            if (_character.CurrentTarget != null &&
+                Vector3.Distance(_npc.transform.position, _character.CurrentTarget.position) <= _npc.MaxJumpDistance &&
                 _npc.ActionRandomValue > _npc.UseActionRate1)
             {
                 return true;
