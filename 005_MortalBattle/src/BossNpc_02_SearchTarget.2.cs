@@ -27,13 +27,14 @@ namespace Mortal.Battle
                 var dis = Vector3.Distance(entity.transform.position, point);
                 if (dis < distance)
                 {
-                    // Every entity that becomes the running closest is tagged, not only the final
-                    // one.
-                    entity.TargetedEntity = _entity;
                     distance = dis;
                     result = entity;
                 }
             }
+
+            // Only the final closest entity is tagged.
+            if (result != null)
+                result.TargetedEntity = _entity;
 
             return result;
         }
