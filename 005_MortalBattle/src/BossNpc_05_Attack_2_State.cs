@@ -18,8 +18,8 @@ namespace Mortal.Battle
             // Transitions are locked and the layer switched to Dodge for the sprint; OnExit
             // restores the speed and layer and clears StartSprint.
             CanTransition = false;
-            // The sprint is allowed from entry; the jump event sets the same flag.
-            _npc.StartSprint = true;
+            // The sprint waits for the jump event, which sets this flag.
+            _npc.StartSprint = false;
             _character.ActionProcessing = true;
 
             // The saved layer is put back in OnExit.
