@@ -200,9 +200,11 @@ namespace Mortal.Battle {
         /// </summary>
         /// <param name="color"></param>
         public void SetColor(Color color) {
-            // Only changes the cached block; it reaches the renderer the next time Update pushes
-            // the block during a flash.
+            // Writes the tint to the renderer's block right away, so Update keeps it when it
+            // reloads the block during a flash.
+            _spriteRenderer.GetPropertyBlock(_propertyBlock);
             _propertyBlock.SetColor(_color, color);
+            _spriteRenderer.SetPropertyBlock(_propertyBlock);
         }
 
         public void SetFlashColor(Color color) {
