@@ -124,7 +124,7 @@ namespace Mortal.Battle
         }
         public void TriggerFlee() { ChangeAnimationState(FLEE_STATE); }
 
-        public void SetColor(Color color) { _propertyBlock.SetColor(_color, color); }
+        public void SetColor(Color color) { _spriteRenderer.GetPropertyBlock(_propertyBlock); _propertyBlock.SetColor(_color, color); _spriteRenderer.SetPropertyBlock(_propertyBlock); }
         public void SetFlashColor(Color color)
         {
             _flashColor = color;
