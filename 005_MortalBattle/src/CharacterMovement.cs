@@ -30,7 +30,7 @@ namespace Mortal.Battle
             get
             {
                 var speed = _currentSpeed * _speedMultiplier.Rate;
-                var speed2 = _slowMotion ? speed : speed / Time.timeScale;
+                var speed2 = _slowMotion || Time.timeScale <= 0f ? speed : speed / Time.timeScale;
                 return Mathf.Max(speed2, 0f);
             }
         }
