@@ -222,8 +222,8 @@ namespace Mortal.Battle
                 return;
             }
 
-            // 非 NPC
-            if (!_npcCharacter && _character.Entity.CurrentType != EntityType.Neutral)
+            // NPC
+            if (_npcCharacter && _character.Entity.CurrentType != EntityType.Neutral)
             {
                 // 中立陣營
                 _character.Entity.ChangeToNeutral();
