@@ -31,12 +31,16 @@ namespace Mortal.Battle
                 float newDistance = Vector3.Distance(entity.transform.position, characterPos);
                 if (newDistance < distance)
                 {
-                    // Every new nearest candidate is marked as targeted by this entity while the
-                    // loop runs.
-                    entity.TargetedEntity = _entity;
+                    // Only the final nearest candidate is marked as targeted by this entity,
+                    // after the loop runs.
                     distance = newDistance;
                     target = entity;
                 }
+            }
+
+            if (target != null)
+            {
+                target.TargetedEntity = _entity;
             }
 
             return target;
