@@ -201,6 +201,7 @@ namespace Mortal.Battle
             _direction = direction;
             _isFiring = true;
             _currentLifeTime = 0;
+            _attackCount = 0;
             Flip(_direction.x);
         }
 
