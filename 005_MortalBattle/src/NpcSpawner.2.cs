@@ -175,7 +175,7 @@ namespace Mortal.Battle
             {
                 string prefabName = availablePresets[i].Prefab.name;
                 //統計最終結果有哪些NPC?Key: Prefab名稱 Value: 數量
-                countResults.Add(prefabName, 0);
+                countResults[prefabName] = 0;
             }
             var presetEntryCounts = new int[availablePresets.Count];
             //最終生成數量
