@@ -293,8 +293,8 @@ namespace Mortal.Battle
       for (int id = 0; id < randomPreset.Count; id++)
       {
         string key = randomPreset[id].Prefab.name;
-        // Two presets whose prefabs share a name make Add throw.
-        dict.Add(key, 0);
+        // Two presets whose prefabs share a name share one entry.
+        dict[key] = 0;
       }
 
       int[] prefabCounts = new int[randomPreset.Count];
@@ -341,6 +341,7 @@ namespace Mortal.Battle
             _npcQueue.Enqueue(preset);
             prefabCounts[key]--;
             maxCount--;
+            break;
           }
           else
           {
@@ -353,10 +354,10 @@ namespace Mortal.Battle
       }
 
       // 剩下的隨機抽
-      for (int remain = halfCount; remain < count; remain++)
+      for (int remain = halfCount; remain < count - specialPresets.Count; remain++)
       {
-        // This loop runs count minus halfCount times; with the numbers above, 10 - 7 gives 3
-        // uniform picks.
+        // This loop runs count minus the specials minus halfCount times; with the numbers above,
+        // 10 - 2 - 7 gives 1 uniform pick.
         int key = rnd.Next(randomPreset.Count);
         NpcSpawnPreset preset = randomPreset[key];
         GameObject prefab = preset.Prefab;
