@@ -56,6 +56,8 @@ namespace Mortal.Battle
         private void OnEnable() 
         {
             _inputAction.performed += InputActionTriggered;
+            _levelManager = GameLevelManager.Instance;
+            _skillManager = SkillManager.Instance;
             OnInputControlSchemeChange(_playerInputController.ControlSchemeType);
         }
 
