@@ -96,6 +96,7 @@ namespace Mortal.Battle
             }
             // The position is tracked locally and written back every frame.
             Vector3 currentPos = transform.position;
+            targetPosition.y = currentPos.y;
 
             float distance = Vector3.Distance(currentPos, targetPosition);
 
