@@ -28,13 +28,12 @@ namespace Mortal.Battle
                 float distance = Vector3.Distance(target.transform.position, currentPosition);
                 if (distance < currentDistance)
                 {
-                    // Set on every closer candidate met during the loop, not only on the one
-                    // returned.
-                    target.TargetedEntity = _entity;
                     currentDistance = distance;
                     searchedTarget = target;
                 }
             }
+            // Set only on the target that is returned.
+            if (searchedTarget != null) searchedTarget.TargetedEntity = _entity;
             return searchedTarget;
         }
     }
