@@ -37,14 +37,14 @@ namespace Mortal.Battle
           // Neutral attackers ignore existing claims and overwrite them.
           if (entity.TargetedEntity == null || _entity.CurrentType == EntityType.Neutral)
           {
-            // Claims are written for every closer candidate seen, not only the final pick, so
-            // earlier candidates stay marked.
-            entity.TargetedEntity = _entity;
+            // Only the final pick is claimed, after the loop.
             currentDistance = distance;
             target = entity;
           }
         }
       }
+
+      if (target != null) target.TargetedEntity = _entity;
 
       // With every target claimed, falls back to a random one; the list is non-empty since the
       // search succeeded.
