@@ -36,15 +36,19 @@ namespace Mortal.Battle
                 float dist = Vector3.Distance(target.transform.position, npcPos);
                 if (dist < minDist)
                 {
-                    // Only unclaimed targets qualify unless this entity is Neutral; each
-                    // qualifying closer target is marked as targeted by this entity.
+                    // Only unclaimed targets qualify unless this entity is Neutral; the
+                    // closest qualifying target is marked as targeted by this entity.
                     if(target.TargetedEntity == null || _entity.CurrentType == EntityType.Neutral)
                     {
-                        target.TargetedEntity = _entity;
                         minDist = dist;
                         result = target;
                     }
                 }
+            }
+
+            if (result != null)
+            {
+                result.TargetedEntity = _entity;
             }
 
             // Fallback picks any target at random, ignoring distance, checkDistance and claims.
