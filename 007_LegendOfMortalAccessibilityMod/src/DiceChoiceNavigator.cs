@@ -77,6 +77,9 @@ namespace LegendOfMortalAccessibilityMod
                     AccessibilityRuntime.AnnounceReadOnly("dice-choice-summary:" + rootId + ":" + DateTime.UtcNow.Ticks, content.Summary);
                     return true;
                 }
+
+                _lastSummary = content.Summary;
+                _lastItemsSignature = content.ItemsSignature;
             }
             else if (_lastSummary.Length == 0)
             {
