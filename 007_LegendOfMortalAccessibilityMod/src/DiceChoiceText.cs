@@ -195,8 +195,8 @@ namespace LegendOfMortalAccessibilityMod
 
             rows.Sort((left, right) =>
             {
-                string leftThreshold = ExtractThreshold(left);
-                string rightThreshold = ExtractThreshold(right);
+                string leftThreshold = ExtractThreshold(left.Split(' ')[0]);
+                string rightThreshold = ExtractThreshold(right.Split(' ')[0]);
                 // Rows without a parsable threshold get int.MaxValue, so they sort last.
                 int leftValue = GetThresholdValue(leftThreshold);
                 int rightValue = GetThresholdValue(rightThreshold);
@@ -264,7 +264,7 @@ namespace LegendOfMortalAccessibilityMod
 
         private static int GetThresholdValue(string threshold)
         {
-            Match match = ThresholdPattern.Match(threshold);
+            Match match = ThresholdPattern.Match(threshold.Trim('【', '】'));
             if (!match.Success)
                 return int.MaxValue;
 
