@@ -94,10 +94,9 @@ namespace LegendOfMortalAccessibilityMod
             for (int i = 0; i < parts.Length; i++)
             {
                 string part = AccessibleText.Clean(parts[i]);
-                // Skips empty parts and any part whose text already appears in the result, so a
-                // label repeated in a later field is spoken once; the substring check also drops a
-                // part contained in an earlier one.
-                if (part.Length == 0 || result.IndexOf(part, System.StringComparison.Ordinal) >= 0)
+                // Skips empty parts and any part that already appears as a whole part in the result,
+                // so a field repeated later is spoken once.
+                if (part.Length == 0 || ("，" + result + "，").IndexOf("，" + part + "，", System.StringComparison.Ordinal) >= 0)
                 {
                     continue;
                 }
