@@ -70,6 +70,7 @@ namespace LegendOfMortalAccessibilityMod {
             if (rootChanged) {
                 _rootId = rootId;
                 _source = candidate.Source;
+                _index = -1;
                 // A button the game has already selected wins over the default choice.
                 // FindDefaultIndex only runs when no listed button is related to the current
                 // selection.
