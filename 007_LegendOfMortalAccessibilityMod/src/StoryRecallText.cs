@@ -61,6 +61,7 @@ namespace LegendOfMortalAccessibilityMod
 
                 if (LooksLikeSpeakerLine(line))
                 {
+                    AddEntry(items, string.Empty, pendingName);
                     pendingName = line;
                     continue;
                 }
@@ -68,6 +69,8 @@ namespace LegendOfMortalAccessibilityMod
                 AddEntry(items, pendingName, line);
                 pendingName = string.Empty;
             }
+
+            AddEntry(items, string.Empty, pendingName);
         }
 
         /// <summary>
@@ -178,6 +181,8 @@ namespace LegendOfMortalAccessibilityMod
 
             return text.IndexOf("。", StringComparison.Ordinal) < 0 &&
                    text.IndexOf("，", StringComparison.Ordinal) < 0 &&
+                   text.IndexOf("？", StringComparison.Ordinal) < 0 &&
+                   text.IndexOf("！", StringComparison.Ordinal) < 0 &&
                    text.IndexOf("：", StringComparison.Ordinal) < 0;
         }
 
