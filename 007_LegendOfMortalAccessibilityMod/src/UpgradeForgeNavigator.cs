@@ -277,6 +277,10 @@ namespace LegendOfMortalAccessibilityMod
             }
             _nextListRefreshTicks = now + (DeferredRefreshIntervalMs * 10000L);
             Refresh(panel);
+            if (_index < 0 && _items.Count > 0)
+            {
+                _index = Math.Max(FindCurrentItemIndex(panel), 0);
+            }
             // Navigation is turned off again because the rescan may have found Selectables created
             // after the last pass.
             DisableNativeNavigation(panel);
