@@ -342,12 +342,13 @@ namespace Mortal.Core
             // The main buttons are disabled while a sub panel is open, so clicks and navigation do
             // not reach the menu underneath.
             InteractableButtons(false);
-            AccessibilityRuntime.NotifyRootMenuActive(this);
+            AccessibilityRuntime.NotifyRootMenuInactive();
         }
 
         public void OnPanelClose()
         {
             InteractableButtons(true);
+            AccessibilityRuntime.NotifyRootMenuActive(this);
             OnSelectStart();
         }
 
