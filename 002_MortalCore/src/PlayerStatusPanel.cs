@@ -85,7 +85,16 @@ namespace Mortal.Core
                 return;
 
             _currentToggleIndex--;
-            _toggleButtons[_currentToggleIndex].isOn = true;
+            Toggle toggle = _toggleButtons[_currentToggleIndex];
+
+            if (toggle.interactable)
+            {
+                toggle.isOn = true;
+            }
+            else
+            {
+                _currentToggleIndex++;
+            }
         }
 
         /// <summary>
