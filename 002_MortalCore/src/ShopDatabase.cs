@@ -227,6 +227,15 @@ namespace Mortal.Core
                 });
             }
 
+            foreach (var item in Consumables)
+            {
+                gameSave.Shop.Consumables.Add(new ShopItemSave
+                {
+                    Id = item.Data.Id,
+                    Count = item.Count,
+                });
+            }
+
             foreach (var item in Specials)
             {
                 gameSave.Shop.Specials.Add(new ShopItemSave
