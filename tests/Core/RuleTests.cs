@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Mortal.Core;
 using UnityEngine;
 using Xunit;
@@ -58,6 +59,50 @@ namespace Mortal.Tests.Core
             Assert.Equal(0, GameStatUtils.GetGameStatLevel(60, 100, 0));
         }
     
+        [Fact]
+        public void PositionEventRangeSpansItsRate()
+        {
+            var table = new PositionEvent();
+            table.Add(new PositionEventRate("A", 3));
+            table.Add(new PositionEventRate("B", 5));
+            table.Update();
+
+            Assert.Equal("A", table.Get(3));
+            Assert.Equal("B", table.Get(4));
+            Assert.Equal("B", table.Get(8));
+        }
+
+        [Fact]
+        public void UpgradeItemPastItsLevelsNeedsNoPoints()
+        {
+            var item = ScriptableObject.CreateInstance<UpgradeItemData>();
+            Set(item, "_upgradeLevels", new[] { Set(new UpgradeItemLevel(), "_levelPoints", 10) });
+            item.Setup(1, 0, false);
+            Assert.Equal(0, item.GetNextLevelRequirePoints());
+            item.Reset();
+            Assert.Equal(0, item.GetNextLevelRequirePoints());
+        }
+
+        [Fact]
+        public void SkillUnlockCheckAgainKeepsEachSkillInOneSlot()
+        {
+            HostLoop.Reset();
+            var world = CoreKit.GameWorld();
+            var player = CoreKit.Asset<PlayerStatManagerData>(world);
+            var always = Set(ScriptableObject.CreateInstance<StatGroupVariable>(), "_value", new List<StatValueReference>());
+            var compare = Set(new StatCompareItem(), "_compareOp", StatCompareType.Equal, "_value1", always, "_value2", always);
+            var condition = Set(ScriptableObject.CreateInstance<ConditionResultData>(), "_items",
+                new List<ConditionResultItem> { Set(new ConditionResultItem(), "_items", new List<StatCompareItem> { compare }) });
+            CoreKit.Asset<BattleSkillDataCollection>(world).List.Add(Set(ScriptableObject.CreateInstance<BattleSkillData>(),
+                "_key", "Fire", "_condition", true, "_conditionData", condition));
+
+            player.UpdateBattleSkillActive();
+            player.UpdateBattleSkillActive();
+
+            Assert.Equal("Fire", player.BattleSkill_1);
+            Assert.Equal("", player.BattleSkill_2);
+        }
+
         [Fact]
         public void MainMissionCheckpointStartsItsScriptAndMovesOn()
         {

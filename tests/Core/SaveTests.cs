@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Lean.Localization;
 using Mortal.Core;
@@ -28,6 +29,12 @@ namespace Mortal.Tests.Core
             brother.SetValue(30);
             brother.SetActive(true);
             missions.SetFlag("Met_Brother", 2);
+            var potion = Set(ScriptableObject.CreateInstance<Consumables>(), "_id", "C01");
+            var consumables = Set(ScriptableObject.CreateInstance<ItemDataCollection>(), "_list", new List<ItemData> { potion });
+            Set(CoreKit.Asset<ItemDatabase>(world), "_consumables", consumables);
+            var shop = CoreKit.Asset<ShopDatabase>(world);
+            Set(shop.DefaultItems, "_consumables", new[] { new ShopItem(potion, 2) });
+            shop.NewShop();
             SaveSystem.Instance.SetSlot("001");
             SaveSystem.Instance.SaveGameData();
 
@@ -43,6 +50,7 @@ namespace Mortal.Tests.Core
             Assert.Equal(30, brother.Value);
             Assert.True(brother.Active);
             Assert.Equal(2, flag.State);
+            Assert.Equal("C01", Assert.Single(shop.Consumables).Id);
             Assert.NotNull(save.GetSaveData("001"));
             Assert.Null(save.GetSaveData("002"));
             Directory.Delete(folder, true);

@@ -47,6 +47,11 @@ namespace Mortal.Tests.Core
             Assert.Equal("Fire", player.BattleSkill_2);
             Assert.Equal("", player.BattleSkill_1);
             Assert.Null(slots[0].Data);
+
+            // After the list is rebuilt, emptying slot 2 frees Fire's new row.
+            panel.Init();
+            slots[1].OnSubmit(null);
+            Assert.False((bool)Get(container.GetChild(0).GetComponent<BattleSkillInfoButton>(), "_used"));
         }
     }
 }
