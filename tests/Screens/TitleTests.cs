@@ -37,6 +37,14 @@ namespace Mortal.Tests.Screens
                 Assert.Equal("selection\t环境设定", world.Event());
                 Press(Key.UpArrow);
                 Assert.Equal("selection\t启程", world.Event());
+
+                // A panel over the menu pauses its navigation; closing the panel resumes it.
+                title.OnPanelOpen();
+                Assert.Equal("state\tinactive", world.Event());
+                title.OnPanelClose();
+                Assert.Equal("state\troot", world.Event());
+                Press(Key.DownArrow);
+                Assert.Equal("selection\t环境设定", world.Event());
             }
         }
     }
