@@ -1,5 +1,7 @@
 using Mortal.Core;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -52,6 +54,28 @@ namespace Mortal.Tests.Core
             panel.Init();
             slots[1].OnSubmit(null);
             Assert.False((bool)Get(container.GetChild(0).GetComponent<BattleSkillInfoButton>(), "_used"));
+        }
+
+        [Fact]
+        public void HoldButtonPressedWhileInactiveDoesNotFireLater()
+        {
+            HostLoop.Reset();
+            var actions = ScriptableObject.CreateInstance<InputActionAsset>();
+            int fired = 0;
+            var onLongClick = new UnityEvent();
+            onLongClick.AddListener(() => fired++);
+            var hold = CoreKit.Component<LongClickButton>(null, "_playerInput", CoreKit.Component<PlayerInput>(null),
+                "_actionReference", InputActionReference.Create(actions.AddActionMap("UI").AddAction("Hold")),
+                "_fillImage", CoreKit.Component<Image>(null), "_onLongClick", onLongClick, "_hoverObjects", new GameObject[0]);
+            hold.gameObject.SetActive(true);
+
+            hold.SetActive(false);
+            hold.OnPointerDown(null);
+            hold.OnPointerUp(null);
+            hold.SetActive(true);
+            HostLoop.Run(180);
+
+            Assert.Equal(0, fired);
         }
     }
 }
