@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using UnityEngine.Video;
 using Xunit;
 
 namespace Mortal.Tests.Core
@@ -76,6 +77,20 @@ namespace Mortal.Tests.Core
             HostLoop.Run(180);
 
             Assert.Equal(0, fired);
+        }
+
+        [Fact]
+        public void VideoWhoseClipFailsToLoadClosesThePanel()
+        {
+            HostLoop.Reset();
+            var canvas = CoreKit.Component<CanvasGroup>(null);
+            var panel = CoreKit.Component<CgVideoPanel>(null, "_canvasGroup", canvas, "_videoPlayer", CoreKit.Component<VideoPlayer>(null));
+            panel.gameObject.SetActive(true);
+
+            panel.StartCoroutine(panel.Open("missing", 0));
+            HostLoop.Run(10);
+
+            Assert.Equal(0, canvas.alpha);
         }
     }
 }
