@@ -48,9 +48,9 @@ namespace Mortal.Combat
                 yield return punch;
             }
 
-            // With _canDodge false, the strike always lands. Otherwise it lands only when the roll
-            // exceeds the target's dodge rate.
-            var hit = !_canDodge || Random.value > target.GetBaseDodgeRate();
+            // With _canDodge false, the strike always lands. Otherwise it lands when the roll is at
+            // or below GetBaseDodgeRate, the target's chance of not dodging.
+            var hit = !_canDodge || Random.value <= target.GetBaseDodgeRate();
             yield return target.HandleDodgeAction(hit, 0.1f);
             if (hit)
             {
