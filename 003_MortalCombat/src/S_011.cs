@@ -25,8 +25,12 @@ namespace Mortal.Combat
             string key = param.Effect.Key;
             CombatActionController source = param.Source;
             int combo = source.Stat.AttackComboCount;
-            // Only ultimate actions get the modifier.
-            if (!source.CurrentActionResult.IsUltimateAction()) yield break;
+            // Only ultimate actions get the modifier; any other action clears it.
+            if (!source.CurrentActionResult.IsUltimateAction())
+            {
+                source.Stat.AttackDamageAddition.RemoveModify(key);
+                yield break;
+            }
             // Each combo hit cuts damage by _rate. Combo 3 at 0.2 gives (1-0.6)*100 = 40, applied
             // as -40. With _rate 1, a combo of 1 gives 0.
             int damageMod = Mathf.RoundToInt((1 - (combo * _rate)) * 100) * -1;
