@@ -1,4 +1,5 @@
 using Mortal.Combat;
+using Mortal.Core;
 using UnityEngine;
 using Xunit;
 using static Mortal.Tests.Combat.CombatWorld;
@@ -116,6 +117,65 @@ namespace Mortal.Tests.Combat
             Run(player.InstantlyRemoveEffectByKey("D900"));
             Assert.False(player.ExistEffect("D900"));
             Assert.Equal(stamina + 5, player.Stat.CurrentStamina);
+        }
+
+        [Fact]
+        public void UltimateOnlyDamageBonusesLeaveOnTheNextOtherAction()
+        {
+            Reset();
+            var a = Fighter("A");
+            var b = Fighter("B");
+            Face(a, b);
+            a.Stat.Data.Xingyi = 2;
+            var plain = ScriptableObject.CreateInstance<B_Stat_013>();
+            Set(plain, "_rate", 0.3f);
+            var thunder = ScriptableObject.CreateInstance<S_045>();
+            Set(thunder, "_rate", 0.1f);
+            var combo = ScriptableObject.CreateInstance<S_011>();
+            Set(combo, "_rate", 0.5f);
+            Run(a.AddEffect(State("B901", CombatStateEffectType.常駐, -1, plain).Init(a.gameObject)));
+            Run(a.AddEffect(State("S902", CombatStateEffectType.常駐, -1, thunder).Init(a.gameObject)));
+            Run(a.AddEffect(State("S903", CombatStateEffectType.常駐, -1, combo).Init(a.gameObject)));
+
+            a.SetCurrentAction(new CombatActionResult { Action = CombatActionType.絕招1 });
+            Run(a.ApplyEffectAfterAction());
+            Assert.Equal(30 + 20 - 100, a.Stat.AttackDamageAddition.FinalValue);   // combo 0 at .5 gives -100
+            a.SetCurrentAction(new CombatActionResult { Action = CombatActionType.捅人 });
+            Run(a.ApplyEffectAfterAction());
+            Assert.Equal(0, a.Stat.AttackDamageAddition.FinalValue);
+        }
+
+        [Fact]
+        public void StrikesAndDrainsReachTheOpponent()
+        {
+            var scene = new CombatScene(enemy: enemy => enemy.Dexterity = 40);
+            Assert.True(scene.RunUntil(() => scene.Manager.EnableHotKey && scene.AwaitingChoice));
+            var player = scene.Player;
+            var enemy = scene.Enemy;
+            player.Stat.Dexterity.SetBaseValue(40);
+            player.Stat.Dexterity.UpdateFinalValue();
+
+            // the enemy has no dodge, so a strike that can be dodged still always lands
+            var strike = ScriptableObject.CreateInstance<C_Attack_012>();
+            Set(strike, "_canDodge", true);
+            Set(strike, "_vfxItem", new CombatVFXItem());
+            Set(strike, "_diceStat", new DiceStatItem());
+            Run(player.AddEffect(State("C900", CombatStateEffectType.常駐, -1, strike).Init(player.gameObject)));
+            player.GetEffect("C900").SetUI(Build<CombatBuffStateUI>("Icon"));
+            enemy.SetCurrentAction(new CombatActionResult());
+            int health = enemy.Stat.CurrentHealth;
+            Assert.True(scene.Play(player.ApplyEffectAfterResult()), "strike");
+            Assert.True(enemy.Stat.CurrentHealth < health);
+            Run(player.InstantlyRemoveEffectByKey("C900"));
+
+            // the source gains half its agility and the target loses half of its own, until the state ends
+            var drain = ScriptableObject.CreateInstance<S_013>();
+            Set(drain, "_dex", 0.5f);
+            Run(player.AddEffect(State("S904", CombatStateEffectType.常駐, -1, drain).Init(player.gameObject)));
+            Assert.True(scene.Play(player.ApplyEffectBeforeAction()), "drain");
+            Assert.Equal((60, 20), (player.Stat.Dexterity.FinalValue, enemy.Stat.Dexterity.FinalValue));
+            Run(player.InstantlyRemoveEffectByKey("S904"));
+            Assert.Equal((40, 40), (player.Stat.Dexterity.FinalValue, enemy.Stat.Dexterity.FinalValue));
         }
     }
 }
