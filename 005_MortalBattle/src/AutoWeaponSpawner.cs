@@ -46,8 +46,8 @@ namespace Mortal.Battle
             if (_auto)
             {
                 WaitForSeconds wait = new WaitForSeconds(_period);
-                // The period counts from the end of a burst, so with defaults a cycle is about 6 ×
-                // 0.5 + 5 = 8 s.
+                // The period counts from the end of a burst, so with defaults a cycle is about 5 ×
+                // 0.5 + 5 = 7.5 s.
                 while (true)
                 {
                     yield return FireCoroutine();
@@ -63,8 +63,7 @@ namespace Mortal.Battle
             WaitForSeconds wait = new WaitForSeconds(_rate);
             float originZ = _weaponLauncher.transform.position.z;
 
-            // Using <= gives _fireCount + 1 shots per burst. The default 5 fires 6 shots.
-            for (int count = 0; count <= _fireCount; count++)
+            for (int count = 0; count < _fireCount; count++)
             {
                 //發射武器
                 Fire();
@@ -72,7 +71,7 @@ namespace Mortal.Battle
 
                 yield return wait;
 
-                // With defaults, shots land at z = origin, −0.5 … −2.5.
+                // With defaults, shots land at z = origin, −0.5 … −2.
                 OffsetWeaponLauncerPosition(_stepOffset * -1f);
             }
 
