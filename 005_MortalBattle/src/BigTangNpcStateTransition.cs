@@ -50,7 +50,8 @@ namespace Mortal.Battle
         /// </summary>
         public bool CheckJump()
         {
-            if (Vector3.Distance(_npc.transform.position, _character.CurrentTarget.position) <= _npc.MaxJumpDistance &&
+            if (_character.CurrentTarget != null &&
+                Vector3.Distance(_npc.transform.position, _character.CurrentTarget.position) <= _npc.MaxJumpDistance &&
                 _npc.ActionRandomValue > _npc.UseActionRate1)
                 return true;
             return false;
