@@ -35,10 +35,14 @@ namespace Mortal.Battle
                 float distance = Vector3.Distance(temp.transform.position, tempPos);
                 if (distance < currentDistance)
                 {
-                    temp.TargetedEntity = _entity;
                     currentDistance = distance;
                     target = temp;
                 }
+            }
+
+            if (target != null)
+            {
+                target.TargetedEntity = _entity;
             }
 
             return target;
