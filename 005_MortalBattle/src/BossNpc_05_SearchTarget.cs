@@ -10,8 +10,8 @@ namespace Mortal.Battle
         private void Awake() { _entity = GetComponent<Entity>(); }
 
         /// <summary>
-        /// Returns the entity strictly closer than checkDistance, nearest first, or null. Every
-        /// entity that is the nearest so far gets TargetedEntity set, not only the final one.
+        /// Returns the entity strictly closer than checkDistance, nearest first, or null. Only the
+        /// returned entity gets TargetedEntity set.
         /// </summary>
         public Entity Search(float checkDistance = float.PositiveInfinity)
         {
@@ -29,10 +29,14 @@ namespace Mortal.Battle
                 float distance = Vector3.Distance(target.transform.position, position);
                 if (distance < checking)
                 {
-                    target.TargetedEntity = _entity;
                     checking              = distance;
                     result                = target;
                 }
+            }
+
+            if (result != null)
+            {
+                result.TargetedEntity = _entity;
             }
 
             return result;
