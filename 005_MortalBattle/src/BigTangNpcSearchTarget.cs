@@ -29,11 +29,13 @@ namespace Mortal.Battle
                 var distance = Vector3.Distance(target.transform.position, closestPosition);
                 if (distance < closestDistance)
                 {
-                    target.TargetedEntity = _entity;
                     closestDistance = distance;
                     closestTarget = target;
                 }
             }
+
+            if (closestTarget != null)
+                closestTarget.TargetedEntity = _entity;
 
             return closestTarget;
         }
