@@ -42,12 +42,13 @@ namespace Mortal.Battle
                 float distance = Vector3.Distance(item.transform.position, position);
                 if (distance < maxDistance)
                 {
-                    // Every candidate that was nearest so far is marked as targeted by this
-                    // entity, not only the winner.
-                    item.TargetedEntity = _entity;
                     maxDistance = distance;
                     target = item;
                 }
+            }
+            if (target != null)
+            {
+                target.TargetedEntity = _entity;
             }
             return target;
         }
