@@ -36,10 +36,14 @@ namespace Mortal.Battle
                 // first one found is kept.
                 if (dist < distance)
                 {
-                    target.TargetedEntity = _entity;
                     distance = dist;
                     foundTarget = target;
                 }
+            }
+
+            if (foundTarget != null)
+            {
+                foundTarget.TargetedEntity = _entity;
             }
 
             return foundTarget;
