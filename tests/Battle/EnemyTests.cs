@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Mortal.Battle;
 using UnityEngine;
 using Xunit;
@@ -80,6 +81,41 @@ namespace Mortal.Tests.Battle
             StepUntil(() => State(go.GetComponent<WarriorNpcStateMachine>()) is AttackState, 600);
             go.GetComponentInChildren<CharacterAnimationEvent>().CharacterAttack();   // the swing's frame of the attack clip
             Assert.True(player.CurrentHealth < 100);
+        }
+
+        // Only the target a search returns is claimed; a farther one met first stays free for a warrior to take.
+        [Theory]
+        [InlineData(typeof(WarriorSearchTarget))]
+        [InlineData(typeof(BossNpc_02_SearchTarget))]
+        [InlineData(typeof(BossNpc_03_SearchTarget))]
+        [InlineData(typeof(BossNpc_04_SearchTarget))]
+        [InlineData(typeof(BossNpc_05_SearchTarget))]
+        [InlineData(typeof(BigTangNpcSearchTarget))]
+        [InlineData(typeof(StoneBossSearchTarget))]
+        [InlineData(typeof(Girl_03_NpcSearchTarget))]
+        [InlineData(typeof(WarriorNpcSearchTarget_01))]
+        [InlineData(typeof(WarriorNpcSearchTarget_02))]
+        [InlineData(typeof(WarriorNpcSearchTarget_03))]
+        public void ASearchClaimsOnlyTheTargetItReturns(Type search)
+        {
+            HostLoop.Reset();
+            Entity Place(string name, EntityType type, float x, params Type[] more)
+            {
+                var go = Build(name, new[] { typeof(Entity) }.Concat(more).ToArray());
+                Set(go.GetComponent<Entity>(), "_originType", type);
+                go.transform.position = new Vector3(x, 0f, 0f);
+                go.SetActive(true);
+                return go.GetComponent<Entity>();
+            }
+            var far = Place("far", EntityType.Player, 5f);
+            var near = Place("near", EntityType.Player, 2f);
+            var hunter = Place("hunter", EntityType.Enemy, 0f, search);
+            var warrior = Place("warrior", EntityType.Enemy, 1f, typeof(WarriorSearchTarget));
+
+            Assert.Equal(near, ((ISearchTarget)hunter.GetComponent(search)).Search());
+            Assert.Equal(hunter, near.TargetedEntity);
+            Assert.Null(far.TargetedEntity);
+            Assert.Equal(far, warrior.GetComponent<WarriorSearchTarget>().Search());
         }
     }
 }
