@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Mortal.Battle;
 using Mortal.Core;
 using UnityEngine;
@@ -46,6 +47,36 @@ namespace Mortal.Tests.Battle
             Assert.Equal(1, ((FlagData)Get(manager, "_resultFlag")).State);     // the friendly side's win
             HostLoop.Run(120);
             Assert.Equal("Silver: 0", ((Text)Get(Get(manager, "_gameOver"), "_resultText")).text);
+        }
+
+        // Two presets on one prefab (as with other dialog or conditions) and a special: the spawner lines up exactly its
+        // maximum, the special first, and the count reaches zero when all are down.
+        [Fact]
+        public void ASpawnerLinesUpExactlyItsMaximumWithASpecialAndPresetsSharingAPrefab()
+        {
+            HostLoop.Reset();
+            Manager();
+            Build("NpcManager", typeof(NpcManager)).SetActive(true);
+            GameObject Npc(string name)
+            {
+                var npc = Fighter(name, EntityType.Enemy, 50, typeof(NpcCharacter));
+                npc.transform.SetParent(Prefab(typeof(Transform)).transform, false);
+                npc.SetActive(true);
+                return npc;
+            }
+            var bandit = Npc("Bandit");
+            var (spawnerGo, points) = Side(4, bandit, bandit);
+            var spawner = spawnerGo.GetComponent<NpcSpawner>();
+            Set(spawner, "_specialNPCs", new[] { new NpcSpawnPreset { Prefab = Npc("Chief") } });
+            points.transform.SetParent(null, false);
+
+            spawner.Setup(2, points);
+            spawner.CreateNpc(4);
+            var spawned = Object.FindObjectsOfType<NpcCharacter>();
+            Assert.Equal(new[] { "Chief", "Bandit" }, spawned.Select(n => n.name.Replace("(Clone)", "")).ToArray());
+            foreach (var npc in spawned) npc.Character.Die();
+            HostLoop.Step();
+            Assert.Equal(0, spawner.CurrentCount);
         }
     }
 }
