@@ -48,6 +48,12 @@ namespace Mortal.Tests.Battle
             StepUntil(() => State(machine) is PlayerShield_State);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<PlayerShield_001>());
             Assert.True((bool)Get(button, "_isCoolDown"));
+
+            // the skill panel hidden and shown again: the button still cools down
+            button.gameObject.SetActive(false);
+            button.gameObject.SetActive(true);
+            HostLoop.Run(130);
+            Assert.False((bool)Get(button, "_isCoolDown"));
         }
     }
 }
