@@ -55,5 +55,24 @@ namespace Mortal.Tests.Battle
             HostLoop.Run(130);
             Assert.False((bool)Get(button, "_isCoolDown"));
         }
+
+        [Fact]
+        public void AFighterOutsideSlowMotionStaysPutWhileTheGameIsPaused()
+        {
+            HostLoop.Reset();
+            var go = Fighter("runner", EntityType.Friend, 100);
+            Set(go.GetComponent<CharacterMovement>(), "_originSpeed", 4f, "_slowMotion", false, "_gravity", 0f);
+            new GameObject("Floor", typeof(Collider)).transform.position = new Vector3(0f, -1f, 0f);
+            go.SetActive(true);
+            HostLoop.Step();
+            var movement = go.GetComponent<CharacterMovement>();
+            movement.Move(Vector3.right);                  // lands on the floor
+            var position = go.transform.position;
+
+            Time.timeScale = 0f;
+            HostLoop.Step();
+            movement.Move(Vector3.right);
+            Assert.Equal(position, go.transform.position);
+        }
     }
 }
