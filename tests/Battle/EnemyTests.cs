@@ -117,5 +117,16 @@ namespace Mortal.Tests.Battle
             Assert.Null(far.TargetedEntity);
             Assert.Equal(far, warrior.GetComponent<WarriorSearchTarget>().Search());
         }
+
+        [Fact]
+        public void BigTangWithItsTargetGoneDoesNotJump()
+        {
+            HostLoop.Reset();
+            Manager();
+            var go = Fighter("tang", EntityType.Enemy, 100, typeof(NpcCharacter), typeof(BigTangNpc));
+            go.SetActive(true);
+            var transition = new BigTangNpcStateTransition(go.GetComponent<NpcCharacter>(), go.GetComponent<BigTangNpc>());
+            Assert.False(transition.CheckJump());
+        }
     }
 }
