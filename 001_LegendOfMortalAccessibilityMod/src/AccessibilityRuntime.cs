@@ -162,8 +162,8 @@ namespace LegendOfMortalAccessibilityMod
         }
 
         /// <summary>
-        /// Skips empty parts and any part whose text already appears in the result. For ("剑法", "等级
-        /// 3", "剑法") the result is "剑法，等级 3".
+        /// Skips empty parts and any part that already appears as a whole part in the result. For
+        /// ("剑法", "等级 3", "剑法") the result is "剑法，等级 3".
         /// </summary>
         private static string JoinWithComma(params string[] parts)
         {
@@ -172,7 +172,7 @@ namespace LegendOfMortalAccessibilityMod
             for (var index = 0; index < parts.Length; index++)
             {
                 var item = AccessibleText.Clean(parts[index]);
-                if (item.Length == 0 || result.IndexOf(item, StringComparison.Ordinal) >= 0) continue;
+                if (item.Length == 0 || ("，" + result + "，").IndexOf("，" + item + "，", StringComparison.Ordinal) >= 0) continue;
                 if (result.Length > 0) result += "，";
                 result += item;
             }
