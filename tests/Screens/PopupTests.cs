@@ -49,5 +49,35 @@ namespace Mortal.Tests.Screens
                 Assert.Equal(new[] { "是" }, clicked);
             }
         }
+
+        [Fact]
+        public void APopupThatTakesOverFromAnotherStartsOnItsOwnNo()
+        {
+            using (var world = new ModWorld())
+            {
+                world.PassGate();
+                Ticker();
+                Events();
+                CommonPanel Popup(string prompt)
+                {
+                    CommonPanel popup = Set(Panel(null), "_hideWhenStart", false);
+                    Make<Text>(popup.transform).text = prompt;
+                    Button(popup.transform, "是").transform.localPosition = new Vector3(-100f, -100f, 0f);
+                    Button(popup.transform, "否").transform.localPosition = new Vector3(100f, -100f, 0f);
+                    return popup;
+                }
+                CommonPanel leave = Popup("返回标题？"), overwrite = Popup("覆盖此存档？");
+
+                leave.Show(true);
+                Settle();
+                Assert.Equal("selection\t返回标题？，否", world.Event());
+                Press(Key.LeftArrow);
+                Assert.Equal("selection\t是", world.Event());
+                leave.Show(false);
+                overwrite.Show(true);
+                Settle();
+                Assert.Equal("selection\t覆盖此存档？，否", world.Event());
+            }
+        }
     }
 }
