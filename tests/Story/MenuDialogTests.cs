@@ -63,6 +63,13 @@ namespace Mortal.Tests.Story
                 dice.AddOption("失手", 2, null, Choose(lua, "lose"));
                 HostLoop.Step();
                 Assert.Equal("比武定勝負", scene.Spoken());
+                // The dialog reads empty for a moment and comes back as it was: the keys still act on every frame.
+                Text[] texts = root.GetComponentsInChildren<Text>(true);
+                string[] shown = System.Array.ConvertAll(texts, text => text.text);
+                foreach (Text text in texts) text.text = "";
+                Settle();
+                for (int i = 0; i < texts.Length; i++) texts[i].text = shown[i];
+                Settle();
 
                 Press(Key.DownArrow);
                 Assert.Equal("骰子 2D6 + 0", scene.Spoken());
