@@ -116,6 +116,51 @@ namespace Mortal.Tests.StoryScreens
             return player;
         }
 
+        /// <summary>The forge panel over the player's two weapons, opened, its item buttons shown from the start or left
+        /// for the caller to show.</summary>
+        static List<GameObject> OpenForge(bool itemsShown)
+        {
+            UpgradePanel panel = Add<UpgradePanel>(null, "Forge", false);
+            Transform w = Window(panel, panel.OnPanelOpen);
+            CommonPanel page = Card(w, "Weapons", true);
+            Set(panel, "_panels", new[] { page });
+            Toggle weapons = Add<Toggle>(w, "WeaponsTab");
+            Label(weapons.transform, "暗器");
+            Set(panel, "_defaultToggle", weapons);
+            Set(panel, "_toggleButtons", new[] { weapons });
+            Set(panel, "_detailPanel", Card(w, "Detail", true));
+            Set(panel, "_maxDataConvert", NoCount());
+            Set(panel, "_pointData", Stat(GameStatType.鍛造, 5));
+            Set(panel, "_moneyData", Stat(GameStatType.銀兩, 100));
+            foreach (string button in new[] { "_upgradeButton", "_nextLevelButton", "_developButton", "_closeButton" })
+                Set(panel, button, Button(w, "", button));
+            Set(panel, "_upgradeMenuToggleButton", Tab(w, "锻造"));
+            Set(panel, "_nextLevelMenuToggleButton", Tab(w, "下一级"));
+            Texts(panel, w, "_nameText", "_levelText", "_pointText", "_moneyText", "_nextLevelText", "_combatDescText", "_battleDescText", "_descText", "_maxCountText");
+            Images(panel, w, "_levelProgress", "_pointProgress", "_iconImage");
+            var chosen = ScriptableObject.CreateInstance<UpgradeItemButtonEvent>();
+            var response = new UpgradeItemButtonUnityEvent();
+            response.AddListener(panel.UpdateCurrentSelectedItem);
+            Listen<UpgradeItemButtonEventListener>(chosen, response);
+            var items = new List<GameObject>();
+            foreach (var type in new[] { UpgradeItemType.平射, UpgradeItemType.拋射 })
+            {
+                UpgradeItemButton item = Add<UpgradeItemButton>(page.transform, type.ToString(), false);
+                Set(item, "_itemType", type);
+                Set(item, "_onSelectedEvent", chosen);
+                Texts(item, item.transform, "_nameText", "_levelText");
+                Images(item, item.transform, "_levelProgress", "_pointProgress", "_iconImage");
+                item.gameObject.AddComponent<Toggle>().onValueChanged.AddListener(item.OnItemSelecteed);
+                item.gameObject.SetActive(itemsShown);
+                items.Add(item.gameObject);
+            }
+            panel.gameObject.SetActive(true);
+
+            panel.StartCoroutine(panel.Open());
+            Settle();
+            return items;
+        }
+
         [Fact]
         public void ForgeItemsAreReadWhenChosenAndAnUpgradeWithNoCountLeftIsRefused()
         {
@@ -124,42 +169,7 @@ namespace Mortal.Tests.StoryScreens
                 Scene(world, "Equip/Name/Dart", "袖箭", "Equip/Name/Stone", "飞蝗石");
                 UpgradeItemData dart = UpgradeItem("Dart", UpgradeItemType.平射, 1, 3, 5, 8), stone = UpgradeItem("Stone", UpgradeItemType.拋射, 0, 2, 4);
                 Player(dart, stone);
-                UpgradePanel panel = Add<UpgradePanel>(null, "Forge", false);
-                Transform w = Window(panel, panel.OnPanelOpen);
-                CommonPanel page = Card(w, "Weapons", true);
-                Set(panel, "_panels", new[] { page });
-                Toggle weapons = Add<Toggle>(w, "WeaponsTab");
-                Label(weapons.transform, "暗器");
-                Set(panel, "_defaultToggle", weapons);
-                Set(panel, "_toggleButtons", new[] { weapons });
-                Set(panel, "_detailPanel", Card(w, "Detail", true));
-                Set(panel, "_maxDataConvert", NoCount());
-                Set(panel, "_pointData", Stat(GameStatType.鍛造, 5));
-                Set(panel, "_moneyData", Stat(GameStatType.銀兩, 100));
-                foreach (string button in new[] { "_upgradeButton", "_nextLevelButton", "_developButton", "_closeButton" })
-                    Set(panel, button, Button(w, "", button));
-                Set(panel, "_upgradeMenuToggleButton", Tab(w, "锻造"));
-                Set(panel, "_nextLevelMenuToggleButton", Tab(w, "下一级"));
-                Texts(panel, w, "_nameText", "_levelText", "_pointText", "_moneyText", "_nextLevelText", "_combatDescText", "_battleDescText", "_descText", "_maxCountText");
-                Images(panel, w, "_levelProgress", "_pointProgress", "_iconImage");
-                var chosen = ScriptableObject.CreateInstance<UpgradeItemButtonEvent>();
-                var response = new UpgradeItemButtonUnityEvent();
-                response.AddListener(panel.UpdateCurrentSelectedItem);
-                Listen<UpgradeItemButtonEventListener>(chosen, response);
-                foreach (var type in new[] { UpgradeItemType.平射, UpgradeItemType.拋射 })
-                {
-                    UpgradeItemButton item = Add<UpgradeItemButton>(page.transform, type.ToString(), false);
-                    Set(item, "_itemType", type);
-                    Set(item, "_onSelectedEvent", chosen);
-                    Texts(item, item.transform, "_nameText", "_levelText");
-                    Images(item, item.transform, "_levelProgress", "_pointProgress", "_iconImage");
-                    item.gameObject.AddComponent<Toggle>().onValueChanged.AddListener(item.OnItemSelecteed);
-                    item.gameObject.SetActive(true);
-                }
-                panel.gameObject.SetActive(true);
-
-                panel.StartCoroutine(panel.Open());
-                Settle();
+                OpenForge(true);
                 Assert.Equal("selection\t袖箭，等级 1 / 3，点数 0 / 5，花费银两 10，最大次数 0/0", world.Event());
                 Press(Key.DownArrow);
                 Assert.Equal("selection\t飞蝗石，等级 0 / 2，点数 0 / 2，花费银两 10，最大次数 0/0", world.Event());
@@ -169,6 +179,22 @@ namespace Mortal.Tests.StoryScreens
                 Press(Key.Enter);
                 Assert.Equal("selection\t操作，锻造，不可用，本次可用次数已用尽", world.Event());
                 Assert.Equal(0, stone.CurrentPoints);
+            }
+        }
+
+        [Fact]
+        public void ForgeItemsThatAppearAfterThePanelOpensAreReadOnEnter()
+        {
+            using (var world = new ModWorld())
+            {
+                Scene(world, "Equip/Name/Dart", "袖箭", "Equip/Name/Stone", "飞蝗石");
+                Player(UpgradeItem("Dart", UpgradeItemType.平射, 1, 3, 5, 8), UpgradeItem("Stone", UpgradeItemType.拋射, 0, 2, 4));
+                List<GameObject> items = OpenForge(false);
+                items.ForEach(item => item.SetActive(true));
+                Settle();
+                System.IO.File.Delete(world.EventPath);
+                Press(Key.Enter);
+                Assert.Equal("selection\t袖箭，等级 1 / 3，点数 0 / 5，花费银两 10，最大次数 0/0", world.Event());
             }
         }
 
