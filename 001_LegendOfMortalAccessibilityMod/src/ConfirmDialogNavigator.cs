@@ -68,6 +68,7 @@ namespace LegendOfMortalAccessibilityMod
             if (opened)
             {
                 _rootId = rootId;
+                _index = -1;
                 SyncFromCurrentSelection();
                 // An existing selection inside the dialog wins; otherwise the default button is
                 // chosen.
