@@ -158,6 +158,7 @@ namespace Mortal.Core
 
         public void OnPointerUp(PointerEventData eventData)
         {
+            _pointerDown = false;
             if (_active)
             {
                 ResetButton();
