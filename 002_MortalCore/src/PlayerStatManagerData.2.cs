@@ -772,7 +772,10 @@ namespace Mortal.Core
                     skill.SetActive(true);
                     // Slots are not cleared here, so skills already pushed stay in place and only
                     // the remaining empty slots receive newly enabled skills.
-                    PushPlayerBattleSkill(skill.Key);
+                    if (skill.Key != _battleSkill_1 && skill.Key != _battleSkill_2 && skill.Key != _battleSkill_3 && skill.Key != _battleSkill_4)
+                    {
+                        PushPlayerBattleSkill(skill.Key);
+                    }
                 }
             }
         }
