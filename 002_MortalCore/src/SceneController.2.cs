@@ -91,6 +91,7 @@ namespace Mortal.Core
             if (string.IsNullOrEmpty(name))
             {
                 Debug.LogError("場景名稱為空白");
+                return;
             }
             StartCoroutine(StartLoadScene(name, true));
         }
