@@ -253,6 +253,7 @@ namespace Mortal.Core
             // cost can change once it levels.
             int point = 1;
             int cost = _currentSelectedItem.Data.CostMoney;
+            var item = _currentSelectedItem;
 
             //升級
             var levelup = _currentSelectedItem.Data.Upgrade(point);
@@ -304,13 +305,16 @@ namespace Mortal.Core
             }
 
             //更新訊息
-            _currentSelectedItem.Data.UpdateStatus();
+            item.Data.UpdateStatus();
             //更新內容
-            _currentSelectedItem.UpdateStatus();
-            //更新介面
-            UpdateStatus();
-            //更新按鈕
-            UpdateButton();
+            item.UpdateStatus();
+            if(_currentSelectedItem != null)
+            {
+                //更新介面
+                UpdateStatus();
+                //更新按鈕
+                UpdateButton();
+            }
 
             //經驗條發光
             yield return _pointsLightController.StartLight();
