@@ -35,12 +35,14 @@ namespace Mortal.Battle
                 // Strictly less, so among equal distances the first keeps the target.
                 if (distance < closestDistance)
                 {
-                    // Every candidate that is closer so far gets marked, not only the final
-                    // closest one.
-                    entity.TargetedEntity = _entity;
                     closestDistance = distance;
                     closestEntity = entity;
                 }
+            }
+
+            if (closestEntity != null)
+            {
+                closestEntity.TargetedEntity = _entity;
             }
 
             return closestEntity;
