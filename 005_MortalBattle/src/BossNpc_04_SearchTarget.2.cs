@@ -33,13 +33,12 @@ namespace Mortal.Battle
                 var distance = Vector3.Distance(player.transform.position, point);
                 if (distance < minDistance)
                 {
-                    // Every candidate that is closer than the ones before it gets TargetedEntity
-                    // set, not only the final nearest one.
-                    player.TargetedEntity = _entity;
                     minDistance = distance;
                     target = player;
                 }
             }
+
+            if (target != null) target.TargetedEntity = _entity;
 
             return target;
         }
