@@ -30,12 +30,14 @@ namespace Mortal.Battle
                 var distance = Vector3.Distance(target.transform.position, position);
                 if (distance < minDistance)
                 {
-                    // Set for each target that was nearest so far, so farther targets seen earlier
-                    // keep this entity as TargetedEntity too.
-                    target.TargetedEntity = _entity;
                     minDistance = distance;
                     result = target;
                 }
+            }
+
+            if (result != null)
+            {
+                result.TargetedEntity = _entity;
             }
 
             return result;
