@@ -32,14 +32,17 @@ namespace Mortal.Battle
             { 
                 // 最近的目標
                 var distance = Vector3.Distance(entity.transform.position, position);
-                // Strict less-than keeps the earlier entity on a tie. TargetedEntity is set on
-                // every new closest entity, not only on the final pick.
+                // Strict less-than keeps the earlier entity on a tie.
                 if(distance < min)
                 {
-                    entity.TargetedEntity = _entity;
                     min = distance;
                     attackTarget = entity;
                 }
+            }
+
+            if(attackTarget != null)
+            {
+                attackTarget.TargetedEntity = _entity;
             }
 
             return attackTarget;
