@@ -44,7 +44,7 @@ namespace Mortal.Battle {
                 float newSpeed = _currentSpeed * _speedMultiplier.Rate;
 
                 // 動畫接龍
-                float moveValue = _slowMotion
+                float moveValue = _slowMotion || Time.timeScale <= 0f
                     ? newSpeed
                     : newSpeed / Time.timeScale;
 
