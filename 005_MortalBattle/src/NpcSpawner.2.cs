@@ -160,7 +160,7 @@ namespace Mortal.Battle
         /// <summary>
         /// The queue holds special presets first, then an even shuffled share per preset, then
         /// random fill up to MaxCount. Example: MaxCount 10, 3 presets, 1 special gives 3 each, 9
-        /// total, 8 shuffled, 2 random.
+        /// total, 8 shuffled, 1 random.
         /// </summary>
         private void InitNpcList()
         {
@@ -235,7 +235,7 @@ namespace Mortal.Battle
             }
 
             //最終結果如果還有剩餘，就進行亂數塞入
-            for (int i = totalEntryCount; i < maxCount; i++)
+            for (int i = totalEntryCount; i < maxCount - availableSpecialPresets.Count; i++)
             {
                 //取得Npc亂數出現起始資訊
                 int rangeEndIdx = rnd.Next(availablePresets.Count);
