@@ -47,6 +47,7 @@ namespace LegendOfMortalAccessibilityMod
             if (rootId != _rootId)
             {
                 _rootId = rootId;
+                _index = -1;
                 SyncFromCurrentSelection();
                 if (_index < 0)
                 {
