@@ -147,6 +147,11 @@ namespace Mortal.Core
                 Miscs.Add(new ShopItem(item.Data, item.DefaultCount));
             }
 
+            foreach (var item in itemData.Consumables)
+            {
+                Consumables.Add(new ShopItem(item.Data, item.DefaultCount));
+            }
+
             foreach (var item in itemData.Specials)
             {
                 var playerItem = GetPlayerItem(item.Id, itemDatabase.Special.List);
@@ -216,6 +221,15 @@ namespace Mortal.Core
             foreach (var item in Miscs)
             {
                 gameSave.Shop.Miscs.Add(new ShopItemSave
+                {
+                    Id = item.Data.Id,
+                    Count = item.Count,
+                });
+            }
+
+            foreach (var item in Consumables)
+            {
+                gameSave.Shop.Consumables.Add(new ShopItemSave
                 {
                     Id = item.Data.Id,
                     Count = item.Count,

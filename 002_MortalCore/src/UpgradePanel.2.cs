@@ -194,10 +194,11 @@ namespace Mortal.Core
 
         private void UpgradeButtonClick()
         {
-            // Silver is not checked here; the button is only made interactable by UpdateButton,
-            // which also requires enough silver.
+            // Silver is checked here as well as in UpdateButton, which decides when the button is
+            // interactable.
             if(_currentSelectedItem != null
                 && _pointData.FinalValue > 0
+                && _moneyData.FinalValue >= _currentSelectedItem.Data.CostMoney
                 && _currentCount > 0 
                 && !_currentSelectedItem.Data.IsMaxLevel)
             {
@@ -252,6 +253,7 @@ namespace Mortal.Core
             // cost can change once it levels.
             int point = 1;
             int cost = _currentSelectedItem.Data.CostMoney;
+            var item = _currentSelectedItem;
 
             //升級
             var levelup = _currentSelectedItem.Data.Upgrade(point);
@@ -303,13 +305,16 @@ namespace Mortal.Core
             }
 
             //更新訊息
-            _currentSelectedItem.Data.UpdateStatus();
+            item.Data.UpdateStatus();
             //更新內容
-            _currentSelectedItem.UpdateStatus();
-            //更新介面
-            UpdateStatus();
-            //更新按鈕
-            UpdateButton();
+            item.UpdateStatus();
+            if(_currentSelectedItem != null)
+            {
+                //更新介面
+                UpdateStatus();
+                //更新按鈕
+                UpdateButton();
+            }
 
             //經驗條發光
             yield return _pointsLightController.StartLight();

@@ -1,6 +1,9 @@
 using Mortal.Core;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using UnityEngine.Video;
 using Xunit;
 
 namespace Mortal.Tests.Core
@@ -47,6 +50,47 @@ namespace Mortal.Tests.Core
             Assert.Equal("Fire", player.BattleSkill_2);
             Assert.Equal("", player.BattleSkill_1);
             Assert.Null(slots[0].Data);
+
+            // After the list is rebuilt, emptying slot 2 frees Fire's new row.
+            panel.Init();
+            slots[1].OnSubmit(null);
+            Assert.False((bool)Get(container.GetChild(0).GetComponent<BattleSkillInfoButton>(), "_used"));
+        }
+
+        [Fact]
+        public void HoldButtonPressedWhileInactiveDoesNotFireLater()
+        {
+            HostLoop.Reset();
+            var actions = ScriptableObject.CreateInstance<InputActionAsset>();
+            int fired = 0;
+            var onLongClick = new UnityEvent();
+            onLongClick.AddListener(() => fired++);
+            var hold = CoreKit.Component<LongClickButton>(null, "_playerInput", CoreKit.Component<PlayerInput>(null),
+                "_actionReference", InputActionReference.Create(actions.AddActionMap("UI").AddAction("Hold")),
+                "_fillImage", CoreKit.Component<Image>(null), "_onLongClick", onLongClick, "_hoverObjects", new GameObject[0]);
+            hold.gameObject.SetActive(true);
+
+            hold.SetActive(false);
+            hold.OnPointerDown(null);
+            hold.OnPointerUp(null);
+            hold.SetActive(true);
+            HostLoop.Run(180);
+
+            Assert.Equal(0, fired);
+        }
+
+        [Fact]
+        public void VideoWhoseClipFailsToLoadClosesThePanel()
+        {
+            HostLoop.Reset();
+            var canvas = CoreKit.Component<CanvasGroup>(null);
+            var panel = CoreKit.Component<CgVideoPanel>(null, "_canvasGroup", canvas, "_videoPlayer", CoreKit.Component<VideoPlayer>(null));
+            panel.gameObject.SetActive(true);
+
+            panel.StartCoroutine(panel.Open("missing", 0));
+            HostLoop.Run(10);
+
+            Assert.Equal(0, canvas.alpha);
         }
     }
 }
