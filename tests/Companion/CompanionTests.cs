@@ -14,7 +14,7 @@ namespace Mortal.Tests.Companion
     public sealed class CompanionTests : IDisposable
     {
         const int Escape = 0x1B, Enter = 0x0D, Up = 0x26, Down = 0x28;
-        static readonly string Exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../006_LegendOfMortalAccessibilityCompa/bin",
+        static readonly string Exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../LegendOfMortalAccessibilityCompanion/bin",
             new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48/LegendOfMortalAccessibilityCompanion.exe"));
         readonly string _root = Path.Combine(Path.GetTempPath(), "companion-" + Guid.NewGuid().ToString("N"));
         Process _game;
