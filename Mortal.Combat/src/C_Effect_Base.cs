@@ -168,7 +168,7 @@ namespace Mortal.Combat
                 }
 
                 // When _success is false, the effect fires only if the action failed, and hit is
-                // not checked.
+                // not checked. A failed action never passes when _success is true.
                 if (!_success || !sourceResult.IsSuccess)
                 {
                     return sourceResult.IsSuccess == _success;

@@ -83,7 +83,7 @@ namespace Mortal.Core
 			yield return new WaitUntil(() => _videoEnd);
 			_videoPlayer.Stop();
 			_videoPlayer.gameObject.SetActive(false);
-			// The handle is released after Stop, whether or not the load succeeded.
+			// The handle is released after Stop; a failed load released it above.
 			Addressables.Release(_operationHandle);
 			if (fadeDuration > 0)
 				yield return _canvasGroup.DOFade(0, fadeDuration).WaitForCompletion();
