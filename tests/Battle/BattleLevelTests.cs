@@ -49,6 +49,30 @@ namespace Mortal.Tests.Battle
             Assert.Equal("Silver: 0", ((Text)Get(Get(manager, "_gameOver"), "_resultText")).text);
         }
 
+        // The level's weapon spawner, once the battle is under way, fires a burst of its fire count: five knives.
+        [Fact]
+        public void ALevelsWeaponSpawnerFiresABurstOfItsFireCount()
+        {
+            HostLoop.Reset();
+            var input = Input();
+            var enemy = Fighter("Bandit", EntityType.Enemy, 50, typeof(NpcCharacter));
+            enemy.transform.SetParent(Prefab(typeof(Transform)).transform, false);
+            enemy.SetActive(true);
+            var spawner = Prefab(typeof(AutoWeaponSpawner));
+            Set(spawner.GetComponent<AutoWeaponSpawner>(), "_auto", false);
+            Set(Get(spawner.GetComponent<AutoWeaponSpawner>(), "_weaponLauncher"), "_weaponPrefab", Prefab(typeof(SpriteRenderer), typeof(KnifeWeapon)).GetComponent<KnifeWeapon>());
+            var weapons = Build("WeaponManager", typeof(WeaponManager));
+            Set(weapons.GetComponent<WeaponManager>(), "_weaponPoolPrefab", Prefab(typeof(BattleWeaponPool)));
+            weapons.SetActive(true);
+            var manager = StartBattle(input, Player(input), Level(enemy, ("_weaponSpawnerPrefab", new[] { spawner })));
+            HostLoop.Run(60);
+            ((Button)Get(Get(manager, "_readyPanel"), "_startButton")).onClick.Invoke();
+            StepUntil(() => Object.FindObjectOfType<KnifeWeapon>() != null, 300);
+
+            HostLoop.Run(200);                              // a knife every 0.5 s, each flying 5 s
+            Assert.Equal(5, Object.FindObjectsOfType<KnifeWeapon>().Length);
+        }
+
         // Two presets on one prefab (as with other dialog or conditions) and a special: the spawner lines up exactly its
         // maximum, the special first, and the count reaches zero when all are down.
         [Fact]

@@ -97,17 +97,30 @@ namespace Mortal.Tests.Battle
             swing.CharacterSpecialAttack1();
             Assert.Equal("10", mod.Spoken());
 
-            // a skill's blows are the player's too: sister1 cast, and its animation reaching the blow
+            // a skill's blows are the player's too: sister1 cast, its rush onto the bandit, and its animation reaching the blow
             player.gameObject.layer = LayersConfig.Player;
             var sister = Prefab(typeof(SkillSister1), typeof(BattleSkillAnimation));
-            Set(sister.GetComponent<SkillSister1>(), "_cutIn", false, "_zoomOut", false, "_layerMask", (LayerMask)~(1 << LayersConfig.Player), "_hitVFX_1", Vfx());
+            var rush = Build("CastVFX", typeof(ParticleSystem), typeof(DropEffectVFX));
+            rush.transform.SetParent(sister.transform, false);
+            rush.SetActive(true);
+            Set(sister.GetComponent<SkillSister1>(), "_cutIn", false, "_zoomOut", false, "_layerMask", (LayerMask)~(1 << LayersConfig.Player), "_hitVFX_1", Vfx(),
+                "_castVFX", rush.GetComponent<DropEffectVFX>());
             Set(sister.GetComponent<BattleSkillAnimation>(), "_controller", sister.GetComponent<SkillSister1>());
             var skills = SkillManager.Instance;
             Set(skills, "_dataList", Asset<BattleSkillDataCollection>(("_list", new List<BattleSkillData> { Asset<BattleSkillData>(("_key", "sister1"), ("_prefab", sister)) })),
                 "_playerTransform", player.transform, "_playerController", player.Controller);
+            var spot = player.transform.position + new Vector3(1.3f, 0.5f, 0f);   // the bandit stands higher than the caster
+            bandit.transform.position = spot;
             skills.CastSkill("sister1");
             StepUntil(() => Object.FindObjectOfType<BattleSkillAnimation>() != null);
-            Object.FindObjectOfType<BattleSkillAnimation>().AttackEvent();
+            var cast = Object.FindObjectOfType<BattleSkillAnimation>();
+            cast.ActionEvent1();
+            HostLoop.Run(60);
+            var reached = cast.transform.position;
+            Assert.InRange(reached.x, spot.x - 0.1f, spot.x + 0.1f);
+            HostLoop.Step();
+            Assert.Equal(reached, cast.transform.position);       // the rush ends there, though the bandit stands higher
+            cast.AttackEvent();
             Assert.Equal("5", mod.Spoken());
 
             bandit.TakeDamage(7);                                 // no player-damage scope open
