@@ -92,5 +92,43 @@ namespace Mortal.Tests.Core
 
             Assert.Equal(0, canvas.alpha);
         }
+
+        [Fact]
+        public void NextSceneWithNoNameSetKeepsTheCurrentScene()
+        {
+            HostLoop.Reset();
+            CoreKit.GameWorld();
+            CoreKit.Component<SceneController>(null).gameObject.SetActive(true);
+            HostLoop.Run(10);
+            Assert.Equal("Title", SceneController.Instance.CurrentScene);
+
+            SceneController.Instance.LoadNextScene();
+            HostLoop.Run(10);
+
+            Assert.Equal("Title", SceneController.Instance.CurrentScene);
+        }
+
+        [Fact]
+        public void StatusTabsLockedByAnInnerPanelAreNotEnteredByTheLeftShoulder()
+        {
+            HostLoop.Reset();
+            var actions = ScriptableObject.CreateInstance<InputActionAsset>();
+            InputActionMap map = actions.AddActionMap("UI");
+            InputAction left = map.AddAction("Nav_Left_1");
+            map.AddAction("Nav_Left_2");
+            left.Enable();
+            var tabs = new[] { CoreKit.Component<Toggle>(null), CoreKit.Component<Toggle>(null) };
+            var close = CoreKit.Component<Button>(null);
+            close.gameObject.AddComponent<InputButton>();
+            var status = CoreKit.Component<PlayerStatusPanel>(null, "_inputActionAsset", actions, "_toggleButtons", tabs,
+                "_closeButton", close, "_relationshipData", ScriptableObject.CreateInstance<RelationshipData>());
+            status.gameObject.SetActive(true);
+            tabs[1].isOn = true;
+
+            status.OnInnerPanelOpen();
+            left.Perform();
+
+            Assert.False(tabs[0].isOn);
+        }
     }
 }

@@ -117,8 +117,8 @@ namespace Mortal.Tests.StoryScreens
         }
 
         /// <summary>The forge panel over the player's two weapons, opened, its item buttons shown from the start or left
-        /// for the caller to show.</summary>
-        static List<GameObject> OpenForge(bool itemsShown)
+        /// for the caller to show; the count each opening allows comes from maxCount (none when null).</summary>
+        static List<GameObject> OpenForge(bool itemsShown, StatConvertCollectionData maxCount = null)
         {
             UpgradePanel panel = Add<UpgradePanel>(null, "Forge", false);
             Transform w = Window(panel, panel.OnPanelOpen);
@@ -129,7 +129,7 @@ namespace Mortal.Tests.StoryScreens
             Set(panel, "_defaultToggle", weapons);
             Set(panel, "_toggleButtons", new[] { weapons });
             Set(panel, "_detailPanel", Card(w, "Detail", true));
-            Set(panel, "_maxDataConvert", NoCount());
+            Set(panel, "_maxDataConvert", maxCount ?? NoCount());
             Set(panel, "_pointData", Stat(GameStatType.鍛造, 5));
             Set(panel, "_moneyData", Stat(GameStatType.銀兩, 100));
             foreach (string button in new[] { "_upgradeButton", "_nextLevelButton", "_developButton", "_closeButton" })
@@ -138,6 +138,7 @@ namespace Mortal.Tests.StoryScreens
             Set(panel, "_nextLevelMenuToggleButton", Tab(w, "下一级"));
             Texts(panel, w, "_nameText", "_levelText", "_pointText", "_moneyText", "_nextLevelText", "_combatDescText", "_battleDescText", "_descText", "_maxCountText");
             Images(panel, w, "_levelProgress", "_pointProgress", "_iconImage");
+            Set(panel, "_lightStart", Add<RectTransform>(w), "_lightEnd", Add<RectTransform>(w), "_lightPointTrailPrefab", Prefab<RectTransform>("Trail").gameObject);
             var chosen = ScriptableObject.CreateInstance<UpgradeItemButtonEvent>();
             var response = new UpgradeItemButtonUnityEvent();
             response.AddListener(panel.UpdateCurrentSelectedItem);
@@ -195,6 +196,32 @@ namespace Mortal.Tests.StoryScreens
                 System.IO.File.Delete(world.EventPath);
                 Press(Key.Enter);
                 Assert.Equal("selection\t袖箭，等级 1 / 3，点数 0 / 5，花费银两 10，最大次数 0/0", world.Event());
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ForgeUpgradeLandingAfterTheChoiceMovedOrWasClearedRefreshesTheUpgradedItem(bool cleared)
+        {
+            using (var world = new ModWorld())
+            {
+                Scene(world);
+                UpgradeItemData dart = UpgradeItem("Dart", UpgradeItemType.平射, 1, 3, 5, 8);
+                Player(dart, UpgradeItem("Stone", UpgradeItemType.拋射, 0, 2, 4));
+                List<GameObject> items = OpenForge(true, Set(ScriptableObject.CreateInstance<StatConvertCollectionData>(), "_list",
+                    new List<StatConvertData> { Set(ScriptableObject.CreateInstance<GameStatRateConvertData>(), "_statData", Stat(GameStatType.鍛造, 2)) }));
+                Image dartPoints = items[0].transform.Find("_pointProgress").GetComponent<Image>();
+
+                // the dart chosen and forged, then the stone chosen or the choice cleared while the light point flies
+                items[0].GetComponent<Toggle>().isOn = true;
+                Press(Key.RightArrow);
+                Press(Key.Enter);
+                items[cleared ? 0 : 1].GetComponent<Toggle>().isOn = !cleared;
+                HostLoop.Run(90);
+
+                Assert.Equal(1, dart.CurrentPoints);
+                Assert.Equal(0.2f, dartPoints.fillAmount);
             }
         }
 
