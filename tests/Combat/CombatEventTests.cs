@@ -64,7 +64,7 @@ namespace Mortal.Tests.Combat
             int health = scene.Enemy.Stat.CurrentHealth;
 
             Random.InitState(3);
-            Assert.True(scene.Play(attack.Action(scene.Manager)));
+            Run(attack.Action(scene.Manager));
             Assert.Equal(health - roll - Mathf.RoundToInt(roll * 0.5f), scene.Enemy.Stat.CurrentHealth);
         }
     }

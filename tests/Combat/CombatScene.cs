@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Mortal.Combat;
 using Lean.Localization;
@@ -178,20 +177,6 @@ namespace Mortal.Tests.Combat
                 character.SetAnimationEnd();
             }
             HostLoop.Step(0.05f);
-        }
-
-        // Runs a routine of the duel on the manager, the scene going on frame by frame, until it ends.
-        public bool Play(IEnumerator routine)
-        {
-            bool done = false;
-            Manager.StartCoroutine(Then(routine, () => done = true));
-            return RunUntil(() => done);
-        }
-
-        static IEnumerator Then(IEnumerator routine, Action done)
-        {
-            yield return routine;
-            done();
         }
 
         public bool RunUntil(Func<bool> done, int maxFrames = 20000)

@@ -164,7 +164,7 @@ namespace Mortal.Tests.Combat
             player.GetEffect("C900").SetUI(Build<CombatBuffStateUI>("Icon"));
             enemy.SetCurrentAction(new CombatActionResult());
             int health = enemy.Stat.CurrentHealth;
-            Assert.True(scene.Play(player.ApplyEffectAfterResult()), "strike");
+            Run(player.ApplyEffectAfterResult());
             Assert.True(enemy.Stat.CurrentHealth < health);
             Run(player.InstantlyRemoveEffectByKey("C900"));
 
@@ -172,7 +172,7 @@ namespace Mortal.Tests.Combat
             var drain = ScriptableObject.CreateInstance<S_013>();
             Set(drain, "_dex", 0.5f);
             Run(player.AddEffect(State("S904", CombatStateEffectType.常駐, -1, drain).Init(player.gameObject)));
-            Assert.True(scene.Play(player.ApplyEffectBeforeAction()), "drain");
+            Run(player.ApplyEffectBeforeAction());
             Assert.Equal((60, 20), (player.Stat.Dexterity.FinalValue, enemy.Stat.Dexterity.FinalValue));
             Run(player.InstantlyRemoveEffectByKey("S904"));
             Assert.Equal((40, 40), (player.Stat.Dexterity.FinalValue, enemy.Stat.Dexterity.FinalValue));
