@@ -131,7 +131,7 @@ namespace Mortal.Battle
             foreach (var c in col)
             {
                 var chara = c.GetComponent<Character>();
-                var damage = WeaponUtils.GetDamage(_trapStat.Damage, 0, chara.DefenceRate);
+                var damage = WeaponUtils.GetDamage(_trapStat.Damage, _trapStat.CriticalRate, chara.DefenceRate);
                 chara.TakeDamage(damage.Damage,damage.IsCriticalHit);
             }
 

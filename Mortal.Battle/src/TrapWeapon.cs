@@ -125,7 +125,7 @@ namespace Mortal.Battle
             {
                 //傷害
                 var character = item.GetComponent<Character>();
-                var dmagaeResult = WeaponUtils.GetDamage(_trapStat.Damage, 0f, character.DefenceRate);
+                var dmagaeResult = WeaponUtils.GetDamage(_trapStat.Damage, _trapStat.CriticalRate, character.DefenceRate);
                 character.TakeDamage(dmagaeResult.Damage, dmagaeResult.IsCriticalHit, true);
             }
 

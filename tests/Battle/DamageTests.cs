@@ -80,5 +80,25 @@ namespace Mortal.Tests.Battle
             playerGo.GetComponentInChildren<PlayerAnimationEvent>().CharacterSpecialAttack1();
             Assert.Equal(1, Get(manager, "_currentMultiKills"));
         }
+
+        [Fact]
+        public void ATrapWithASureCriticalRateExplodesForCriticalDamage()
+        {
+            HostLoop.Reset();
+            Manager();
+            var enemyGo = Fighter("enemy", EntityType.Enemy, 100, typeof(NpcCharacter));
+            enemyGo.layer = 8;
+            enemyGo.SetActive(true);
+
+            var trap = Build("Trap", typeof(TrapGeneralStataController), typeof(TrapWeapon));
+            Set(trap.GetComponent<TrapGeneralStataController>(), "_damageData", null, "_defaultDamage", 10, "_criticalRateData", null, "_defaultCriticalRate", 1f,
+                "_triggerRadiusData", null, "_defaultTriggerRadius", 1f, "_attackRadiusData", null, "_defaultAttackRadius", 1f, "_lifeTimeData", null);
+            Set(trap.GetComponent<TrapWeapon>(), "_attackLayer", (LayerMask)(1 << 8),
+                "_lifeEffectPrefab", Prefab(typeof(ParticleSystem), typeof(DropEffectVFX)), "_explosionEffectPrefab", Prefab(typeof(ParticleSystem), typeof(DropEffectVFX)));
+            trap.SetActive(true);
+
+            StepUntil(() => trap == null, 120);                // armed after 1 s, it explodes and is gone
+            Assert.Equal(85, enemyGo.GetComponent<Character>().CurrentHealth);           // 10 x 1.5, no defence
+        }
     }
 }
