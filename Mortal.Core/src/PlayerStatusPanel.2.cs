@@ -54,7 +54,7 @@ namespace Mortal.Core
         {
             _closeButton.onClick.AddListener(CloseButtonClick);
 
-            _navRight_1 = _inputActionAsset.FindAction("Nav_Left_2");
+            _navRight_1 = _inputActionAsset.FindAction("Nav_Right_1");
             _navLeft_1 = _inputActionAsset.FindAction("Nav_Left_1");
 
             for (var i = 0; i < _toggleButtons.Length; i++)

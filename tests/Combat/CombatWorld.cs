@@ -29,7 +29,7 @@ namespace Mortal.Tests.Combat
             HostLoop.Reset();
             new GameObject("Localization").AddComponent<LocalizationManager>();
             Input = ScriptableObject.CreateInstance<InputActionAsset>();
-            foreach (var map in new[] { "UI/Click,Submit,Navigate,Cancel", "Player/Menu,Status,Auto,ToggleSelected,Nav_Left_1,Nav_Left_2" })
+            foreach (var map in new[] { "UI/Click,Submit,Navigate,Cancel", "Player/Menu,Status,Auto,ToggleSelected,Nav_Left_1,Nav_Right_1" })
             {
                 var actions = Input.AddActionMap(map.Split('/')[0]);
                 foreach (var name in map.Split('/')[1].Split(',')) actions.AddAction(name).Enable();

@@ -115,7 +115,7 @@ namespace Mortal.Tests.Core
             var actions = ScriptableObject.CreateInstance<InputActionAsset>();
             InputActionMap map = actions.AddActionMap("UI");
             InputAction left = map.AddAction("Nav_Left_1");
-            map.AddAction("Nav_Left_2");
+            map.AddAction("Nav_Right_1");
             left.Enable();
             var tabs = new[] { CoreKit.Component<Toggle>(null), CoreKit.Component<Toggle>(null) };
             var close = CoreKit.Component<Button>(null);
@@ -129,6 +129,25 @@ namespace Mortal.Tests.Core
             left.Perform();
 
             Assert.False(tabs[0].isOn);
+        }
+
+        [Fact]
+        public void StatusRightShoulderChoosesTheNextTab()
+        {
+            HostLoop.Reset();
+            var actions = ScriptableObject.CreateInstance<InputActionAsset>();
+            InputActionMap map = actions.AddActionMap("UI");
+            map.AddAction("Nav_Left_1");
+            InputAction right = map.AddAction("Nav_Right_1");
+            right.Enable();
+            var tabs = new[] { CoreKit.Component<Toggle>(null), CoreKit.Component<Toggle>(null) };
+            var status = CoreKit.Component<PlayerStatusPanel>(null, "_inputActionAsset", actions, "_toggleButtons", tabs,
+                "_closeButton", CoreKit.Component<Button>(null), "_relationshipData", ScriptableObject.CreateInstance<RelationshipData>());
+            status.gameObject.SetActive(true);
+
+            right.Perform();
+
+            Assert.True(tabs[1].isOn);
         }
     }
 }

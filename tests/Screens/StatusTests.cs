@@ -24,7 +24,7 @@ namespace Mortal.Tests.Screens
                 var keys = ScriptableObject.CreateInstance<InputActionAsset>();
                 InputActionMap map = keys.AddActionMap("UI");
                 map.AddAction("Nav_Left_1");
-                map.AddAction("Nav_Left_2");
+                map.AddAction("Nav_Right_1");
                 var status = Make<PlayerStatusPanel>(null);
                 Set(status.GetComponent<CommonPanel>(), "_openEvent", new GameEvent[0], "_closeEvent", new GameEvent[0], "_hideWhenStart", false);
                 var group = Make<ToggleGroup>(status.transform);
