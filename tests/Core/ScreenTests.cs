@@ -109,45 +109,28 @@ namespace Mortal.Tests.Core
         }
 
         [Fact]
-        public void StatusTabsLockedByAnInnerPanelAreNotEnteredByTheLeftShoulder()
+        public void StatusShouldersStepThroughTheTabsUntilAnInnerPanelLocksThem()
         {
             HostLoop.Reset();
             var actions = ScriptableObject.CreateInstance<InputActionAsset>();
             InputActionMap map = actions.AddActionMap("UI");
             InputAction left = map.AddAction("Nav_Left_1");
-            map.AddAction("Nav_Right_1");
+            InputAction right = map.AddAction("Nav_Right_1");
             left.Enable();
+            right.Enable();
             var tabs = new[] { CoreKit.Component<Toggle>(null), CoreKit.Component<Toggle>(null) };
             var close = CoreKit.Component<Button>(null);
             close.gameObject.AddComponent<InputButton>();
             var status = CoreKit.Component<PlayerStatusPanel>(null, "_inputActionAsset", actions, "_toggleButtons", tabs,
                 "_closeButton", close, "_relationshipData", ScriptableObject.CreateInstance<RelationshipData>());
             status.gameObject.SetActive(true);
-            tabs[1].isOn = true;
+            right.Perform();
+            Assert.True(tabs[1].isOn);
 
             status.OnInnerPanelOpen();
             left.Perform();
 
             Assert.False(tabs[0].isOn);
-        }
-
-        [Fact]
-        public void StatusRightShoulderChoosesTheNextTab()
-        {
-            HostLoop.Reset();
-            var actions = ScriptableObject.CreateInstance<InputActionAsset>();
-            InputActionMap map = actions.AddActionMap("UI");
-            map.AddAction("Nav_Left_1");
-            InputAction right = map.AddAction("Nav_Right_1");
-            right.Enable();
-            var tabs = new[] { CoreKit.Component<Toggle>(null), CoreKit.Component<Toggle>(null) };
-            var status = CoreKit.Component<PlayerStatusPanel>(null, "_inputActionAsset", actions, "_toggleButtons", tabs,
-                "_closeButton", CoreKit.Component<Button>(null), "_relationshipData", ScriptableObject.CreateInstance<RelationshipData>());
-            status.gameObject.SetActive(true);
-
-            right.Perform();
-
-            Assert.True(tabs[1].isOn);
         }
     }
 }
