@@ -58,13 +58,13 @@ namespace Mortal.Combat
             {
                 diceResult = DiceUtils.GetDiceResult(_diceStat_2.Dice, _diceStat_2.Sides);
                 bse = _diceStat_2.Base;
-                vfxItem = _vfxItem_1;
+                vfxItem = _vfxItem_2;
             }
             else
             {
                 diceResult = DiceUtils.GetDiceResult(_diceStat_1.Dice, _diceStat_1.Sides);
                 bse = _diceStat_1.Base;
-                vfxItem = _vfxItem_2;
+                vfxItem = _vfxItem_1;
             }
 
             // The base plus the roll, negated so ModifyHealth lowers health. For example, base 5

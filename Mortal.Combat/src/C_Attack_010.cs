@@ -46,7 +46,8 @@ namespace Mortal.Combat
             {
                 flag |= result.IsUltimateAction();
             }
-            // Also requires the action to have hit and the target to be above minimum health.
+            // Also requires the action to have hit, the one trigger-chance roll to pass and the
+            // target to be above minimum health.
             return flag && result.IsHit && Random.value <= _triggerRate && !target.Stat.IsMinHealth();
         }
 
@@ -58,57 +59,54 @@ namespace Mortal.Combat
             var totalDamage = 0;
             var rate = target.GetBaseDodgeRate();
             hit = Random.value <= rate;
-            if (Random.value <= _triggerRate)
+            yield return param.UI.Cast();
+            // Each of the _count rolls adds to one total that is applied once. A _count of 0
+            // or less rolls nothing and leaves the total at 0.
+            for (int i = 0; i < _count; i++)
             {
-                yield return param.UI.Cast();
-                // Each of the _count rolls adds to one total that is applied once. A _count of 0
-                // or less rolls nothing and leaves the total at 0.
-                for (int i = 0; i < _count; i++)
-                {
-                    var diceResult = DiceUtils.GetDiceResult(_damageDice.Dice, 6);
-                    var damage = (_damageDice.Base + diceResult.Result) * -1;
-                    totalDamage += damage;
-                    if (hit)
-                    {
-                        yield return HandleVfxItem(param.Source, _vfxItem, param);
-                        yield return target.Shake(0.2f);
-                    }
-                    else
-                    {
-                        // On a dodge, the effect and the dodge animation play only for the first
-                        // roll.
-                        if (i == 0)
-                        {
-                            yield return HandleVfxItem(param.Source, _vfxItem, param);
-                            yield return target.Character.Dodge();
-                        }
-                    }
-                }
+                var diceResult = DiceUtils.GetDiceResult(_damageDice.Dice, 6);
+                var damage = (_damageDice.Base + diceResult.Result) * -1;
+                totalDamage += damage;
                 if (hit)
                 {
-                    if (_useDamage)
+                    yield return HandleVfxItem(param.Source, _vfxItem, param);
+                    yield return target.Shake(0.2f);
+                }
+                else
+                {
+                    // On a dodge, the effect and the dodge animation play only for the first
+                    // roll.
+                    if (i == 0)
                     {
-                        yield return combatManager.DisplayHealth(totalDamage, target);
-                        yield return target.ModifyHealth(totalDamage);
-                        combatManager.AddGameLog($"{target.CharacterName}血量{totalDamage}");
-                    }
-                    // Unlike damage, poison and paralysis are not negated. Base 2 with a roll of 3
-                    // adds 5 build-up. Each is rolled once, not per _count.
-                    if (_usePoisonValue)
-                    {
-                        var diceResult2 = DiceUtils.GetDiceResult(_poisonDice.Dice, 6);
-                        var poison = _poisonDice.Base + diceResult2.Result;
-                        yield return target.ModifyPoisonValue(poison);
-                    }
-                    if (_useParalyzedValue)
-                    {
-                        var diceResult3 = DiceUtils.GetDiceResult(_paralyzedDice.Dice, 6);
-                        var paralyzed = _paralyzedDice.Base + diceResult3.Result;
-                        yield return target.ModifyParalyzedValue(paralyzed);
+                        yield return HandleVfxItem(param.Source, _vfxItem, param);
+                        yield return target.Character.Dodge();
                     }
                 }
-                yield return param.UI.CastFinish();
             }
+            if (hit)
+            {
+                if (_useDamage)
+                {
+                    yield return combatManager.DisplayHealth(totalDamage, target);
+                    yield return target.ModifyHealth(totalDamage);
+                    combatManager.AddGameLog($"{target.CharacterName}血量{totalDamage}");
+                }
+                // Unlike damage, poison and paralysis are not negated. Base 2 with a roll of 3
+                // adds 5 build-up. Each is rolled once, not per _count.
+                if (_usePoisonValue)
+                {
+                    var diceResult2 = DiceUtils.GetDiceResult(_poisonDice.Dice, 6);
+                    var poison = _poisonDice.Base + diceResult2.Result;
+                    yield return target.ModifyPoisonValue(poison);
+                }
+                if (_useParalyzedValue)
+                {
+                    var diceResult3 = DiceUtils.GetDiceResult(_paralyzedDice.Dice, 6);
+                    var paralyzed = _paralyzedDice.Base + diceResult3.Result;
+                    yield return target.ModifyParalyzedValue(paralyzed);
+                }
+            }
+            yield return param.UI.CastFinish();
         }
     }
 }

@@ -177,5 +177,61 @@ namespace Mortal.Tests.Combat
             Run(player.InstantlyRemoveEffectByKey("S904"));
             Assert.Equal((40, 40), (player.Stat.Dexterity.FinalValue, enemy.Stat.Dexterity.FinalValue));
         }
+
+        [Fact]
+        public void CycleAttackPlaysItsOwnEffectAndCounterLandsOnEveryPassedCheck()
+        {
+            var scene = new CombatScene();
+            Assert.True(scene.RunUntil(() => scene.Manager.EnableHotKey && scene.AwaitingChoice));
+            var player = scene.Player;
+            var enemy = scene.Enemy;
+            var pools = (System.Collections.IDictionary)Get(scene.Manager, "_dicParticleSystemPools");
+            Set(scene.Manager, "_particleSystemPoolPrefab", Build<CallbackParticleSystemPool>("Pool").gameObject);
+
+            // round 3 of a 3-round cycle plays the second attack's effect, round 4 the regular one's
+            var cycle = ScriptableObject.CreateInstance<C_Attack_004>();
+            Set(cycle, "_rounds", 3);
+            foreach (var n in new[] { 1, 2 })
+            {
+                var vfx = new GameObject("Vfx" + n);
+                vfx.AddComponent<CallbackParticleSystem>();
+                Set(cycle, "_diceStat_" + n, new DiceStatItem());
+                Set(cycle, "_vfxItem_" + n, new CombatVFXItem { Prefab = vfx, EnemyPrefab = vfx, Sound = ScriptableObject.CreateInstance<SoundData>() });
+            }
+            Run(player.AddEffect(State("C901", CombatStateEffectType.常駐, -1, cycle).Init(player.gameObject)));
+            player.GetEffect("C901").SetUI(Build<CombatBuffStateUI>("Icon"));
+            enemy.SetCurrentAction(new CombatActionResult());
+            foreach (var (round, vfx) in new[] { (3, "Vfx2"), (4, "Vfx1") })
+            {
+                Set(Get(scene.Manager, "_round"), "_value", round);
+                pools.Clear();
+                Run(player.ApplyEffectAfterResult());
+                Assert.Equal((1, true), (pools.Count, pools.Contains(vfx)));   // the one effect spawned
+            }
+            Run(player.InstantlyRemoveEffectByKey("C901"));
+
+            // a counter whose check passed its chance roll always lands on the attacker, who has no dodge
+            var counter = ScriptableObject.CreateInstance<C_Attack_010>();
+            Set(counter, "_triggerRate", 0.5f);
+            Set(counter, "_usePoisonValue", false);
+            Set(counter, "_useParalyzedValue", false);
+            Set(counter, "_damageDice", new DiceStatItem());
+            Set(counter, "_vfxItem", new CombatVFXItem());
+            Run(player.AddEffect(State("C902", CombatStateEffectType.常駐, -1, counter).Init(player.gameObject)));
+            var effect = player.GetEffect("C902");
+            effect.SetUI(Build<CombatBuffStateUI>("Icon"));
+            enemy.SetCurrentAction(new CombatActionResult { Action = CombatActionType.捅人, IsHit = true });
+            Random.InitState(5);
+            int passed = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                if (!effect.CheckTriggerAfterAttacked()) continue;
+                passed++;
+                int health = enemy.Stat.CurrentHealth;
+                Run(effect.TriggerAfterAttacked());
+                Assert.True(enemy.Stat.CurrentHealth < health);
+            }
+            Assert.True(passed > 0);
+        }
     }
 }
