@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using UnityEngine;
 
 namespace Mortal.Core
@@ -59,6 +60,11 @@ namespace Mortal.Core
         public List<BookSave> Books;
         public List<MiscSave> Miscs;
         public List<SpecialItemSave> SpecialItems;
+        /// <summary>
+        /// Held consumables. Saves written before this field existed load it as null.
+        /// </summary>
+        [OptionalField]
+        public List<MiscSave> Consumables;
         public string CurrentEnemyTeamId;
         public List<EnemyTeamSave> EnemyTeams;
         public List<TalentSave> Talents;
@@ -90,6 +96,7 @@ namespace Mortal.Core
             Books = new List<BookSave>();
             Miscs = new List<MiscSave>();
             SpecialItems = new List<SpecialItemSave>();
+            Consumables = new List<MiscSave>();
             EnemyTeams = new List<EnemyTeamSave>();
 
             Shop = new ShopSave();

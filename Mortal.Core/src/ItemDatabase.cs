@@ -165,6 +165,18 @@ namespace Mortal.Core
                     });
                 }
             }
+
+            foreach (var item in _consumables.List)
+            {
+                if (item.CurrentCount > 0)
+                {
+                    gameSave.Consumables.Add(new MiscSave()
+                    {
+                        Id = item.Id,
+                        Count = item.CurrentCount
+                    });
+                }
+            }
         }
 
         /// <summary>
@@ -205,6 +217,18 @@ namespace Mortal.Core
                 if (target)
                 {
                     target.SetCount(item.Count);
+                }
+            }
+
+            if (gameSave.Consumables != null)
+            {
+                foreach (var item in gameSave.Consumables)
+                {
+                    var target = _consumables.Get(item.Id);
+                    if (target)
+                    {
+                        target.SetCount(item.Count);
+                    }
                 }
             }
         }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using NaughtyAttributes;
 using Steamworks;
@@ -502,10 +504,20 @@ namespace Mortal.Core
             }
 
             var bf = new BinaryFormatter();
+            bf.Binder = new SaveTypeBinder();
 
             using (var stream = System.IO.File.OpenRead(file))
             {
-                saveData = (T)bf.Deserialize(stream);
+                try
+                {
+                    saveData = (T)bf.Deserialize(stream);
+                }
+                catch (SerializationException e)
+                {
+                    // A damaged file, or one holding a type the binder refuses, reads as no save.
+                    LogMessage($"Load failure: {file} {e.Message}");
+                    return null;
+                }
             }
             return saveData;
         }
@@ -554,6 +566,36 @@ namespace Mortal.Core
         void LogMessage(string message)
         {
             Debug.Log($"[SaveSystem]{message}");
+        }
+
+        /// <summary>
+        /// Lets a save file build only the types saves hold: Mortal.Core's own types, primitives, strings, and arrays
+        /// and List&lt;&gt; of those. Any other type throws SerializationException.
+        /// </summary>
+        sealed class SaveTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType($"{typeName}, {assemblyName}");
+                if (type == null || !IsSaveType(type))
+                {
+                    throw new SerializationException($"Type not allowed in a save: {typeName}, {assemblyName}");
+                }
+                return type;
+            }
+
+            static bool IsSaveType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsSaveType(type.GetElementType());
+                }
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    return IsSaveType(type.GetGenericArguments()[0]);
+                }
+                return type.IsPrimitive || type == typeof(string) || type.Assembly == typeof(SaveSystem).Assembly;
+            }
         }
     }
 }

@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using Lean.Localization;
 using Mortal.Core;
 using UnityEngine;
@@ -31,7 +34,7 @@ namespace Mortal.Tests.Core
             missions.SetFlag("Met_Brother", 2);
             var potion = Set(ScriptableObject.CreateInstance<Consumables>(), "_id", "C01");
             var consumables = Set(ScriptableObject.CreateInstance<ItemDataCollection>(), "_list", new List<ItemData> { potion });
-            Set(CoreKit.Asset<ItemDatabase>(world), "_consumables", consumables);
+            Set(CoreKit.Asset<ItemDatabase>(world), "_consumables", consumables).AddItem(GameItemType.消耗品, "C01", 3);
             var shop = CoreKit.Asset<ShopDatabase>(world);
             Set(shop.DefaultItems, "_consumables", new[] { new ShopItem(potion, 2) });
             shop.NewShop();
@@ -51,8 +54,31 @@ namespace Mortal.Tests.Core
             Assert.True(brother.Active);
             Assert.Equal(2, flag.State);
             Assert.Equal("C01", Assert.Single(shop.Consumables).Id);
+            Assert.Equal(3, potion.CurrentCount);
             Assert.NotNull(save.GetSaveData("001"));
             Assert.Null(save.GetSaveData("002"));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void DamagedUniverseFileIsRewrittenAndForeignSlotFileReadsAsEmpty()
+        {
+            HostLoop.Reset();
+            string folder = Path.Combine(Path.GetTempPath(), "core-save-" + Guid.NewGuid());
+            Application.persistentDataPath = folder;
+            var save = CoreKit.Asset<SaveSystem>(CoreKit.GameWorld());
+            save.SetSlot("001");
+            save.SaveUniverseData();
+            string universe = Path.Combine(folder, "Save", "Save_universe.dat");
+            File.WriteAllBytes(universe, File.ReadAllBytes(universe).Take(100).ToArray());
+
+            save.LoadUniverseData();
+            Assert.Equal("", save.CurrentSlot);
+            Assert.NotNull(save.GetUniverseSaveData());
+
+            using (var stream = File.Create(Path.Combine(folder, "Save", "Save_001.dat")))
+                new BinaryFormatter().Serialize(stream, new Hashtable());
+            Assert.Null(save.GetSaveData("001"));
             Directory.Delete(folder, true);
         }
 
