@@ -512,10 +512,9 @@ namespace Mortal.Core
                 {
                     saveData = (T)bf.Deserialize(stream);
                 }
-                catch (SerializationException e)
+                catch (SerializationException)
                 {
                     // A damaged file, or one holding a type the binder refuses, reads as no save.
-                    LogMessage($"Load failure: {file} {e.Message}");
                     return null;
                 }
             }
