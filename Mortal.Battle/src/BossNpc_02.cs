@@ -142,7 +142,7 @@ namespace Mortal.Battle
 
             _dustVFX.Play();
             var origin = transform.position;
-            var forward = transform.position.DirectionIgnoreUpAxis(_npcCharacter.CurrentTarget.position).x < 0f ? Vector3.left : Vector3.right;
+            var forward = _npcCharacter.CurrentTarget.position.DirectionIgnoreUpAxis(transform.position).x < 0f ? Vector3.left : Vector3.right;
             _fishingAttackVFX.Play();
             Collider[] targetsInViewRadius = Physics.OverlapSphere(origin, _fishingAttackRadius, _attackLayerMask);
             foreach (var target in targetsInViewRadius)
@@ -229,7 +229,7 @@ namespace Mortal.Battle
             var origin = transform.position;
             // Facing is snapped to left or right by the x sign of the flat direction to the
             // current target.
-            var forward = transform.position.DirectionIgnoreUpAxis(_npcCharacter.CurrentTarget.position).x < 0f ? Vector3.left : Vector3.right;
+            var forward = _npcCharacter.CurrentTarget.position.DirectionIgnoreUpAxis(transform.position).x < 0f ? Vector3.left : Vector3.right;
             _attackVFX.Play();
             Collider[] targetsInViewRadius = Physics.OverlapSphere(origin, _attackRadius, _attackLayerMask);
             foreach (var target in targetsInViewRadius)
@@ -295,7 +295,7 @@ namespace Mortal.Battle
         public void Fishing()
         {
             var origin = transform.position;
-            var direction = transform.position.DirectionIgnoreUpAxis(_npcCharacter.CurrentTarget.position);
+            var direction = _npcCharacter.CurrentTarget.position.DirectionIgnoreUpAxis(transform.position);
             _fishingDirection = direction;
             var center = origin + direction * _fishingDistance;
             _fishingDropEffect.transform.position = center;

@@ -55,6 +55,38 @@ namespace Mortal.Tests.Battle
             Assert.True(character.IsDead);
         }
 
+        // The fishing boss aims at its target: its normal hit lands on a player in front, and its lure marks the
+        // circle on the player's side and pulls the player in.
+        [Fact]
+        public void FishingBossStrikesAndLuresTowardItsTarget()
+        {
+            HostLoop.Reset();
+            Manager().IsReady = true;
+            var go = Fighter("boss", EntityType.Enemy, 100, typeof(NpcCharacter), typeof(BossNpc_02));
+            var boss = go.GetComponent<BossNpc_02>();
+            Set(boss, "_attackLayerMask", (LayerMask)(-1), "_hitEffectPrefab", Vfx(), "_fishingEffectPrefab", Prefab(typeof(ParticleSystem), typeof(Mortal.Core.CallbackParticleSystem), typeof(DropEffectVFX)));
+            var marker = Build("Marker", typeof(ParticleSystem), typeof(DropEffectVFX));
+            marker.SetActive(true);
+            Set(boss, "_fishingDropEffect", marker.GetComponent<DropEffectVFX>());
+            var playerGo = Fighter("player", EntityType.Player, 100);
+            playerGo.transform.position = new Vector3(0.6f, 0f, 0f);
+            playerGo.SetActive(true);
+            go.SetActive(true);
+            var player = playerGo.GetComponent<Character>();
+            player.Entity.CanTargeted = true;
+            go.GetComponent<NpcCharacter>().SetTarget(player.Entity);
+            var events = go.GetComponentInChildren<BossNpc_02_AnimationEvent>();
+            HostLoop.Step();
+
+            events.CharacterAttack1();
+            Assert.Equal(90, player.CurrentHealth);
+
+            boss.Fishing();
+            Assert.True(marker.transform.position.x > 0f);
+            events.CharacterFishing();
+            Assert.NotEmpty(((System.Collections.IEnumerable)Get(player.StateEffect, "_stateEffects")).Cast<object>());
+        }
+
         [Fact]
         public void WarriorLeftToItselfClosesInOnAPlayerOutOfReachAndStrikes()
         {
