@@ -188,10 +188,11 @@ namespace Mortal.Battle
                 _moveDelta = Vector3.zero;
                 return;
             }
-            // Returns without clearing, so the previous move value stays in effect while speed is
-            // zero.
+            // While speed is zero a new direction is ignored and the previous one stays in effect,
+            // but a release clears it, so the player does not run on once speed returns.
             if (_player.Character.Movement.CurrentSpeed <= 0f)
             {
+                if (obj.canceled) _moveDelta = Vector3.zero;
                 return;
             }
             if (_player.Character.LoseControl)

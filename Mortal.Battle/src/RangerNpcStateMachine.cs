@@ -50,7 +50,7 @@ namespace Mortal.Battle
             // Losing the target sends Normal back to Search.
             _stateMachine.AddTransition(normalState, searchTargetState, _npcStateTransition.HasNoTarget);
             // With a target but not yet in position, Normal moves to an attackable position.
-            _stateMachine.AddTransition(normalState, moveToAttackablePositionState, _npcStateTransition.HasTarget);
+            _stateMachine.AddTransition(normalState, moveToAttackablePositionState, _rangerStateTransition.NotReachAttackablePosition);
             _stateMachine.AddTransition(attackState, normalState, _npcStateTransition.FinishAction);
 
             _stateMachine.SetState(readyState);

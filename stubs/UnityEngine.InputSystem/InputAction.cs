@@ -85,6 +85,7 @@ namespace UnityEngine.InputSystem
 
             public InputAction action => source;
             public bool started => callbackPhase == InputActionPhase.Started;
+            public bool canceled => callbackPhase == InputActionPhase.Canceled;
             public IInputInteraction interaction => callbackInteraction;
             public double duration => now - start;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(value, source);

@@ -115,6 +115,24 @@ namespace Mortal.Tests.Battle
             Assert.True(player.CurrentHealth < 100);
         }
 
+        // A ranger already in its target's lane waits out its delay in Normal and then shoots, instead of moving.
+        [Fact]
+        public void RangerInItsTargetsLaneAttacks()
+        {
+            HostLoop.Reset();
+            Manager().IsReady = true;
+            var point = new GameObject("SpawnPoint").AddComponent<CharacterSpawnPoint>();
+            var go = Fighter("ranger", EntityType.Enemy, 100, typeof(NpcCharacter), typeof(RangerSearchTarget), typeof(RangerNpc), typeof(RangerNpcStateMachine));
+            go.transform.SetParent(point.transform, false);
+            var playerGo = Fighter("player", EntityType.Player, 100);
+            playerGo.transform.position = new Vector3(4f, 0f, 0f);
+            playerGo.SetActive(true);
+            go.SetActive(true);
+            playerGo.GetComponent<Character>().Entity.CanTargeted = true;
+
+            StepUntil(() => State(go.GetComponent<RangerNpcStateMachine>()) is AttackState, 600);
+        }
+
         // Only the target a search returns is claimed; a farther one met first stays free for a warrior to take.
         [Theory]
         [InlineData(typeof(WarriorSearchTarget))]

@@ -36,6 +36,19 @@ namespace Mortal.Tests.Battle
             player.GetComponentInChildren<PlayerAnimationEvent>().CharacterAnimationEnd();
             StepUntil(() => State(machine) is PlayerNormalState);
 
+            // the arrow let go while stiff: once the stiffness wears off the player stands still
+            Set(playerGo.GetComponent<CharacterMovement>(), "_originSpeed", 4f, "_gravity", 0f);
+            playerGo.GetComponent<Character>().Movement.ResetSpeed();
+            Keyboard.current.SetKey(Key.RightArrow, true);
+            HostLoop.Step();
+            playerGo.GetComponent<Character>().StateEffect.AddStiffEffect(0.5f);
+            HostLoop.Step();
+            Keyboard.current.SetKey(Key.RightArrow, false);
+            HostLoop.Run(60);
+            var x = player.transform.position.x;
+            HostLoop.Run(10);
+            Assert.Equal(x, player.transform.position.x);
+
             // skill slot 1 holds the shield skill
             ScriptableObject.CreateInstance<PlayerStatManagerData>();
             Build("SkillManager", typeof(SkillManager)).SetActive(true);
