@@ -9,6 +9,17 @@ namespace Mortal.Tests.Battle
 {
     public class EnemyTests
     {
+        // A player standing at x on the ground line, which an enemy may take as its target.
+        static Character TargetablePlayer(float x)
+        {
+            var playerGo = Fighter("player", EntityType.Player, 100);
+            playerGo.transform.position = new Vector3(x, 0f, 0f);
+            playerGo.SetActive(true);
+            var player = playerGo.GetComponent<Character>();
+            player.Entity.CanTargeted = true;
+            return player;
+        }
+
         [Fact]
         public void BossSearchesAttacksWithScaledDamageFleesAndDies()
         {
@@ -21,12 +32,8 @@ namespace Mortal.Tests.Battle
             Set(boss, "_useActionRate_1", 1f);                 // every roll walks in to strike
             Set(boss, "_attackLayerMask", (LayerMask)(-1));
             Set(boss, "_hitEffectPrefab", Vfx());
-            var playerGo = Fighter("player", EntityType.Player, 100);
-            playerGo.transform.position = new Vector3(0.6f, 0f, 0f);
-            playerGo.SetActive(true);
+            var player = TargetablePlayer(0.6f);
             go.SetActive(true);
-            var player = playerGo.GetComponent<Character>();
-            player.Entity.CanTargeted = true;
             var machine = go.GetComponent<BossNpc_04_StateMachine>();
             var events = go.GetComponentInChildren<BossNpc_04_AnimationEvent>();
 
@@ -68,12 +75,8 @@ namespace Mortal.Tests.Battle
             var marker = Build("Marker", typeof(ParticleSystem), typeof(DropEffectVFX));
             marker.SetActive(true);
             Set(boss, "_fishingDropEffect", marker.GetComponent<DropEffectVFX>());
-            var playerGo = Fighter("player", EntityType.Player, 100);
-            playerGo.transform.position = new Vector3(0.6f, 0f, 0f);
-            playerGo.SetActive(true);
+            var player = TargetablePlayer(0.6f);
             go.SetActive(true);
-            var player = playerGo.GetComponent<Character>();
-            player.Entity.CanTargeted = true;
             go.GetComponent<NpcCharacter>().SetTarget(player.Entity);
             var events = go.GetComponentInChildren<BossNpc_02_AnimationEvent>();
             HostLoop.Step();
@@ -103,12 +106,8 @@ namespace Mortal.Tests.Battle
             Set(weapon.gameObject.AddComponent<WeaponDamageStatController>(), "_defaultDamage", 10);
             // the stand-in's controller does not stop on a floor, so the warrior is kept level (gravity off)
             Set(go.GetComponent<CharacterMovement>(), "_originSpeed", 4f, "_gravity", 0f);
-            var playerGo = Fighter("player", EntityType.Player, 100);
-            playerGo.transform.position = new Vector3(4f, 0f, 0f);
-            playerGo.SetActive(true);
+            var player = TargetablePlayer(4f);
             go.SetActive(true);
-            var player = playerGo.GetComponent<Character>();
-            player.Entity.CanTargeted = true;
 
             StepUntil(() => State(go.GetComponent<WarriorNpcStateMachine>()) is AttackState, 600);
             go.GetComponentInChildren<CharacterAnimationEvent>().CharacterAttack();   // the swing's frame of the attack clip
@@ -124,11 +123,8 @@ namespace Mortal.Tests.Battle
             var point = new GameObject("SpawnPoint").AddComponent<CharacterSpawnPoint>();
             var go = Fighter("ranger", EntityType.Enemy, 100, typeof(NpcCharacter), typeof(RangerSearchTarget), typeof(RangerNpc), typeof(RangerNpcStateMachine));
             go.transform.SetParent(point.transform, false);
-            var playerGo = Fighter("player", EntityType.Player, 100);
-            playerGo.transform.position = new Vector3(4f, 0f, 0f);
-            playerGo.SetActive(true);
+            TargetablePlayer(4f);
             go.SetActive(true);
-            playerGo.GetComponent<Character>().Entity.CanTargeted = true;
 
             StepUntil(() => State(go.GetComponent<RangerNpcStateMachine>()) is AttackState, 600);
         }
